@@ -1,0 +1,42 @@
+using UnityEngine;
+using LuaInterface;
+
+public class LoadingMgr : XSmartBehaviour
+{
+    // attributes
+    private WaitForLoadLevel m_asyncLoad;
+
+	// operations
+	protected override void OnStart()
+	{
+		base.OnStart();
+	}
+
+    public void LoadScene(string scene_name, ILoadLevelCallback onCreateHeros, LoadCallback on_over)
+    {
+        m_asyncLoad = ResourceManager.LoadLevelAsync(scene_name, onCreateHeros, on_over);
+    }
+
+    public float GetLoadProgress()
+    {
+        if (m_asyncLoad != null)
+        {
+            return m_asyncLoad.progress;
+        }
+        else
+        {
+            return 1;
+        }
+    }
+
+    // Singleton
+    private static LoadingMgr s_instance;
+    private void Awake()
+    {
+        s_instance = this;
+    }
+    public static LoadingMgr instance
+    {
+        get { return s_instance; }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class PlayAnimationInEditor : MonoBehaviour
+{
+    Animation mAnim;
+    AnimationClip mIdle;
+
+    float m_animStartTime;
+};

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class UIActorCreateSuccess : XUI {
+    private UIActorCreateSuccess() {
+        uiType = XUI.UI_TYPE.FULL_SCREEN;
+    }
+
+    protected override void OnShow(XEvent e) {
+        base.OnShow(e);
+
+        NationController nc = GlobalManager.main_actor.GetNationCotroller();
+        PropController pc = GlobalManager.main_actor.GetPropController();
+
+        xLabel("words").text = string.Format(Localization.Get("s_newbie_guide_word_2"), pc.GetString("name"), nc.nationName);
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using UnityEngine;
+using System.Collections.Generic;
+
+public class UISelectCountry : XUI 
+{
+	private JsonTree m_malineCfg;
+	private string m_mainlandID;
+	private int m_nationEachPageCount;
+	
+	private UISelectCountry()
+	{
+		uiType = UI_TYPE.FULL_SCREEN;
+		isNeedGoBack = true;
+	}
+
+	protected override void OnStart ()
+	{
+		base.OnStart ();
+		xButton("Back").SetListener (()=>{
+			GlobalManager.instance.currentState.ReturnToLastUI();
+		});
+	}
+
+	protected override void OnShow (XEvent e)
+	{
+		base.OnShow (e);
+
+		m_nationEachPageCount = ConfigManager.GetConfig("misc").GetInt("nation_each_page_count",10);
+		m_mainlandID = e.ps.GetString("mainland_id");
+		m_malineCfg = ConfigManager.GetConfig("mainland",m_mainlandID);
+	}
+
+	private void UpdateUI()
+	{
+		JsonTree cfg = NationMgr.instance.GetNationList(m_mainlandID,false);
+		UpdateMainlandInfo();
+		UpdateNationAreaList(cfg);
+	}
+
+	private void UpdateMainlandInfo()
+	{
+		xWidget<UILabel>("MainlandName").SetTextKey(m_malineCfg.GetString ("name"));
+		xWidget<UILabel>("MainlandDesc").SetTextKey(m_malineCfg.GetString ("desc"));
+		xWidget<UISprite>("MainlandIcon").SetSpriteName(m_malineCfg.GetString ("icon"));
+	}
+
+	private void UpdateNationList(JsonTree nationList, int beginOrderIdx, int endOrderIdx)
+	{
+		XList nationViewList = xWidget<XList> ("NationList");
+		nationViewList.Resize(endOrderIdx - beginOrderIdx +1);
+
+		xWidget<UIScrollView>("NationListPanel").ResetPosition();
+		int orderIdx = 0;
+		foreach(KeyValuePair<string,object> p in nationList)
+		{
+			if(orderIdx < beginOrderIdx || orderIdx > endOrderIdx)
+			{
+				orderIdx++;
+				continue;
+			}
+			JsonTree nation = p.Value as JsonTree;
+			UIWidget uiSelectNationItem = nationViewList[orderIdx-beginOrderIdx];
+			GameObject objIcon = uiSelectNationItem.gameObject.FindSubObjectRecursive("Icon");
+			GameObject objIconLock = uiSelectNationItem.gameObject.FindSubObjectRecursive("LockIcon");
+			bool isOpen = nation.GetBool("is_open");
+			if(isOpen)
+			{
+				objIcon.SetActive(true);
+				objIcon.GetComponent<UISprite>().SetSpriteName(nation.GetString("icon"));
+				objIconLock.SetActive(false);
+			}
+			else
+			{
+				objIcon.SetActive(false);
+				objIconLock.SetActive(true);
+			}
+
+			uiSelectNationItem.GetWidget<UILabel>("Name").SetTextKey(nation.GetString("name"));
+			uiSelectNationItem.GetWidget<UILabel>("ID").text = (orderIdx+1).ToString();
+			uiSelectNationItem.GetComponent<UIButton>().SetListener(()=>{
+
+				if(isOpen)
+				{
+					string tips = string.Format(Localization.Get("s_make_sure_select_nation"), Localization.Get(nation.GetString("name")));
+					UIMgr.instance.ShowMessageBox(tips, MessageBoxMode.OK_CANCEL, (e)=>{
+						if(e.GetInt("btnIndex") == 1)
+						{
+							PlayerPrefs.SetString("mainland_id",m_mainlandID);
+							PlayerPrefs.SetString("nation_id",nation.GetString("nation_id"));
+						}
+					});
+				}
+				else
+				{
+					UIMgr.instance.ShowMessage("s_nation_not_activate");
+				}
+			});
+
+			orderIdx++;
+		}
+	}
+
+	private void UpdateNationAreaList(JsonTree nationList)
+	{
+		int toggleCount = Mathf.CeilToInt((float)nationList.Count / m_nationEachPageCount);
+		XList nationAreaViewList = xWidget<XList>("NationAreaList");
+		nationAreaViewList.Resize(toggleCount);
+		for(int i=0; i < toggleCount; i++)
+		{
+			int from = i*m_nationEachPageCount + 1;
+			int to = (i+1) * m_nationEachPageCount;
+			nationAreaViewList[i].GetComponentInChildren<UILabel>().text = from + "-" + to;
+		}
+
+		UIToggleEx xToggle = xWidget<UIToggleEx> ("NationAreaList");
+		xToggle.SetListener (()=>{
+
+			int selectIdx = Convert.ToInt32(xToggle.currentTab.name);
+			int beginOrderIdx = selectIdx * m_nationEachPageCount;
+			int endOrderIdx = Mathf.Min((selectIdx + 1) * m_nationEachPageCount -1, nationList.Count -1);
+			UpdateNationList(nationList,beginOrderIdx,endOrderIdx);
+		});
+
+		if(toggleCount > 0)
+			xToggle.SetTab("0");
+	}
+}
