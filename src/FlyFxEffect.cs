@@ -22,19 +22,9 @@ using SysArray = System.Array;
 using SysMath = System.Math;
 using SysConsole = System.Console;
 using SysRandom = System.Random;
-using static BIJInclude;
-using static CanvasOrg;
-using static ConstSerializeReaderManager;
-using static Define;
-using static DragGuider;
 using static FxEffect;
-using static GameApplication;
 using static GlobalManager;
-using static GUIUtil;
-using static NiceMenuItem;
 using static ObjectBuilder;
-using static TestProcess;
-using static XUtility;
 
 public class FlyFxEffect : FxEffect
 {

@@ -20,12 +20,7 @@ using SysConsole = System.Console;
 using SysRandom = System.Random;
 using System.Collections.Generic;
 using static GlobalManager;
-using static BIJInclude;
-using static BattleWorld;
 using static ObjectBuilder;
-using static CanvasOrg;
-using static Define;
-using static XUtility;
 using static FxEffect;
 
 public class FrostFxEffect : FxEffect

@@ -6,7 +6,6 @@
  * passed, unless it is paused or keep_time is zero. A freeze listener calls Pause and Resume,
  * which halt and restart particles, animations and sound across the whole hierarchy.
  */
-using RapidXml;
 using SysObject = System.Object;
 using SysConvert = System.Convert;
 using SysString = System.String;
@@ -22,18 +21,8 @@ using SysArray = System.Array;
 using SysMath = System.Math;
 using SysConsole = System.Console;
 using SysRandom = System.Random;
-using static BIJInclude;
-using static CanvasOrg;
-using static ConstSerializeReaderManager;
-using static Define;
-using static DragGuider;
-using static GameApplication;
 using static GlobalManager;
-using static GUIUtil;
-using static NiceMenuItem;
 using static ObjectBuilder;
-using static TestProcess;
-using static XUtility;
 
 public class FxEffect : XSmartBehaviour
 {

@@ -10,7 +10,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using SLua;
 
 /// <summary>
 /// 指引控制器

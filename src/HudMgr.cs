@@ -8,7 +8,6 @@ using DG.Tweening.Plugins.Options;
 
 using Path = DG.Tweening.Plugins.Core.PathCore.Path;
 
-using jack.Util;
 
 /// <summary>
 /// 管理飘字HUD和啥的，包括拉怪物奖励收集动画之类的东西

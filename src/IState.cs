@@ -1,3 +1,5 @@
+using UnityEngine;
+
 public abstract class IState : XPauseable
 {
     public IState()

@@ -2,7 +2,6 @@
  * Places a static effect at the configured src_pos, facing the way its sender faces when there is
  * a sender. It then allocates the visual under itself and finishes with LaterInit.
  */
-using RapidXml;
 using SysObject = System.Object;
 using SysConvert = System.Convert;
 using SysString = System.String;
@@ -17,18 +16,8 @@ using SysArray = System.Array;
 using SysMath = System.Math;
 using SysConsole = System.Console;
 using SysRandom = System.Random;
-using static BIJInclude;
-using static CanvasOrg;
-using static ConstSerializeReaderManager;
-using static Define;
-using static DragGuider;
-using static GameApplication;
 using static GlobalManager;
-using static GUIUtil;
-using static NiceMenuItem;
 using static ObjectBuilder;
-using static TestProcess;
-using static XUtility;
 
 public class SceneFxEffect : FxEffect
 {

@@ -8,7 +8,6 @@
  */
 using System;
 using UnityEngine;
-using SimpleJSON;
 
 public class UITest : XUI
 {

@@ -7,7 +7,6 @@
  * pressed widget, and it closes itself if that object is gone.
  */
 using System;
-using SimpleJSON;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Text;

@@ -11,7 +11,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.IO;
-using LuaInterface;
 using UnityEngine;
 using System.Text;
 

@@ -1,6 +1,44 @@
 using System;
 using System.Collections.Generic;
 
+public class XEvent : IResetable
+{
+    private static SimplePool<XEvent> s_pool = new SimplePool<XEvent>();
+    private static XEvent s_empty = new XEvent();
+
+    public string eventName;
+    public JsonTree ps = JsonTree.Empty;
+
+    public static XEvent Empty
+    {
+        get { return s_empty; }
+    }
+
+    public static XEvent Create(string name, params object[] kv)
+    {
+        XEvent e = new XEvent();
+        e.eventName = name;
+        e.ps = JsonTree.Create(kv);
+        return e;
+    }
+
+    public static XEvent AllocateEvent()
+    {
+        return s_pool.Allocate();
+    }
+
+    public static void FreeEvent(XEvent e)
+    {
+        s_pool.Free(e);
+    }
+
+    public void Reset()
+    {
+        eventName = null;
+        ps = JsonTree.Empty;
+    }
+}
+
 public class XEventHandler : IResetable
 {
     private static SimplePool<XEventHandler> s_eventPool;
@@ -144,7 +182,7 @@ public partial class EventController : XSmartBehaviour
         for(int i=handlers.Count-1; i>=0; --i)
         {
             var lst_h = handlers[i];
-            if(lst_h.Equals(handler))
+            if(lst_h.behavior == handler.behavior && lst_h.csfunc == handler.csfunc)
             {
                 lst_h.FlagDestroy();
             }

@@ -67,7 +67,7 @@ public static class XDateEx
 		
 		return new DateTime(now.Year, now.Month, now.Day, hour, min, 0);
 	}
-	public static int GetHoursBetween(DateTime d1, DateTime d2)
+	public static int GetHoursBetween(this DateTime d1, DateTime d2)
 	{
 		return Mathf.Abs(Mathf.RoundToInt((float)(d2-d1).TotalHours));
 	}
@@ -83,7 +83,7 @@ public static class XDateEx
 		return Mathf.Abs(Mathf.RoundToInt((float)(d2-d1).TotalDays));
 	}
 	
-	public static int GetSecondsBetween(DateTime d1, DateTime d2)
+	public static int GetSecondsBetween(this DateTime d1, DateTime d2)
 	{
 		return Mathf.Abs(Mathf.RoundToInt((float)(d2-d1).TotalSeconds));
 	}

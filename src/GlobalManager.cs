@@ -1,0 +1,119 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// 启动对象上的全局管理器：创建根节点，挂上其他管理器组件，管理游戏状态
+public class GlobalManager : XSmartBehaviour
+{
+    private static GlobalManager s_instance;
+
+    public static GlobalManager instance
+    {
+        get { return s_instance; }
+    }
+
+    // 常驻根节点：管理器所在
+    public static GameObject root;
+    // 对象池节点
+    public static GameObject pool_node;
+    // 头顶信息等 HUD 的根节点
+    public static GameObject hudRoot;
+    // 当前场景的根节点（随场景加载重建）
+    public static GameObject sceneRoot { get; set; }
+
+    public static System.Random random = new System.Random();
+
+    // 服务器时间
+    public static DateTime serverTime
+    {
+        get { return DateTime.Now; }
+    }
+
+    private FSM<GameState> m_stateMachine = new FSM<GameState>();
+
+    public GameState currentState
+    {
+        get { return m_stateMachine.current; }
+    }
+
+    // 全局事件
+    public EventController eventService
+    {
+        get;
+        private set;
+    }
+
+    void Awake()
+    {
+        s_instance = this;
+
+        root = gameObject;
+        DontDestroyOnLoad(root);
+        pool_node = root.CheckCreateChildObject("pool_node");
+        hudRoot = root.CheckCreateChildObject("hud_root");
+        sceneRoot = CheckCreateGameObject("/SceneRoot");
+
+        eventService = gameObject.CheckAddComponent<EventController>();
+        gameObject.CheckAddComponent<EmptyObjectPool>();
+    }
+
+    protected override void OnFrameUpdate()
+    {
+        m_stateMachine.Update();
+        m_stateMachine.OnFrameUpdate();
+    }
+
+    public void GotoState(string name)
+    {
+        GotoState(name, null);
+    }
+
+    public void GotoState(string name, JsonTree ps)
+    {
+        m_stateMachine.GotoState(name, true, false, ps);
+    }
+
+    // 按路径查找根节点下的对象，没有则逐级创建
+    public static GameObject CheckCreateGameObject(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        if (go != null)
+        {
+            return go;
+        }
+
+        GameObject parent = null;
+        foreach (string name in path.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+        {
+            go = parent == null ? GameObject.Find("/" + name) : parent.FindSubObject(name);
+            if (go == null)
+            {
+                go = new GameObject(name);
+                if (parent != null)
+                {
+                    go.SetParent(parent, true);
+                }
+            }
+            parent = go;
+        }
+        return go;
+    }
+
+    public static void Assert(bool cond)
+    {
+        Assert(cond, "assert failed");
+    }
+
+    public static void Assert(bool cond, string desc)
+    {
+        if (!cond)
+        {
+            Debug.LogError(desc + "\n" + Environment.StackTrace);
+        }
+    }
+
+    public static void LogException(Exception e)
+    {
+        Debug.LogException(e);
+    }
+}
