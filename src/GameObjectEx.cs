@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 // GameObject 的层级与变换辅助
@@ -8,6 +9,48 @@ public static class GameObjectEx
     {
         Transform t = go.transform.Find(name);
         return t != null ? t.gameObject : null;
+    }
+
+    // 子孙节点（深度优先，含未激活的）
+    public static GameObject FindSubObjectRecursive(this GameObject go, string name)
+    {
+        foreach (Transform child in go.transform)
+        {
+            if (child.name == name)
+            {
+                return child.gameObject;
+            }
+            GameObject found = child.gameObject.FindSubObjectRecursive(name);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+
+    // 直接子节点
+    public static List<GameObject> GetSubObjects(this GameObject go)
+    {
+        List<GameObject> children = new List<GameObject>();
+        foreach (Transform child in go.transform)
+        {
+            children.Add(child.gameObject);
+        }
+        return children;
+    }
+
+    public static void DestroyAllChildren(this GameObject go)
+    {
+        foreach (GameObject child in go.GetSubObjects())
+        {
+            Object.Destroy(child);
+        }
+    }
+
+    public static void SetScale(this GameObject go, Vector3 scale)
+    {
+        go.transform.localScale = scale;
     }
 
     // 查找或创建子节点

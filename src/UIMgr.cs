@@ -266,3 +266,379 @@ public class UIOpenRecordMgr
 		yield return GlobalManager.instance.StartCoroutine(_ShowLastUIAsync());
 	}
 }
+
+public enum MessageBoxMode
+{
+    OK,
+    OK_CANCEL,
+}
+
+// UI 管理：按名字显示/关闭界面（界面来自 Resources/ui/<name>），消息框，界面事件
+public class UIMgr : MonoBehaviour
+{
+    const int FRONT_DEPTH_STEP = 10;
+
+    static UIMgr s_instance;
+    public static UIMgr instance
+    {
+        get { return s_instance; }
+    }
+
+    private GameObject m_uiRoot;
+    private Dictionary<string, GameObject> m_uis = new Dictionary<string, GameObject>();
+    private int m_frontDepth;
+
+    // 界面事件：ui_show.<name>, ui_restore.<name> ...
+    public EventController eventService
+    {
+        get;
+        private set;
+    }
+
+    public GameObject uiRoot
+    {
+        get { return m_uiRoot; }
+    }
+
+    void Awake()
+    {
+        s_instance = this;
+
+        // UI 根节点：界面与 UI 摄像机同级
+        m_uiRoot = new GameObject("UIRoot");
+        DontDestroyOnLoad(m_uiRoot);
+        eventService = m_uiRoot.AddComponent<EventController>();
+        GameObject cam = m_uiRoot.CheckCreateChildObject("UICamera");
+        cam.AddComponent<Camera>();
+        cam.AddComponent<UICamera>();
+    }
+
+    public GameObject FindUI(string name)
+    {
+        GameObject ui;
+        if (m_uis.TryGetValue(name, out ui) && ui != null)
+        {
+            return ui;
+        }
+        return null;
+    }
+
+    public bool IsUIActive(string name)
+    {
+        GameObject ui = FindUI(name);
+        return ui != null && ui.activeSelf;
+    }
+
+    public bool IsUIStarted(GameObject ui)
+    {
+        if (ui == null)
+        {
+            return false;
+        }
+        XUI xui = ui.GetComponent<XUI>();
+        return xui == null || xui.IsInitOver();
+    }
+
+    private GameObject LoadUI(string name)
+    {
+        GameObject ui = FindUI(name);
+        if (ui != null)
+        {
+            return ui;
+        }
+
+        GameObject prefab = Resources.Load<GameObject>("ui/" + name);
+        if (prefab == null)
+        {
+            Debug.LogError("ui not found: " + name);
+            return null;
+        }
+
+        ui = NGUITools.AddChild(m_uiRoot, prefab);
+        ui.name = name;
+        m_uis[name] = ui;
+        return ui;
+    }
+
+    public void ShowUI(string name)
+    {
+        ShowUI(name, null);
+    }
+
+    public void ShowUI(string name, JsonTree ps)
+    {
+        ShowUI(name, ps, false);
+    }
+
+    // restore: 触发 ui_restore 而不是 ui_show
+    private XUI ShowUI(string name, JsonTree ps, bool restore)
+    {
+        if (string.IsNullOrEmpty(name))
+        {
+            return null;
+        }
+
+        GameObject ui = LoadUI(name);
+        if (ui == null)
+        {
+            return null;
+        }
+
+        if (ps == null)
+        {
+            ps = new JsonTree();
+        }
+
+        XUI xui = ui.GetComponent<XUI>();
+        if (xui != null)
+        {
+            if (!string.IsNullOrEmpty(xui.mutexGroup))
+            {
+                foreach (GameObject other in new List<GameObject>(m_uis.Values))
+                {
+                    XUI otherUI = other != null ? other.GetComponent<XUI>() : null;
+                    if (otherUI != null && otherUI != xui && otherUI.mutexGroup == xui.mutexGroup && other.activeSelf)
+                    {
+                        SystemCloseUI(otherUI.uiName);
+                    }
+                }
+            }
+
+            if (xui.isNeedGoBack)
+            {
+                UIOpenRecordMgr.instance.AddUIRecord(ui, ps);
+            }
+        }
+
+        bool wasActive = ui.activeSelf;
+        ui.SetActive(true);
+        if (!wasActive && xui != null)
+        {
+            PlayShowAnimation(ui, xui.animationMode);
+        }
+
+        string eventName = (restore ? "ui_restore." : "ui_show.") + name;
+        if (xui != null && !xui.IsInitOver())
+        {
+            xui.SetStartCallback(() => eventService.FireEvent(eventName, ps));
+        }
+        else
+        {
+            eventService.FireEvent(eventName, ps);
+        }
+        return xui;
+    }
+
+    private void PlayShowAnimation(GameObject ui, XUI.ANIMATION_MODE mode)
+    {
+        if (mode == XUI.ANIMATION_MODE.SCALE)
+        {
+            ui.transform.localScale = Vector3.one * 0.5f;
+            TweenScale.Begin(ui, 0.2f, Vector3.one);
+        }
+        else if (mode == XUI.ANIMATION_MODE.ALPHA)
+        {
+            UIRect rect = ui.GetComponent<UIRect>();
+            if (rect != null)
+            {
+                rect.alpha = 0f;
+                TweenAlpha.Begin(ui, 0.2f, 1f);
+            }
+        }
+    }
+
+    public IEnumerator ShowUIAsync(string name, JsonTree ps)
+    {
+        return ShowUIAsync(name, ps, false);
+    }
+
+    // 显示界面，等到界面初始化完成
+    public IEnumerator ShowUIAsync(string name, JsonTree ps, bool restore)
+    {
+        XUI xui = ShowUI(name, ps, restore);
+        while (xui != null && !xui.IsInitOver())
+        {
+            yield return null;
+        }
+    }
+
+    // 关闭界面；需要返回的界面回到上一个界面
+    public void CloseUI(string name)
+    {
+        GameObject ui = FindUI(name);
+        if (ui == null || !ui.activeSelf)
+        {
+            return;
+        }
+
+        XUI xui = ui.GetComponent<XUI>();
+        if (xui != null && xui.isNeedGoBack)
+        {
+            UIOpenRecordMgr.instance.BackToLastUI();
+        }
+        else
+        {
+            SystemCloseUI(name);
+        }
+    }
+
+    // 关闭界面，不改动返回记录
+    public void SystemCloseUI(string name)
+    {
+        GameObject ui = FindUI(name);
+        if (ui != null)
+        {
+            ui.SetActive(false);
+        }
+    }
+
+    // 调用界面上的方法
+    public void OnEvent(string uiName, string method)
+    {
+        OnEvent(uiName, method, null);
+    }
+
+    public void OnEvent(string uiName, string method, JsonTree ps)
+    {
+        GameObject ui = FindUI(uiName);
+        if (ui != null && ui.activeInHierarchy)
+        {
+            ui.SendMessage(method, ps, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    public void BringFront(XUI xui)
+    {
+        UIPanel panel = xui.GetComponent<UIPanel>();
+        if (panel == null)
+        {
+            return;
+        }
+
+        foreach (GameObject ui in m_uis.Values)
+        {
+            UIPanel other = ui != null && ui.activeSelf ? ui.GetComponent<UIPanel>() : null;
+            if (other != null && other != panel)
+            {
+                m_frontDepth = Mathf.Max(m_frontDepth, other.depth);
+            }
+        }
+        m_frontDepth += FRONT_DEPTH_STEP;
+        panel.depth = m_frontDepth;
+    }
+
+    public void BringBack(XUI xui)
+    {
+        UIPanel panel = xui.GetComponent<UIPanel>();
+        if (panel != null)
+        {
+            panel.depth = xui.m_initDepth;
+        }
+    }
+
+    //////////////////////////消息//////////////////////////
+
+    // 自动消失的提示：s_ 开头的是文本键
+    public void ShowMessage(string msg)
+    {
+        ShowUI("AutoHiddenMessageUI", JsonTree.Create("msg", msg));
+    }
+
+    public void ShowMessageBox(string msg)
+    {
+        ShowMessageBox(msg, MessageBoxMode.OK, null);
+    }
+
+    // 消息框：回调参数 btnIndex 为 1 表示确定，0 表示取消
+    public void ShowMessageBox(string msg, MessageBoxMode mode, UIEventCallback cb)
+    {
+        ShowUI("MessageBoxUI", JsonTree.Create("msg", msg, "mode", mode.ToString(), "cb", cb));
+    }
+
+    public void ShowOKCancelMessageBox(string msg, EventDelegate.Callback ok)
+    {
+        ShowOKCancelMessageBox(msg, ok, null);
+    }
+
+    public void ShowOKCancelMessageBox(string msg, EventDelegate.Callback ok, EventDelegate.Callback cancel)
+    {
+        ShowMessageBox(msg, MessageBoxMode.OK_CANCEL, (JsonTree ps) =>
+        {
+            if (ps.GetInt("btnIndex") == 1)
+            {
+                if (ok != null)
+                {
+                    ok();
+                }
+            }
+            else if (cancel != null)
+            {
+                cancel();
+            }
+        });
+    }
+
+    // 等待消息框关闭，结果为 "ok" 或 "cancel"
+    public IEnumerator ShowOKMessageBoxAsync(string msg)
+    {
+        return WaitMessageBox(msg, MessageBoxMode.OK);
+    }
+
+    public IEnumerator ShowOKCancelMessageBoxAsync(string msg)
+    {
+        return WaitMessageBox(msg, MessageBoxMode.OK_CANCEL);
+    }
+
+    private IEnumerator WaitMessageBox(string msg, MessageBoxMode mode)
+    {
+        string result = null;
+        ShowMessageBox(msg, mode, (JsonTree ps) =>
+        {
+            result = ps.GetInt("btnIndex") == 1 ? "ok" : "cancel";
+        });
+        while (result == null)
+        {
+            yield return null;
+        }
+        yield return result;
+    }
+
+    //////////////////////////工具//////////////////////////
+
+    public void RemoveAllChildren(GameObject go)
+    {
+        go.DestroyAllChildren();
+    }
+
+    public static void AdjustDepthRecursive(GameObject go)
+    {
+        AdjustDepthRecursive(go, false);
+    }
+
+    // 子孙控件的深度依次排在 go 的父控件之上
+    public static void AdjustDepthRecursive(GameObject go, bool includeInactive)
+    {
+        UIWidget parent = go.transform.parent != null ? NGUITools.FindInParents<UIWidget>(go.transform.parent.gameObject) : null;
+        int depth = parent != null ? parent.depth : 0;
+        foreach (UIWidget w in go.GetComponentsInChildren<UIWidget>(includeInactive))
+        {
+            w.depth = ++depth;
+        }
+    }
+
+    // 资源（奖励键）对应的图标
+    public static string GetResourceIcon(string resourceKey)
+    {
+        switch (resourceKey)
+        {
+            case "money": return "Icon_coin";
+            case "diamond": return "Icon_diamond";
+            case "honor": return "arena_honor";
+            case "e_medal": return "icon_adventure_medal";
+            case "energy": return "icon_energy";
+            case "exp": return "EXP";
+            case "stamina": return "Icon_stamina";
+        }
+        return null;
+    }
+}

@@ -188,6 +188,7 @@ namespace UnityEngine
         static Type FindType(string name)
         {
             if (s_types.TryGetValue(name, out Type found)) return found;
+            LoadReferencedAssemblies();
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type t = a.GetType(name) ?? a.GetType("UnityEngine." + name);
@@ -195,6 +196,19 @@ namespace UnityEngine
             }
             s_types[name] = found;
             return found;
+        }
+
+        // the plug-ins' assemblies load lazily: a view may name a type of one that no code has touched yet
+        static void LoadReferencedAssemblies()
+        {
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                foreach (AssemblyName reference in a.GetReferencedAssemblies())
+                {
+                    try { Assembly.Load(reference); }
+                    catch (Exception) { }
+                }
+            }
         }
 
         static MemberInfo FindMember(Type type, string name)

@@ -1,0 +1,37 @@
+// Stand-in for UnityEngine.Camera (not the Unity engine): the layers it draws and its projection, perspective or
+// orthographic, looking along its transform's forward axis; viewport points run 0..1 from the bottom-left corner.
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public int cullingMask = -1;
+        public bool orthographic;
+        public float orthographicSize = 5f;
+        public float fieldOfView = 60f;
+        // width / height of the view; there is no screen here, so it is a setting
+        public float aspect = 16f / 9f;
+
+        // z of the result is the distance in front of the camera, in world units
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = HalfHeightAt(p.z);
+            if (halfHeight == 0f) return new Vector3(0.5f, 0.5f, p.z);
+            return new Vector3(0.5f + p.x / (2f * halfHeight * aspect), 0.5f + p.y / (2f * halfHeight), p.z);
+        }
+
+        // z of the point is the distance in front of the camera, in world units
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float halfHeight = HalfHeightAt(position.z);
+            Vector3 p = new Vector3((position.x - 0.5f) * 2f * halfHeight * aspect, (position.y - 0.5f) * 2f * halfHeight, position.z);
+            return transform.position + transform.rotation * p;
+        }
+
+        // half the height of the view at that distance in front of the camera
+        float HalfHeightAt(float distance)
+        {
+            return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        }
+    }
+}
