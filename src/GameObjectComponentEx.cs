@@ -17,4 +17,29 @@ public static class GameObjectComponentEx
     {
         return go.GetComponent<EventController>();
     }
+
+    public static PropController GetPropController(this GameObject go)
+    {
+        return go.GetComponent<PropController>();
+    }
+
+    public static AnimationController GetAnimationController(this GameObject go)
+    {
+        return go.GetComponent<AnimationController>();
+    }
+
+    public static BehaviorController GetBehaviorController(this GameObject go)
+    {
+        return go.GetComponent<BehaviorController>();
+    }
+
+    public static ActiveSkillController GetActiveSkillController(this GameObject go)
+    {
+        return go.GetComponent<ActiveSkillController>();
+    }
+
+    public static FormationController GetFormationController(this GameObject go)
+    {
+        return go.GetComponent<FormationController>();
+    }
 }

@@ -82,6 +82,26 @@ public static class GameObjectEx
         }
     }
 
+    // 同步位置、朝向和缩放
+    public static void SyncTransform(this GameObject go, GameObject src)
+    {
+        go.transform.position = src.transform.position;
+        go.transform.rotation = src.transform.rotation;
+        go.transform.localScale = src.transform.lossyScale;
+    }
+
+    // 生命值为 0
+    public static bool IsDead(this GameObject go)
+    {
+        return go.GetPropController().GetInt("hp") <= 0;
+    }
+
+    // 召唤出来的怪物
+    public static bool IsSummonMonster(this GameObject go)
+    {
+        return go.GetPropController().GetString("type") == "summon_monster";
+    }
+
     public static Vector3 GetPosition(this GameObject go)
     {
         return go.transform.position;

@@ -12,6 +12,9 @@ public class GlobalManager : XSmartBehaviour
         get { return s_instance; }
     }
 
+    // 主角
+    public static GameObject main_actor;
+
     // 常驻根节点：管理器所在
     public static GameObject root;
     // 对象池节点
@@ -22,6 +25,17 @@ public class GlobalManager : XSmartBehaviour
     public static GameObject sceneRoot { get; set; }
 
     public static System.Random random = new System.Random();
+
+    public static bool isQuitting
+    {
+        get { return PlayerLoop.isQuitting; }
+    }
+
+    // 场景的主摄像机
+    public static Camera mainCamera
+    {
+        get { return Camera.main; }
+    }
 
     // 服务器时间
     public static DateTime serverTime
@@ -34,6 +48,12 @@ public class GlobalManager : XSmartBehaviour
     public GameState currentState
     {
         get { return m_stateMachine.current; }
+    }
+
+    // 当前的战斗状态（不在战斗中为 null）
+    public BattleState currentBattleState
+    {
+        get { return currentState as BattleState; }
     }
 
     // 全局事件
@@ -55,6 +75,8 @@ public class GlobalManager : XSmartBehaviour
 
         eventService = gameObject.CheckAddComponent<EventController>();
         gameObject.CheckAddComponent<EmptyObjectPool>();
+        gameObject.CheckAddComponent<UIMgr>();
+        gameObject.CheckAddComponent<CombatFreezeController>();
     }
 
     protected override void OnFrameUpdate()
@@ -97,6 +119,59 @@ public class GlobalManager : XSmartBehaviour
             parent = go;
         }
         return go;
+    }
+
+    public static GameObject CreateEmptyObject(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.SetParent(parent, true);
+        return go;
+    }
+
+    public AudioClip LoadAudioClip(string path)
+    {
+        return Resources.Load<AudioClip>(path);
+    }
+
+    // 屏幕点击处（指定层）的物体
+    public static GameObject RaycastByScreenPos(string layer)
+    {
+        RaycastHit hit;
+        Ray ray = mainCamera.ScreenPointToRay(Input.mousePosition);
+        if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << LayerMask.NameToLayer(layer)))
+        {
+            return hit.collider.gameObject;
+        }
+        return null;
+    }
+
+    //////////////////////////战场方位：以格子参考点为准//////////////////////////
+
+    // a 方的进攻方向
+    public static Vector3 GetAttackDirection()
+    {
+        return GridManager.instance.GetRefTransform().forward;
+    }
+
+    public Vector3 GetMidLineOrigin()
+    {
+        return GridManager.instance.GetRefTransform().position;
+    }
+
+    public Vector3 GetRightDirection()
+    {
+        return GridManager.instance.GetRefTransform().right;
+    }
+
+    public Vector3 GetUpDirection()
+    {
+        return GridManager.instance.GetRefTransform().up;
+    }
+
+    // 地面高度：战场是平的
+    public static float GetHeight(float x, float z)
+    {
+        return GridManager.instance.GetRefTransform().position.y;
     }
 
     public static void Assert(bool cond)

@@ -5,6 +5,17 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public int cullingMask = -1;
+
+        // the first enabled camera tagged "MainCamera"
+        public static Camera main
+        {
+            get
+            {
+                foreach (Camera cam in FindObjectsOfType<Camera>())
+                    if (cam.enabled && cam.CompareTag("MainCamera")) return cam;
+                return null;
+            }
+        }
         public bool orthographic;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
@@ -27,6 +38,17 @@ namespace UnityEngine
             Vector3 p = new Vector3((position.x - 0.5f) * 2f * halfHeight * aspect, (position.y - 0.5f) * 2f * halfHeight, position.z);
             return transform.position + transform.rotation * p;
         }
+
+        // the ray from the camera through a screen point (pixels, from the bottom-left of a screen of pixelHeight)
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            Vector3 viewport = new Vector3(position.x / (pixelHeight * aspect), position.y / pixelHeight, 1f);
+            Vector3 far = ViewportToWorldPoint(viewport);
+            Vector3 origin = orthographic ? far - transform.forward : transform.position;
+            return new Ray(origin, far - origin);
+        }
+
+        public float pixelHeight = 640f;
 
         // half the height of the view at that distance in front of the camera
         float HalfHeightAt(float distance)
