@@ -51,6 +51,9 @@ namespace UnityEngine
         public static readonly Dictionary<string, Func<string, string>> commands = new Dictionary<string, Func<string, string>>();
 
         public static bool isQuitting { get { return s_quit; } }
+
+        // true while tests drive the loop with simulated time; Run() makes it false
+        public static bool simulated { get; private set; } = true;
         public static void Quit() { s_quit = true; }
 
         internal static void Register(Behaviour b) { s_behaviours.Add(b); }
@@ -405,6 +408,7 @@ namespace UnityEngine
         // or the end of input.
         public static void Run(TextReader input)
         {
+            simulated = false;
             BlockingCollection<string> lines = new BlockingCollection<string>();
             Thread reader = new Thread(() =>
             {

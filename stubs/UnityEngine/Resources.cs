@@ -46,10 +46,30 @@ namespace UnityEngine
         static Object LoadFile(string path)
         {
             string basePath = Path.Combine(root, path);
+            return FromFiles(path, ext => File.Exists(basePath + ext) ? File.ReadAllBytes(basePath + ext) : null);
+        }
+
+        // the asset that the file <path><ext> makes: .json/.txt/.bytes a TextAsset, .prefab a view, .wav/.ogg/.mp3 a
+        // blank audio clip, .png/.jpg a blank texture
+        internal static Object FromFiles(string path, Func<string, byte[]> read)
+        {
+            string name = Path.GetFileName(path);
             foreach (string ext in new[] { ".json", ".txt", ".bytes" })
-                if (File.Exists(basePath + ext)) return new TextAsset(File.ReadAllBytes(basePath + ext)) { name = Path.GetFileName(path) };
-            List<GameObject> roots = LoadRoots(path);
-            return roots.Count > 0 ? roots[0] : null;
+            {
+                byte[] bytes = read(ext);
+                if (bytes != null) return new TextAsset(bytes) { name = name };
+            }
+            byte[] view = read(".prefab");
+            if (view != null)
+            {
+                List<GameObject> roots = ViewLoader.Parse(Encoding.UTF8.GetString(view).Split('\n'));
+                return roots.Count > 0 ? roots[0] : null;
+            }
+            foreach (string ext in new[] { ".wav", ".ogg", ".mp3" })
+                if (read(ext) != null) return new AudioClip { name = name };
+            foreach (string ext in new[] { ".png", ".jpg" })
+                if (read(ext) != null) return new Texture2D(2, 2) { name = name };
+            return null;
         }
 
         // every top-level object of a .prefab file, as assets (not in the scene)
