@@ -23,6 +23,16 @@ public static class GameObjectComponentEx
         return go.GetComponent<PropController>();
     }
 
+    public static PropertyCDController GetPropertyCDController(this GameObject go)
+    {
+        return go.GetComponent<PropertyCDController>();
+    }
+
+    public static SyncController GetSyncController(this GameObject go)
+    {
+        return go.GetComponent<SyncController>();
+    }
+
     public static AnimationController GetAnimationController(this GameObject go)
     {
         return go.GetComponent<AnimationController>();

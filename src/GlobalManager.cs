@@ -56,6 +56,41 @@ public class GlobalManager : XSmartBehaviour
         get { return currentState as BattleState; }
     }
 
+    // 网络请求
+    public static RequestManager requestMgr
+    {
+        get { return s_instance.m_requestMgr; }
+    }
+
+    private RequestManager m_requestMgr;
+
+    public XHttp http
+    {
+        get;
+        private set;
+    }
+
+    // 会话等全局属性（session_id、node_id）
+    public PropController globalProperties
+    {
+        get;
+        private set;
+    }
+
+    // 平台登录的用户信息
+    public JsonTree userInfo
+    {
+        get;
+        set;
+    }
+
+    // 当前场景 {scene_name, loaded}
+    public JsonTree currentScene
+    {
+        get;
+        set;
+    }
+
     // 全局事件
     public EventController eventService
     {
@@ -76,6 +111,9 @@ public class GlobalManager : XSmartBehaviour
         eventService = gameObject.CheckAddComponent<EventController>();
         gameObject.CheckAddComponent<EmptyObjectPool>();
         gameObject.CheckAddComponent<UIMgr>();
+        globalProperties = gameObject.CheckAddComponent<PropController>();
+        http = gameObject.CheckAddComponent<XHttp>();
+        m_requestMgr = gameObject.CheckAddComponent<RequestManager>();
         gameObject.CheckAddComponent<CombatFreezeController>();
     }
 

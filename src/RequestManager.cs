@@ -106,7 +106,7 @@ public class RequestManager : MonoBehaviour
         headers["dataVer"] = dataVersion.ToString();
 		GlobalManager.instance.http.Post ( url, cipherReq, delegate ( string url2, string body, string net_error, string data ) 
 		{         
-            if (dataVersion == 1 && !string.IsNullOrEmpty(data) )
+            if (dataVersion == 1 && string.IsNullOrEmpty(net_error) && !string.IsNullOrEmpty(data) )
             {
                 data = XUtil.DesDecipher(data, desKey, desKey);
             }
@@ -201,7 +201,7 @@ public class RequestManager : MonoBehaviour
 				{
 					over = true;
 					string new_node_id = dataTree.GetString( "body.node_id" );
-					GlobalManager.instance.globalProperties.SetString( "node_id", new_node_id );
+					GlobalManager.instance.globalProperties.SetString( "node_id", new_node_id, false );
 					SyncData( dataTree.GetSubJsonTree( "body" ) );
                     RetryRequest( request  );
 				}
