@@ -1,0 +1,43 @@
+// Stand-in of the game server (not the real server): the periodic sync paths and the server time.
+using System;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static class SyncPaths
+    {
+        public static void Register(Server server)
+        {
+            server.Add("sync/quickSync", QuickSync);
+            server.Add("sync/slowSync", SlowSync);
+            server.Add("sync/syncActorData", SyncActorData);
+            server.Add("property_cd/sync", PropertyCdSync);
+        }
+
+        // {first} → {sync: {chat: {world, nation, private}}}: the chat messages pending (none kept yet)
+        static JsonObject QuickSync(Call call)
+        {
+            JsonObject chat = new JsonObject { ["world"] = new JsonArray(), ["nation"] = new JsonArray(), ["private"] = new JsonArray() };
+            return new JsonObject { ["sync"] = new JsonObject { ["chat"] = chat } };
+        }
+
+        // {first} → {sync: {shop: {refreshed_shop_list}}}: the shops restocked since (none kept yet)
+        static JsonObject SlowSync(Call call)
+        {
+            return new JsonObject { ["sync"] = new JsonObject { ["shop"] = new JsonObject { ["refreshed_shop_list"] = new JsonArray() } } };
+        }
+
+        // {} → {actor_data, server_time}
+        static JsonObject SyncActorData(Call call)
+        {
+            JsonObject actorData = call.Account.Actor != null ? (JsonObject)call.Account.Actor.Props.DeepClone() : new JsonObject();
+            return new JsonObject { ["actor_data"] = actorData, ["server_time"] = Server.Time(DateTime.Now) };
+        }
+
+        // {} → {server_time}
+        static JsonObject PropertyCdSync(Call call)
+        {
+            return new JsonObject { ["server_time"] = Server.Time(DateTime.Now) };
+        }
+    }
+}
