@@ -133,6 +133,17 @@ public class GlobalManager : XSmartBehaviour
         m_stateMachine.GotoState(name, true, false, ps);
     }
 
+    public void Quit()
+    {
+        Application.Quit();
+    }
+
+    // 询问后退出游戏
+    public void AskQuit(object param)
+    {
+        UIMgr.instance.ShowOKCancelMessageBox("s_ask_quit_game", Quit);
+    }
+
     // 按路径查找根节点下的对象，没有则逐级创建
     public static GameObject CheckCreateGameObject(string path)
     {

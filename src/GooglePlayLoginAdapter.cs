@@ -78,7 +78,7 @@ public class GooglePlayLoginAdapter : ILoginAdapter {
 		if(!result.IsSuccess) {
 
 			m_error = result.code.ToString();
-			
+			m_state = LOGIN_ADAPTER_STATE.LOGIN_OVER;
 			Debug.Log("Cnnection failed with code: " + m_error);
 		} else {
 			

@@ -34,6 +34,8 @@ public class GooglePlayPayAdapter : XSmartBehaviour, IPayAdapter
 	public IEnumerator StartPay(JsonTree req)
 	{
 		if (m_state == PAY_ADAPTER_STATE.INITING) {
+			req.SetString("error", "s_last_pay_not_finished");
+			yield return req;
 			yield break;
 		}
 
@@ -132,6 +134,7 @@ public class GooglePlayPayAdapter : XSmartBehaviour, IPayAdapter
 		} else {
 			m_error = result.response.ToString() +" "+ result.message;
 			AndroidMessage.Create("Product Purchase Failed", m_error);
+			m_state = PAY_ADAPTER_STATE.PURCHASE_OVER;
 		}
 		Debug.Log("Purchased Responce: " + result.response.ToString() +" "+ result.message);
 	}
