@@ -26,6 +26,12 @@ public class GlobalManager : XSmartBehaviour
 
     public static System.Random random = new System.Random();
 
+    // [a, b] 之间的随机整数（含 b）
+    public static int GetRandomRangeInt(int a, int b)
+    {
+        return random.Next(a, b + 1);
+    }
+
     public static bool isQuitting
     {
         get { return PlayerLoop.isQuitting; }
@@ -48,6 +54,12 @@ public class GlobalManager : XSmartBehaviour
     public GameState currentState
     {
         get { return m_stateMachine.current; }
+    }
+
+    // UI 摄像机
+    public static Camera uiCamera
+    {
+        get { return UIMgr.instance.uiCamera; }
     }
 
     // 当前的战斗状态（不在战斗中为 null）

@@ -300,6 +300,12 @@ public class UIMgr : MonoBehaviour
         get { return m_uiRoot; }
     }
 
+    public Camera uiCamera
+    {
+        get;
+        private set;
+    }
+
     void Awake()
     {
         s_instance = this;
@@ -309,7 +315,7 @@ public class UIMgr : MonoBehaviour
         DontDestroyOnLoad(m_uiRoot);
         eventService = m_uiRoot.AddComponent<EventController>();
         GameObject cam = m_uiRoot.CheckCreateChildObject("UICamera");
-        cam.AddComponent<Camera>();
+        uiCamera = cam.AddComponent<Camera>();
         cam.AddComponent<UICamera>();
     }
 
@@ -601,6 +607,50 @@ public class UIMgr : MonoBehaviour
             yield return null;
         }
         yield return result;
+    }
+
+    //////////////////////////特效、声音//////////////////////////
+
+    public GameObject PlayFX(UIWidget target, string fxPath, float duration)
+    {
+        return PlayFX(target, fxPath, duration, null);
+    }
+
+    // 在控件处播放 UI 特效，显示在控件之前；duration 为 0 时一直保留
+    public GameObject PlayFX(UIWidget target, string fxPath, float duration, GameObject parent)
+    {
+        GameObject prefab = Resources.Load<GameObject>(fxPath);
+        if (prefab == null)
+        {
+            Debug.LogError("fx not found: " + fxPath);
+            return null;
+        }
+
+        GameObject fx = NGUITools.AddChild(parent != null ? parent : target.gameObject, prefab);
+        fx.SetPosition(target.transform.position);
+        fx.CheckAddComponent<UIFXRenderQueueModifier>().m_target = target;
+        if (duration > 0f)
+        {
+            Destroy(fx, duration);
+        }
+        return fx;
+    }
+
+    // 界面声音
+    public AudioSource PlaySound(string path)
+    {
+        AudioSource source = m_uiRoot.CheckAddComponent<AudioSource>();
+        source.clip = Resources.Load<AudioClip>(path);
+        source.loop = false;
+        source.Play();
+        return source;
+    }
+
+    // 控件所在 panel 的渲染队列（NGUI 从 3000 开始按 panel 深度排）
+    public static int FindMaxRenderQueue(GameObject go)
+    {
+        UIPanel panel = NGUITools.FindInParents<UIPanel>(go);
+        return 3000 + (panel != null ? panel.depth : 0);
     }
 
     //////////////////////////工具//////////////////////////

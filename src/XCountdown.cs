@@ -139,7 +139,7 @@ public class XCountdown : XUIBehaviour
 		int hours;
 		int minutes;
 		int seconds;
-		XCountdown.GetTimeComponents(this.GetRemainingSeconds(), out hours, out minutes, out seconds);
+		XCountdown.GetTimeComponents(this.m_remainingSeconds, out hours, out minutes, out seconds);
 		string result = string.Empty;
 		switch (this.m_mode)
 		{

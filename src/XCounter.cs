@@ -49,7 +49,7 @@ public class XCounter : MonoBehaviour
 		}
 	}
 
-	public void StartCount(int initValue, int targetValue, float duration)
+	public void StartCount(int initValue, int targetValue, float duration = 1f)
 	{
 		this.m_initValue = initValue;
 		this.m_targetValue = targetValue;

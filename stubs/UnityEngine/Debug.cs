@@ -8,6 +8,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static bool isDebugBuild { get { return true; } }
+        // there is no in-game console here; the log goes to standard output
+        public static bool developerConsoleVisible { get; set; }
 
         public static void Log(object message) { Write(LogType.Log, message, null); }
         public static void Log(object message, Object context) { Log(message); }
