@@ -145,7 +145,7 @@ public class DamageObject : IResetable
         m_effect_cp_p = null;
         m_attackerLevel = 0;
         m_t_psCtrl = null;
-        m_t_psCtrl = null;
+        m_t_combatCtrl = null;
     }
 
 

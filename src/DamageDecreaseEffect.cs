@@ -90,7 +90,7 @@ public class DamageDecreaseEffect : XObjectEffect {
 
 
 
-		if(m_isDecreaseHasNotLimit && m_decreaseValue <= 0.0f)
+		if(!m_isDecreaseHasNotLimit && m_decreaseValue <= 0.0f)
 		{
 			Stop();
 			return ;

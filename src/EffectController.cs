@@ -12,7 +12,7 @@ public class EffectController : XObjectBehaviour
         base.OnStart();
         CombatFreezeController.instance.SetListener(this, delegate(XEvent xe)
        {
-           if (CombatFreezeController.IsShouldBeFreeze(this.gameObject))
+           if (CombatFreezeController.IsShouldBeFreeze(this.gameObject, null))
            {
                this.Pause();
            }

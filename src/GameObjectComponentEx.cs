@@ -42,4 +42,19 @@ public static class GameObjectComponentEx
     {
         return go.GetComponent<FormationController>();
     }
+
+    public static CombatController GetCombatController(this GameObject go)
+    {
+        return go.GetComponent<CombatController>();
+    }
+
+    public static AvatarController GetAvatarController(this GameObject go)
+    {
+        return go.GetComponent<AvatarController>();
+    }
+
+    public static EffectController GetEffectController(this GameObject go)
+    {
+        return go.GetComponent<EffectController>();
+    }
 }

@@ -53,6 +53,11 @@ public static class GameObjectEx
         go.transform.localScale = scale;
     }
 
+    public static void SetScale(this GameObject go, float scale)
+    {
+        go.transform.localScale = Vector3.one * scale;
+    }
+
     // 查找或创建子节点
     public static GameObject CheckCreateChildObject(this GameObject go, string name)
     {
@@ -121,4 +126,73 @@ public static class GameObjectEx
     {
         go.transform.rotation = orient;
     }
+
+    public static bool IsNullOrDead(this GameObject go)
+    {
+        return go == null || go.IsDead();
+    }
+
+    // 塔（不动，不放技能）
+    public static bool IsTower(this GameObject go)
+    {
+        return go.GetPropController().GetString("type") == "tower";
+    }
+
+    // 本机玩家一方（a 方）的英雄
+    public static bool IsMainPlayerHero(this GameObject go)
+    {
+        BattleState battle = GlobalManager.instance.currentBattleState;
+        return battle != null && go.GetPropController().GetString("camp") == battle.aPlayerCamp;
+    }
+
+    // 身上的脚本都已开始更新
+    public static bool IsStarted(this GameObject go)
+    {
+        foreach (XSmartBehaviour b in go.GetComponents<XSmartBehaviour>())
+        {
+            if (!b.isStarted)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    // 水平转向目标
+    public static void LookAt(this GameObject go, GameObject target)
+    {
+        Vector3 pos = target.GetPosition();
+        pos.y = go.GetPosition().y;
+        if (pos != go.GetPosition())
+        {
+            go.transform.LookAt(pos);
+        }
+    }
+
+    // 前方（进攻方向）第 n 格的中心；那里有人时为 null
+    public static Vector3? GetFrontGridPosition(this GameObject go, int n)
+    {
+        GridManager grid = GridManager.instance;
+        int x, z;
+        grid.GetGridXZ(go, out x, out z);
+        bool forward = Vector3.Dot(grid.GetForwardDirection(go), grid.GetRefTransform().forward) > 0;
+        int gridID = grid.ComposeGridID(x, forward ? z + n : z - n);
+        if (!grid.IsGridFree(gridID, go))
+        {
+            return null;
+        }
+        return grid.GetGridCenter(gridID);
+    }
+
+    // 显示在最上层（放主动技能时的特效）
+    public static void SetOverlay(this GameObject go, bool overlay)
+    {
+        foreach (Renderer r in go.GetComponentsInChildren<Renderer>(true))
+        {
+            r.material.renderQueue = overlay ? OVERLAY_RENDER_QUEUE : TRANSPARENT_RENDER_QUEUE;
+        }
+    }
+
+    const int OVERLAY_RENDER_QUEUE = 4000;
+    const int TRANSPARENT_RENDER_QUEUE = 3000;
 }

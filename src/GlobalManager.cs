@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 // 启动对象上的全局管理器：创建根节点，挂上其他管理器组件，管理游戏状态
@@ -14,6 +15,11 @@ public class GlobalManager : XSmartBehaviour
 
     // 主角
     public static GameObject main_actor;
+    // 当前战斗中本机玩家一方（a 方）的角色
+    public static GameObject main_combat_actor;
+
+    // 战斗用的随机数（开战时按 seed 播种，回放得到同样的战斗）
+    public static XRandom combatRandom = XRandom.NewXRandom();
 
     // 常驻根节点：管理器所在
     public static GameObject root;
@@ -77,6 +83,11 @@ public class GlobalManager : XSmartBehaviour
         gameObject.CheckAddComponent<EmptyObjectPool>();
         gameObject.CheckAddComponent<UIMgr>();
         gameObject.CheckAddComponent<CombatFreezeController>();
+        gameObject.CheckAddComponent<ScreenEffectManager>();
+
+        m_stateMachine.AddState(new SpawnBattleState("mainline", this));
+        m_stateMachine.AddState(new SpawnBattleState("cave", this));
+        m_stateMachine.AddState(new BloodBattleState("blood_battle", this));
     }
 
     protected override void OnFrameUpdate()
@@ -93,6 +104,66 @@ public class GlobalManager : XSmartBehaviour
     public void GotoState(string name, JsonTree ps)
     {
         m_stateMachine.GotoState(name, true, false, ps);
+    }
+
+    // 开战：type 为战斗状态名；ps 的 seed（没有时取当前时间）播种战斗随机数
+    public void StartBattle(string type, JsonTree ps)
+    {
+        object seed = ps.GetObject("seed");
+        uint combatSeed = seed != null ? unchecked((uint)Convert.ToInt64(seed)) : combatRandom.InitSeed();
+        combatRandom.SetSeed(combatSeed);
+        ps.SetObject("seed", combatSeed);
+
+        if (!m_stateMachine.HaveState(type))
+        {
+            Debug.LogError("unknown battle type " + type);
+            return;
+        }
+        GotoState(type, ps);
+    }
+
+    // 以 refPos 为准，沿进攻方向 near 到 far 格内的单位（targetCamp 相对于 attackerCamp），近的在前，最多 limit 个（0 为不限）
+    public List<GameObject> FindXObjectsByLineMode(string attackerCamp, TARGET_CAMP targetCamp, Vector3 refPos,
+        int near, int far, Predicate<GameObject> filter = null, int limit = 0)
+    {
+        List<GameObject> candidates = new List<GameObject>();
+        BattleState battle = currentBattleState;
+        if (targetCamp == TARGET_CAMP.CORPSE)
+        {
+            candidates.AddRange(battle.GetCorpseList());
+        }
+        else
+        {
+            if (targetCamp == TARGET_CAMP.ENEMY_AND_SELF_TREAM || attackerCamp != battle.aPlayerCamp)
+            {
+                candidates.AddRange(battle.aPlayerFormation);
+            }
+            if (targetCamp == TARGET_CAMP.ENEMY_AND_SELF_TREAM || attackerCamp != battle.bPlayerCamp)
+            {
+                candidates.AddRange(battle.bPlayerFormation);
+            }
+            candidates.RemoveAll(o => o.IsNullOrDead());
+        }
+
+        int refX, refZ;
+        GridManager.instance.GetGridXZ(refPos, out refX, out refZ);
+        List<GameObject> found = candidates.FindAll(o =>
+        {
+            if (o == null)
+            {
+                return false;
+            }
+            int x, z;
+            GridManager.instance.GetGridXZ(o, out x, out z);
+            int dist = Mathf.Abs(z - refZ);
+            return dist >= near && dist <= far && (filter == null || filter(o));
+        });
+        found.Sort((a, b) => GridManager.SqrDistanceXZ(a.GetPosition(), refPos).CompareTo(GridManager.SqrDistanceXZ(b.GetPosition(), refPos)));
+        if (limit > 0 && found.Count > limit)
+        {
+            found.RemoveRange(limit, found.Count - limit);
+        }
+        return found;
     }
 
     // 按路径查找根节点下的对象，没有则逐级创建
@@ -124,6 +195,22 @@ public class GlobalManager : XSmartBehaviour
     public static GameObject CreateEmptyObject(GameObject parent, string name)
     {
         GameObject go = new GameObject(name);
+        go.SetParent(parent, true);
+        return go;
+    }
+
+    // 加载预制体放在 parent 下
+    public static GameObject CreatePrefab(GameObject parent, string path)
+    {
+        GameObject prefab = Resources.Load<GameObject>(path);
+        if (prefab == null)
+        {
+            Debug.LogError("fail to load prefab " + path);
+            return null;
+        }
+
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
+        go.name = prefab.name;
         go.SetParent(parent, true);
         return go;
     }

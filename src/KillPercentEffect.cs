@@ -16,6 +16,7 @@ public class KillPercentEffect : XObjectEffect
             context.type = DMG_RESULT.NORMAL;
             context.damageType = m_skillProp.GetEnum<DAMAGE_TYPE>("damage_type");
             masterCombatCtrlr.__DamageHP(context);
+            m_master.GetBehaviorController().OnDeath(m_attacker);
             DamageCalContext.Free(context);
             this.FlowTip();
         }

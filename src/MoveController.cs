@@ -67,7 +67,7 @@ public class MoveController : XObjectBehaviour
         m_cachedTransform = transform;
         CombatFreezeController.instance.SetListener(this, delegate(XEvent e) 
             {
-                if (CombatFreezeController.IsShouldBeFreeze(gameObject) )
+                if (CombatFreezeController.IsShouldBeFreeze(gameObject, null) )
                 {
                     Pause();
                 }

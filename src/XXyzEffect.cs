@@ -70,6 +70,7 @@ public class ZengHenZhiDunEffect : DamageDecreaseEffect
 			cfg.SetObject("master", m_master);
 			cfg.SetObject("sender", m_attacker);
 			cfg.SetObject("attack_cxt", m_prop.GetObject("attack_cxt"));
+			cfg.SetSubJsonTree("attacker_naked_ncp", attackerNakedNcp);
 			cfg.SetString( "camp", camp);
 			cfg.SetInt( "attacker_level", attackerLevel);
 			cfg.SetString("effect_id", id);

@@ -26,6 +26,12 @@ namespace UnityEngine
         }
     }
 
+    public class AnimationClip : Object
+    {
+        public float length;
+        public WrapMode wrapMode;
+    }
+
     public class Animation : Behaviour, IEnumerable
     {
         // name:length pairs separated by ';'

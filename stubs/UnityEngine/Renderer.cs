@@ -6,6 +6,7 @@ namespace UnityEngine
     {
         // Unity's queue for opaque geometry
         public int renderQueue = 2000;
+        public Vector2 mainTextureOffset;
 
         internal Material() { }
     }

@@ -1,0 +1,6 @@
+// 战斗的进行状态
+public enum BATTLE_STATE
+{
+    START,
+    END,
+}

@@ -1,0 +1,5 @@
+// 特效的增益类型（配置 buff_type）
+public enum BUFF_TYPE
+{
+    BUFF = 1,
+}
