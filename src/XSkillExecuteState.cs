@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// 放技能：播技能动作，到出手时刻（hit_time）对目标造成伤害或治疗、附加技能的特效，动作播完触发 attack_end
+// 放技能：播技能动作，到出手时刻（hit_time）对敌人造成伤害、给己方治疗，并给他们附加技能的特效（attach_effect_id），动作播完触发 attack_end
 public class XSkillExecuteState : XBehaviorState
 {
     public string skillID;
@@ -63,6 +63,10 @@ public class XSkillExecuteState : XBehaviorState
             else if (!enemy && heal)
             {
                 CombatController.DoHeal(target, HealObject.GetHealContext(attackCxt), depth);
+            }
+            else
+            {
+                continue;
             }
 
             foreach (string effectID in skill.GetStringList("attach_effect_id"))
