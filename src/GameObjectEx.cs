@@ -29,6 +29,40 @@ public static class GameObjectEx
         return null;
     }
 
+    // 按路径查找，每一段在上一段之下递归查找
+    public static GameObject FindSubObjectRecursiveByPath(this GameObject go, string path)
+    {
+        GameObject cur = go;
+        foreach (string name in path.Split('/'))
+        {
+            if (name.Length == 0)
+            {
+                continue;
+            }
+            cur = cur.FindSubObjectRecursive(name);
+            if (cur == null)
+            {
+                return null;
+            }
+        }
+        return cur;
+    }
+
+    // 显示名为 name 的子节点，隐藏其他子节点，返回显示的子节点
+    public static GameObject MutualActivate(this GameObject go, string name)
+    {
+        GameObject shown = null;
+        foreach (GameObject child in go.GetSubObjects())
+        {
+            child.SetActive(child.name == name);
+            if (child.name == name)
+            {
+                shown = child;
+            }
+        }
+        return shown;
+    }
+
     // 直接子节点
     public static List<GameObject> GetSubObjects(this GameObject go)
     {

@@ -29,6 +29,12 @@ public class GameState : IStateWithCoroutine
         });
     }
 
+    // 回到上一个界面
+    public virtual void ReturnToLastUI()
+    {
+        UIOpenRecordMgr.instance.BackToLastUI();
+    }
+
     // 服务器返回的错误码是文本键
     public virtual void OnServerReturnError(string errorCode, JsonTree data)
     {

@@ -123,12 +123,12 @@ public class GlobalManager : XSmartBehaviour
         root = gameObject;
         DontDestroyOnLoad(root);
         pool_node = root.CheckCreateChildObject("pool_node");
-        hudRoot = root.CheckCreateChildObject("hud_root");
         sceneRoot = CheckCreateGameObject("/SceneRoot");
 
         eventService = gameObject.CheckAddComponent<EventController>();
         gameObject.CheckAddComponent<EmptyObjectPool>();
         gameObject.CheckAddComponent<UIMgr>();
+        hudRoot = UIMgr.instance.uiRoot.CheckCreateChildObject("HudRoot");
         globalProperties = gameObject.CheckAddComponent<PropController>();
         http = gameObject.CheckAddComponent<XHttp>();
         m_requestMgr = gameObject.CheckAddComponent<RequestManager>();
@@ -144,6 +144,53 @@ public class GlobalManager : XSmartBehaviour
     {
         m_stateMachine.Update();
         m_stateMachine.OnFrameUpdate();
+    }
+
+    // 进入状态，等到新状态的场景加载完
+    public IEnumerator GotoStateAsync(string name)
+    {
+        return GotoStateAsync(name, null);
+    }
+
+    public IEnumerator GotoStateAsync(string name, JsonTree ps)
+    {
+        GotoState(name, ps);
+        yield return null;
+        while (currentScene != null && !currentScene.GetBool("loaded"))
+        {
+            yield return null;
+        }
+    }
+
+    // 配置加载之后的初始化
+    public IEnumerator LateInit()
+    {
+        LocalizationMgr.instance.LateStart();
+        SettingMgr.instance.Start();
+        TipManager.instance.Init();
+        yield break;
+    }
+
+    // 服务器当天的重置时间（6 点）
+    public static DateTime todayResetTime
+    {
+        get { return XDateEx.GetSpecifiedHourTime(6, 0); }
+    }
+
+    // [a, b] 之间的随机数
+    public static float GetRandomRange(float a, float b)
+    {
+        return UnityEngine.Random.Range(a, b);
+    }
+
+    // 继续播放暂停的背景音乐
+    public void ResumeBackGroundMusic()
+    {
+        AudioSource bgm = root.GetComponent<AudioSource>();
+        if (bgm != null && bgm.clip != null && !bgm.isPlaying)
+        {
+            bgm.Play();
+        }
     }
 
     public void GotoState(string name)

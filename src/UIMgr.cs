@@ -278,6 +278,16 @@ public class UIMgr : MonoBehaviour
 {
     const int FRONT_DEPTH_STEP = 10;
 
+    // 界面的设计尺寸（UI 根节点下一个单位为一个像素）
+    const float DESKTOP_WIDTH = 960f;
+    const float DESKTOP_HEIGHT = 640f;
+
+    public enum UISlideType
+    {
+        RIGHT_TO_LEFT,
+        LEFT_TO_RIGHT,
+    }
+
     static UIMgr s_instance;
     public static UIMgr instance
     {
@@ -316,6 +326,10 @@ public class UIMgr : MonoBehaviour
         eventService = m_uiRoot.AddComponent<EventController>();
         GameObject cam = m_uiRoot.CheckCreateChildObject("UICamera");
         uiCamera = cam.AddComponent<Camera>();
+        uiCamera.orthographic = true;
+        uiCamera.orthographicSize = DESKTOP_HEIGHT / 2;
+        uiCamera.aspect = DESKTOP_WIDTH / DESKTOP_HEIGHT;
+        uiCamera.pixelHeight = DESKTOP_HEIGHT;
         cam.AddComponent<UICamera>();
     }
 
@@ -674,6 +688,100 @@ public class UIMgr : MonoBehaviour
         {
             w.depth = ++depth;
         }
+    }
+
+    // 盖章效果：放大显示后缩回原大小
+    public static void StampEffect(GameObject go, EventDelegate.Callback cb)
+    {
+        go.SetActive(true);
+        Vector3 scale = go.transform.localScale;
+        go.transform.localScale = scale * 3f;
+        TweenScale.Begin(go, 0.2f, scale).SetOnFinished(cb);
+    }
+
+    // 面板从屏幕一侧滑入到当前位置
+    public static void SlideOutEffect(GameObject go, UISlideType type, EventDelegate.Callback cb)
+    {
+        Vector3 pos = go.transform.localPosition;
+        go.transform.localPosition = pos + new Vector3(type == UISlideType.RIGHT_TO_LEFT ? DESKTOP_WIDTH : -DESKTOP_WIDTH, 0f, 0f);
+        TweenPosition.Begin(go, 0.3f, pos, false).SetOnFinished(cb);
+    }
+
+    // 移动对象，使其控件都在屏幕内
+    public static void EnsureUIInDesktop(GameObject go)
+    {
+        Vector3 center = GlobalManager.uiCamera.transform.position;
+        Vector2 half = new Vector2(DESKTOP_WIDTH / 2f, DESKTOP_HEIGHT / 2f);
+        Vector3 offset = Vector3.zero;
+        foreach (UIWidget w in go.GetComponentsInChildren<UIWidget>())
+        {
+            foreach (Vector3 corner in w.worldCorners)
+            {
+                Vector3 p = corner + offset - center;
+                if (p.x > half.x) offset.x -= p.x - half.x;
+                if (p.x < -half.x) offset.x += -half.x - p.x;
+                if (p.y > half.y) offset.y -= p.y - half.y;
+                if (p.y < -half.y) offset.y += -half.y - p.y;
+            }
+        }
+        go.transform.position += offset;
+    }
+
+    // 场景中的位置 → UI 中对应的位置
+    public static Vector3 WorldPosToUIWorldPos(Vector3 worldPos)
+    {
+        Vector3 viewport = GlobalManager.mainCamera.WorldToViewportPoint(worldPos);
+        Vector3 pos = GlobalManager.uiCamera.ViewportToWorldPoint(viewport);
+        pos.z = 0f;
+        return pos;
+    }
+
+    // 场景中的位置 → HUD 根节点下的位置
+    public static Vector3 WorldPosToDesktopPos(Vector3 worldPos)
+    {
+        return UIWorldPosToDesktopPos(WorldPosToUIWorldPos(worldPos));
+    }
+
+    public static Vector3 UIWorldPosToDesktopPos(Vector3 uiWorldPos)
+    {
+        return GlobalManager.hudRoot.transform.InverseTransformPoint(uiWorldPos);
+    }
+
+    // 把 w 放在参考控件的上方（上方放不下时放在下方）
+    public static void SetWidgetPosNearRef(UIWidget w, UIWidget refWidget)
+    {
+        Vector3[] corners = refWidget.worldCorners;
+        Vector3 top = (corners[1] + corners[2]) / 2f;
+        Vector3 bottom = (corners[0] + corners[3]) / 2f;
+        float halfHeight = w.height / 2f;
+        Vector3 pos = top + new Vector3(0f, halfHeight, 0f);
+        if (pos.y + halfHeight - GlobalManager.uiCamera.transform.position.y > DESKTOP_HEIGHT / 2f)
+        {
+            pos = bottom - new Vector3(0f, halfHeight, 0f);
+        }
+        w.transform.position = pos;
+        EnsureUIInDesktop(w.gameObject);
+    }
+
+    // 金币是否足够，不够时提示
+    public static bool CheckHaveMoney(int money)
+    {
+        if (GlobalManager.main_actor.GetPropController().GetInt("money") < money)
+        {
+            instance.ShowMessage("s_not_enough_money");
+            return false;
+        }
+        return true;
+    }
+
+    public static bool CheckHaveDiamond(int diamond)
+    {
+        if (GlobalManager.main_actor.GetPropController().GetInt("diamond") < diamond)
+        {
+            instance.ShowMessage("s_not_enough_diamond");
+            return false;
+        }
+        return true;
     }
 
     // 资源（奖励键）对应的图标

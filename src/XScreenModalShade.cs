@@ -25,6 +25,25 @@ public class XScreenModalShade : XUIBehaviour
         go.GetComponent<XScreenModalShade>().m_onClickScreen = onClickScreen;
     }
 
+    // 遮罩上留出的高亮圆形区域（新手引导指向的控件）
+    public Vector3 highlightPos
+    {
+        get;
+        private set;
+    }
+
+    public int highlightRadius
+    {
+        get;
+        private set;
+    }
+
+    public void SetAreaHighlight(Vector3 pos, int radius)
+    {
+        highlightPos = pos;
+        highlightRadius = radius;
+    }
+
     public static void Hide(GameObject ui)
     {
         GameObject go = ui.FindSubObject(SHADE_NAME);

@@ -39,6 +39,13 @@ namespace UnityEngine
             return transform.position + transform.rotation * p;
         }
 
+        // pixels from the bottom-left of a screen of pixelHeight; z is the distance in front of the camera
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * pixelHeight * aspect, v.y * pixelHeight, v.z);
+        }
+
         // the ray from the camera through a screen point (pixels, from the bottom-left of a screen of pixelHeight)
         public Ray ScreenPointToRay(Vector3 position)
         {

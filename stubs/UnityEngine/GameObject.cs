@@ -235,6 +235,14 @@ namespace UnityEngine
             return null;
         }
 
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            List<GameObject> found = new List<GameObject>();
+            foreach (GameObject go in AllSceneObjects())
+                if (go.tag == tag && go.activeInHierarchy) found.Add(go);
+            return found.ToArray();
+        }
+
         public static GameObject FindWithTag(string tag)
         {
             foreach (GameObject go in AllSceneObjects())
