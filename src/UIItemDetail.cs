@@ -10,7 +10,6 @@ using UnityEngine;
 
 using System;
 
-using EventDelegate = NGUIEventDelegate;
 
 public class UIItemDetail : XUI
 {

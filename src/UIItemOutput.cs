@@ -8,7 +8,6 @@
 using UnityEngine;
 
 
-using EventDelegate = NGUIEventDelegate;
 
 public class UIItemOutput : XUI
 {

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using EventDelegate = NGUIEventDelegate;
 
 public class UILevelCombatFail: XUI
 {

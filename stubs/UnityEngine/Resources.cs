@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (not the Unity engine). Resources.Load(path) reads the folder
 // Resources/ beside the program: <path>.json|.txt|.bytes as TextAsset, <path>.prefab as a GameObject asset in the
-// view format (one object a line, two spaces of indent a level, the name, then `Type(field=value,...)`).
+// view format (one object a line, two spaces of indent a level, the name, then `Type(field=value,...)`;
+// `GameObject(tag=...,layer=...)` sets the object's own tag and layer).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -164,6 +165,17 @@ namespace UnityEngine
         {
             int open = token.IndexOf('(');
             string typeName = open < 0 ? token : token.Substring(0, open);
+            if (typeName == "GameObject")
+            {
+                // GameObject(tag=MainCamera,layer=8): the object's own tag and layer
+                foreach (string assignment in SplitArgs(token.Substring(open + 1, token.Length - open - 2)))
+                {
+                    string[] kv = assignment.Split('=');
+                    if (kv[0].Trim() == "tag") go.tag = Unquote(kv[1].Trim());
+                    else if (kv[0].Trim() == "layer") go.layer = int.Parse(kv[1].Trim(), CultureInfo.InvariantCulture);
+                }
+                return;
+            }
             Type type = FindType(typeName);
             if (type == null) { Debug.LogError("view component type not found: " + typeName); return; }
             Component c = type == typeof(Transform) ? go.transform : go.GetComponent(type) ?? go.AttachComponent(type);

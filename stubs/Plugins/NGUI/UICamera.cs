@@ -1,7 +1,7 @@
 // Stand-in for NGUI's UICamera (not NGUI): the touch being handled and THE SCREEN COMMANDS. A player taps; here the
 // player types. When a UICamera awakes it registers in PlayerLoop.commands:
 //   ui                  every active window with its active widgets, a line each, as paths from the UI root
-//   click <path>        a tap: OnClick to the object at the path
+//   click <path>        a tap: OnClick to the object at the path (a path from '/' names a scene object)
 //   press <path>        press and release: OnPress(true), then OnPress(false)
 //   type <path> <text>  sets the value of the UIInput at the path, as typing would
 // The UI root is the parent of the object carrying the UICamera; the windows are its other active children. Paths
@@ -197,15 +197,24 @@ public class UICamera : MonoBehaviour
         }
     }
 
-    // the active object at the path under a UI root
+    // the active object at the path under a UI root; a path that starts with '/' is an object of the scene (a tap
+    // on the 3D world, e.g. /zhucheng_logic/fuben)
     static GameObject Find(string path, out UICamera camera, out string error)
     {
         camera = null;
-        path = path.Trim().Trim('/');
+        path = path.Trim();
         error = null;
-        if (path.Length == 0) { error = "no path given"; return null; }
         List<UICamera> cameras = LiveCameras();
         if (cameras.Count == 0) { error = "no UI camera"; return null; }
+        if (path.StartsWith("/") && path.Length > 1)
+        {
+            camera = cameras[0];
+            GameObject scene = GameObject.Find(path);
+            if (scene == null) error = "no active object at " + path;
+            return scene;
+        }
+        path = path.Trim('/');
+        if (path.Length == 0) { error = "no path given"; return null; }
         foreach (UICamera cam in cameras)
         {
             Transform t = cam.uiRoot.Find(path);
