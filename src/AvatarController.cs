@@ -74,6 +74,12 @@ public class AvatarController : XActorBehaviour
 
     //////////////////////////飘字//////////////////////////
 
+    // 飘字的样式
+    public static void GetPreLoadResource(Dictionary<string, bool> preloads)
+    {
+        preloads["cssRoot/flow_buf"] = true;
+    }
+
     // 头顶飘字：template 为飘字样式，color 为颜色名
     public void FlowText(string text, string template, string color, int size)
     {

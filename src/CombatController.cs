@@ -151,6 +151,19 @@ public class CombatController : XActorBehaviour
 
     //////////////////////////技能//////////////////////////
 
+    // 技能用到的特效资源
+    public void GetPreLoadSkillFxResource(Dictionary<string, bool> preloads)
+    {
+        foreach (var kv in m_skills)
+        {
+            string fx_id = GetSkillProp(kv.Key).GetString("fx_id");
+            if (!string.IsNullOrEmpty(fx_id))
+            {
+                FxEffect.GetPreLoadResource(fx_id, preloads);
+            }
+        }
+    }
+
     public SkillObject GetSkillObject(string skillID)
     {
         SkillObject skill;

@@ -74,6 +74,13 @@ public class GlobalManager : XSmartBehaviour
         get { return currentState as BattleState; }
     }
 
+    // 新手引导
+    public GuideManager guideMgr
+    {
+        get;
+        private set;
+    }
+
     // 网络请求
     public static RequestManager requestMgr
     {
@@ -126,18 +133,43 @@ public class GlobalManager : XSmartBehaviour
         sceneRoot = CheckCreateGameObject("/SceneRoot");
 
         eventService = gameObject.CheckAddComponent<EventController>();
+        gameObject.CheckAddComponent<ResourceManager>();
+        gameObject.CheckAddComponent<AssetBundleManager>();
         gameObject.CheckAddComponent<EmptyObjectPool>();
+        gameObject.CheckAddComponent<ResourceObjectPool>();
+        gameObject.CheckAddComponent<XStyleMgr>();
         gameObject.CheckAddComponent<UIMgr>();
         hudRoot = UIMgr.instance.uiRoot.CheckCreateChildObject("HudRoot");
+        hudRoot.CheckAddComponent<HudMgr>();
         globalProperties = gameObject.CheckAddComponent<PropController>();
         http = gameObject.CheckAddComponent<XHttp>();
         m_requestMgr = gameObject.CheckAddComponent<RequestManager>();
+        gameObject.CheckAddComponent<LoadingMgr>();
+        gameObject.CheckAddComponent<TipManager>();
+        gameObject.CheckAddComponent<AnalysisMgr>();
+        gameObject.CheckAddComponent<TestManager>();
+        guideMgr = gameObject.CheckAddComponent<GuideManager>();
         gameObject.CheckAddComponent<CombatFreezeController>();
         gameObject.CheckAddComponent<ScreenEffectManager>();
 
+        // 语言在下载状态公告之前就要确定
+        LocalizationMgr.instance.Start();
+
+        m_stateMachine.AddState(new UpdateState("Update", this));
+        m_stateMachine.AddState(new UserPlatformLoginState("UserPlatformLogin", this));
+        m_stateMachine.AddState(new HistoricalBackgroundState("historical_background", this));
+        m_stateMachine.AddState(new NewbieGuideState("newbieGuide", this));
+        m_stateMachine.AddState(new CityState("City", this));
+        m_stateMachine.AddState(new ExploreState("Explore", this));
         m_stateMachine.AddState(new SpawnBattleState("mainline", this));
         m_stateMachine.AddState(new SpawnBattleState("cave", this));
         m_stateMachine.AddState(new BloodBattleState("blood_battle", this));
+    }
+
+    // 启动后先检查更新
+    protected override void OnStart()
+    {
+        GotoState("Update");
     }
 
     protected override void OnFrameUpdate()
@@ -326,6 +358,47 @@ public class GlobalManager : XSmartBehaviour
     public AudioClip LoadAudioClip(string path)
     {
         return Resources.Load<AudioClip>(path);
+    }
+
+    // UI 上点击处的按钮（按深度最上面的）
+    static GameObject RayCast2D(Vector3 pos)
+    {
+        GameObject hit = null;
+        int depth = int.MinValue;
+        foreach (UIButton btn in UIMgr.instance.uiRoot.GetComponentsInChildren<UIButton>())
+        {
+            BoxCollider box = btn.GetComponent<BoxCollider>();
+            UIWidget w = btn.GetComponent<UIWidget>();
+            if (box == null || !box.enabled || w == null)
+            {
+                continue;
+            }
+            Vector3[] corners = w.worldCorners;
+            if (pos.x >= corners[0].x && pos.x <= corners[2].x && pos.y >= corners[0].y && pos.y <= corners[2].y && w.depth > depth)
+            {
+                hit = btn.gameObject;
+                depth = w.depth;
+            }
+        }
+        return hit;
+    }
+
+    public static void RayCast2DClick(Vector3 pos)
+    {
+        GameObject go = RayCast2D(pos);
+        if (go != null)
+        {
+            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    public static void RayCast2DPress(Vector3 pos, bool isPress)
+    {
+        GameObject go = RayCast2D(pos);
+        if (go != null)
+        {
+            go.SendMessage("OnPress", isPress, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     // 屏幕点击处（指定层）的物体

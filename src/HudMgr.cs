@@ -158,7 +158,7 @@ public class HudMgr : MonoBehaviour
     /// </summary>
     public static void BatchThrow(List<GameObject> gos, 
         float see, float init_dist, int init_count, float init_time,
-        StdCallbackFunc cb)
+        StdCallbackFunc cb = null)
     {
         int idx = 0;
         int count = init_count;

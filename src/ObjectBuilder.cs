@@ -129,4 +129,46 @@ public class ObjectBuilder
         go.SetParent(parent, false);
         yield return go;
     }
+
+    //////////////////////////宝箱//////////////////////////
+
+    // 战斗掉落的物品宝箱，到时自动打开
+    public static GameObject CreateBox(Vector3 pos, Quaternion orient, string res, JsonTree item)
+    {
+        GameObject go = ResourceObjectPool.instance.Allocate(GlobalManager.sceneRoot, res, pos, orient);
+        go.CheckAddComponent<ItemBoxController>().Init(item, null);
+        return go;
+    }
+
+    // 金币宝箱
+    public static GameObject CreateMoneyBox(Vector3 pos, Quaternion orient, string res, int money, EventDelegate.Callback cb)
+    {
+        GameObject go = ResourceObjectPool.instance.Allocate(GlobalManager.sceneRoot, res, pos, orient);
+        go.CheckAddComponent<MoneyBoxController>().Init(money, cb);
+        return go;
+    }
+
+    // 探索宝箱：打开时回调，参数 box 为宝箱
+    public static GameObject CreateExploreBox(Vector3 pos, Quaternion orient, string res, bool isAutoOpen, CsCallbackFunc cb)
+    {
+        GameObject go = ResourceObjectPool.instance.Allocate(GlobalManager.sceneRoot, res, pos, orient);
+        go.CheckAddComponent<ExploreBoxController>().Init(isAutoOpen, cb);
+        return go;
+    }
+
+    // 战斗中会生成的宝箱
+    public static void GetPreLoadResource(Dictionary<string, bool> preloads)
+    {
+        preloads["chest"] = true;
+        preloads["money/money_box"] = true;
+    }
+
+    // 自检：建一个空角色，属性正确
+    public IEnumerator Test()
+    {
+        GameObject actor = CreateEmptyActor(ACTOR_LIFE.SCENE, JsonTree.Create("uid", "test"));
+        yield return null;
+        GlobalManager.Assert(actor.GetPropController().GetString("uid") == "test");
+        Object.Destroy(actor);
+    }
 }

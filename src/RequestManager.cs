@@ -27,7 +27,7 @@ public class RequestManager : MonoBehaviour
 		StartCoroutine( RequestSendMainLoop() );
 	}
     
-    public IEnumerator RequestAsync( string url, JsonTree req, bool showLoading )
+    public IEnumerator RequestAsync( string url, JsonTree req, bool showLoading = true )
     {
         bool over = false;
         string   ret_error  = string.Empty;
@@ -67,7 +67,7 @@ public class RequestManager : MonoBehaviour
         m_retryRequstStack.Push( req);
     }
 	//请求	
-    public void Request(string url, JsonTree req, System.Action<string, JsonTree, string, JsonTree> handler, bool showLoading = true, bool isHandleError = false) {
+    public void Request(string url, JsonTree req, System.Action<string, JsonTree, string, JsonTree> handler = null, bool showLoading = true, bool isHandleError = false) {
         m_requestQueue.Enqueue(JsonTree.Create("url", url, "req", req,  "handler", handler, "showLoading", showLoading, "isHandleError", isHandleError, "msg_uid", LocalUIDGenerator.NextUID() ) );
     }
 

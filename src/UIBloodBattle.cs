@@ -246,7 +246,7 @@ public class UIBloodBattle : XUI
         GlobalManager.requestMgr.Request(
             url: "/blood_battle/getTopScoreActorInfo",
             req: JsonTree.Create("level_id", level_id),
-            on_ret: (string url, JsonTree req, string e, JsonTree data) =>
+            handler: (string url, JsonTree req, string e, JsonTree data) =>
             {
                 if (!IsActive())
                 {

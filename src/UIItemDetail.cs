@@ -157,7 +157,7 @@ public class UIItemDetail : XUI
             var nps = m_item.GetSubJsonTree("n_cp");
 
             // 属性类物品
-            if (nps.Count > 0)
+            if (nps != null && nps.Count > 0)
             {
                 foreach (var v in nps)
                 {

@@ -1,6 +1,6 @@
 /*
  * Skill panel for one hero, whose data arrives as the show event's parameters. OnShow caches the
- * hero and the main actor's controllers, subscribes to property changes so the skill point bar
+ * hero and the main actor's controllers, subscribes to the property-CD sync so the skill point bar
  * refreshes on its own, and then draws. Each skill row shows one of two panels. An activated panel
  * levels the skill up for money and skill points and, at a quality tier's last level, may require
  * an artifact star level. An inactive panel adds skill points one at a time toward activation.
@@ -44,9 +44,9 @@ public class UISkill : XUI
         // opens.
         m_skillBtnClickCount.Clear();
 
-        // A property change refreshes only the skill point bar. Skill rows are redrawn through
+        // A property-CD sync refreshes only the skill point bar. Skill rows are redrawn through
         // UpdateUI.
-        m_psCtrl.SetPropertyChangeEventListener("refresh", this, delegate(XEvent ev)
+        m_master.GetEventController().SetEventListener("property_cd.refresh", this, delegate(XEvent ev)
         {
             UpdateSkillPoints();
         });

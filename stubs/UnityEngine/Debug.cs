@@ -29,6 +29,7 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             string line = type == LogType.Log ? text : type + ": " + text;
+            if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) line += "\n" + stack;
             Console.Out.WriteLine(line);
             Application.OnLog(text, stack ?? string.Empty, type);
         }

@@ -11,8 +11,7 @@ namespace Program.Tests
         // A mainline battle of the player's heroes (object "hero_1") against the wave of spawn "spawn_1" (two "monster_1").
         BattleState StartMainline(params string[] uids)
         {
-            Boot();
-            Type("wait 0.1");
+            BootToLogin();
             JsonTree team = new JsonTree();
             JsonTree heros = new JsonTree();
             foreach (string uid in uids)
