@@ -412,21 +412,24 @@ public class UIMgr : MonoBehaviour
         XUI xui = ui.GetComponent<XUI>();
         if (xui != null)
         {
-            if (!string.IsNullOrEmpty(xui.mutexGroup))
-            {
-                foreach (GameObject other in new List<GameObject>(m_uis.Values))
-                {
-                    XUI otherUI = other != null ? other.GetComponent<XUI>() : null;
-                    if (otherUI != null && otherUI != xui && otherUI.mutexGroup == xui.mutexGroup && other.activeSelf)
-                    {
-                        SystemCloseUI(otherUI.uiName);
-                    }
-                }
-            }
-
             if (xui.isNeedGoBack)
             {
                 UIOpenRecordMgr.instance.AddUIRecord(ui, ps);
+            }
+
+            // 同一互斥组的界面只开一个，全屏界面替换掉其他全屏界面
+            foreach (GameObject other in new List<GameObject>(m_uis.Values))
+            {
+                XUI otherUI = other != null ? other.GetComponent<XUI>() : null;
+                if (otherUI == null || otherUI == xui || !other.activeSelf)
+                {
+                    continue;
+                }
+                bool sameGroup = !string.IsNullOrEmpty(xui.mutexGroup) && otherUI.mutexGroup == xui.mutexGroup;
+                if (sameGroup || (xui.isFullScreenType && otherUI.isFullScreenType))
+                {
+                    SystemCloseUI(otherUI.uiName);
+                }
             }
         }
 
