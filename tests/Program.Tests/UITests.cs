@@ -40,5 +40,44 @@ namespace Program.Tests
             Type("wait 3.5");
             Assert.False(UIMgr.instance.IsUIActive("AutoHiddenMessageUI"));
         }
+    
+        [Fact]
+        public void CloseButtonOfAWindowClosesIt()
+        {
+            Boot();
+            UIMgr.instance.ShowUI("RegisterUI");
+            Type("wait 0.2");
+            Assert.True(UIMgr.instance.IsUIActive("RegisterUI"));
+
+            Type("click RegisterUI/UI/Close");
+            Assert.False(UIMgr.instance.IsUIActive("RegisterUI"));
+        }
+
+        [Fact]
+        public void XListLaysOutClonesOfItsTemplateInColumns()
+        {
+            Boot();
+            GameObject root = new GameObject("list");
+            root.AddComponent<UIWidget>();
+            XList list = root.AddComponent<XList>();
+            GameObject template = new GameObject("item");
+            UIWidget cell = template.AddComponent<UIWidget>();
+            cell.width = 100;
+            cell.height = 50;
+            template.SetActive(false);
+            list.m_element = template;
+            list.m_columns = 2;
+            list.x_padding = 10;
+            list.y_padding = 5;
+
+            list.Resize(3);
+            Type("wait 0.1");
+
+            Assert.Equal(new[] { "0", "1", "2" }, new[] { list.transform.Find("0").name, list.transform.Find("1").name, list.transform.Find("2").name });
+            Vector3 first = list.transform.Find("0").localPosition;
+            Assert.Equal(110f, list.transform.Find("1").localPosition.x - first.x, 3);
+            Assert.Equal(first.x, list.transform.Find("2").localPosition.x, 3);
+            Assert.Equal(-55f, list.transform.Find("2").localPosition.y - first.y, 3);
+        }
     }
 }
