@@ -124,7 +124,7 @@ public class FriendController : XActorBehaviour
 
     public void ClearAllRequest(EventDelegate.Callback cb)
     {
-        if (requestFriendCount == 0)
+        if (GetFriendRequestList().Count == 0)
         {
             if (cb != null)
             {

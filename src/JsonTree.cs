@@ -457,6 +457,21 @@ public class JsonTree : Dictionary<string, object>
         SetObject(path, func);
     }
 
+    /// <summary>
+    /// 按路径删除本树中的值（如 "friend.requests.10002"），不查原型；不存在时返回false
+    /// </summary>
+    public new bool Remove(string path)
+    {
+        string[] keys = path.Split('.');
+        object node = this;
+        for (int i = 0; i < keys.Length - 1 && node != null; ++i)
+        {
+            node = GetChild(node, keys[i]);
+        }
+        JsonTree tree = node as JsonTree;
+        return tree != null && ((Dictionary<string, object>)tree).Remove(keys[keys.Length - 1]);
+    }
+
     public void SetTime(string path, DateTime time)
     {
         if (time.Kind == DateTimeKind.Utc)

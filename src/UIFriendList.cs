@@ -79,6 +79,7 @@ public class UIFriendList : XUI
                 giveStaminaGo.SetActive(true);
                 takeStaminaGo.SetActive(false);
 
+                giveStaminaGo.GetComponentInChildren<UIButton>().isEnabled = true;
                 giveStaminaGo.GetComponentInChildren<UIButton>().SetListener(delegate
                     {
                         m_friendCtrl.GiveStamina(uid, delegate

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -19,6 +20,12 @@ namespace GameServer
     public class Actor
     {
         public JsonObject Props;
+        // the changes other actors' requests made to this one, sent with its next quick sync (dropped at enterWorld)
+        public JsonObject Pending = new JsonObject();
+        // its mails {uid, id, time}, the last mail uid given and the sn of the last chat message it was sent
+        public List<JsonObject> Mails = new List<JsonObject>();
+        public int LastMailUid;
+        public int ChatSeen;
 
         public string Uid { get { return (string)Props["uid"]; } }
         public string Name { get { return (string)Props["name"]; } }
@@ -36,7 +43,18 @@ namespace GameServer
             }
             if (value == null) node.Remove(keys[keys.Length - 1]);
             else node[keys[keys.Length - 1]] = value.DeepClone();
+            // a later change of a path replaces the pending ones at or under it
+            foreach (JsonObject set in new[] { changeSet, Pending })
+                foreach (string key in set.Select(kv => kv.Key).ToList())
+                    if (key == path || key.StartsWith(path + ".")) set.Remove(key);
             changeSet[path] = value == null ? null : value.DeepClone();
+        }
+
+        public int GetInt(string path)
+        {
+            JsonNode node = Props;
+            foreach (string key in path.Split('.')) node = node is JsonObject o ? o[key] : null;
+            return GameConfig.Int(node);
         }
     }
 
@@ -71,6 +89,15 @@ namespace GameServer
             return null;
         }
 
+        public List<JsonObject> Chats = new List<JsonObject>(); // every chat message spoken, oldest first
+
+        public Actor ActorByUid(string uid)
+        {
+            foreach (Account a in m_accounts.Values)
+                if (a.Actor != null && a.Actor.Uid == uid) return a.Actor;
+            return null;
+        }
+
         public Actor ActorByName(string name)
         {
             foreach (Account a in m_accounts.Values)
@@ -87,6 +114,7 @@ namespace GameServer
             props["mainland_id"] = mainlandId;
             props["nation_id"] = nationId;
             account.Actor = new Actor { Props = props };
+            MailPaths.SendWelcomeMails(account.Actor);
             return account.Actor;
         }
     }

@@ -14,11 +14,16 @@ namespace GameServer
             server.Add("property_cd/sync", PropertyCdSync);
         }
 
-        // {first} → {sync: {chat: {world, nation, private}}}: the chat messages pending (none kept yet)
+        // {first} → {sync: {chat: {world, nation, private}}}: the chat messages pending, and in change_set the changes
+        // other actors made to this one since
         static JsonObject QuickSync(Call call)
         {
-            JsonObject chat = new JsonObject { ["world"] = new JsonArray(), ["nation"] = new JsonArray(), ["private"] = new JsonArray() };
-            return new JsonObject { ["sync"] = new JsonObject { ["chat"] = chat } };
+            Actor me = call.Account.Actor;
+            if (me == null) return new JsonObject { ["sync"] = new JsonObject() };
+            JsonObject chat = ChatPaths.Sync(call.Store, me, call.GetString("first") == "true");
+            JsonObject changeSet = me.Pending;
+            me.Pending = new JsonObject();
+            return new JsonObject { ["sync"] = new JsonObject { ["chat"] = chat }, ["change_set"] = changeSet };
         }
 
         // {first} → {sync: {shop: {refreshed_shop_list}}}: the shops restocked since (none kept yet)

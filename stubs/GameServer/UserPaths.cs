@@ -20,6 +20,7 @@ namespace GameServer
         static JsonObject EnterWorld(Call call)
         {
             Account account = call.Store.Login(call.GetString("login_platform_id"), call.GetString("userID"));
+            if (account.Actor != null) account.Actor.Pending.Clear(); // the whole actor goes with this answer
             JsonObject body = account.Actor != null ? (JsonObject)account.Actor.Props.DeepClone() : new JsonObject();
             body["session_id"] = account.SessionId;
             body["uid"] = account.Actor != null ? account.Actor.Uid : "";

@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UIInput (not NGUI): a text field; `type <path> <text>` sets its value as typing would, and a
-// change runs onChange.
+// change runs onChange and shows the value on its label.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,6 +10,9 @@ public class UIInput : MonoBehaviour
 
     [NonSerialized] public List<EventDelegate> onChange = new List<EventDelegate>();
 
+    // the label that shows the value (none set: the label on this object, if any)
+    public UILabel label;
+
     public string value
     {
         get { return m_value; }
@@ -18,6 +21,8 @@ public class UIInput : MonoBehaviour
             value = value ?? string.Empty;
             if (m_value == value) return;
             m_value = value;
+            UILabel shown = label != null ? label : GetComponent<UILabel>();
+            if (shown != null) shown.text = value;
             EventDelegate.Execute(onChange);
         }
     }
