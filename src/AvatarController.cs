@@ -77,13 +77,15 @@ public class AvatarController : XActorBehaviour
     // 飘字的样式
     public static void GetPreLoadResource(Dictionary<string, bool> preloads)
     {
+        preloads["cssRoot/flow_damage"] = true;
+        preloads["cssRoot/flow_critical"] = true;
         preloads["cssRoot/flow_buf"] = true;
     }
 
-    // 头顶飘字：template 为飘字样式，color 为颜色名
+    // 头顶飘字（FlowTextController）：template 为飘字样式（cssRoot 下），color 为颜色名
     public void FlowText(string text, string template, string color, int size)
     {
-        Debug.Log(gameObject.name + " [" + template + "] " + text);
+        GetComponent<FlowTextController>().AddText(text, template, color, size);
     }
 
     public void FlowTextByID(string id)
@@ -91,10 +93,10 @@ public class AvatarController : XActorBehaviour
         FlowTextByID(id, string.Empty);
     }
 
-    // 按 id 飘字：id 即文字的本地化键，也是飘字样式
+    // 按 id 飘字：id 即文字的本地化键
     public void FlowTextByID(string id, string text)
     {
-        FlowText(Localization.Get(id) + text, id, string.Empty, 24);
+        FlowText(Localization.Get(id) + text, "flow_tip", string.Empty, 24);
     }
 
     // 属性增减的提示

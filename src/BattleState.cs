@@ -44,27 +44,21 @@ public class BattleState : GameState, ILoadLevelCallback
     public override void End()
     {
         m_battleState = BATTLE_STATE.END;
+        UIMgr.instance.CloseUI("CombatMainUI");
         GlobalManager.main_combat_actor = null;
         base.End();
     }
 
-    // 加载战斗场景：场景加载后建立两方（StartLoad），英雄都开始更新后开战（LateStart）
+    // 加载战斗场景：场景加载时建立两方（StartLoad），场景与资源都就绪后开战（LateStart）
     protected void LoadScene(string sceneName)
     {
-        m_owner.StartCoroutine(__LoadScene(sceneName));
+        LoadingMgr.instance.LoadScene(sceneName, this, OnSceneReady);
     }
 
-    IEnumerator __LoadScene(string sceneName)
+    IEnumerator OnSceneReady(string eventName, JsonTree ps)
     {
-        yield return Application.LoadLevelAsync(sceneName);
-
-        GlobalManager.sceneRoot = GlobalManager.CheckCreateGameObject("/SceneRoot");
-        GlobalManager.sceneRoot.CheckAddComponent<EventController>();
-        GridManager.instance.Reset();
-
-        yield return m_owner.StartCoroutine(StartLoad("scene_load_ok", JsonTree.Empty));
-        yield return null;
         LateStart();
+        yield break;
     }
 
     public virtual IEnumerator StartLoad(string eventName, JsonTree ps)
@@ -174,6 +168,8 @@ public class BattleState : GameState, ILoadLevelCallback
         }
         aPlayerFormation.GotoState("Alert", null);
         bPlayerFormation.GotoState("Alert", null);
+
+        UIMgr.instance.ShowUI("CombatMainUI", m_statePs);
     }
 
     public override void Update()
@@ -190,6 +186,12 @@ public class BattleState : GameState, ILoadLevelCallback
     public virtual void OnBattleOver(GameObject winner, GameObject loser)
     {
         m_battleState = BATTLE_STATE.END;
+    }
+
+    // 战斗之后的界面（结算界面的返回）：回到主城
+    public override void ReturnToLastUI()
+    {
+        CityMgr.instance.EnterCity();
     }
 
     // 中途退出：算作 a 方输

@@ -164,6 +164,10 @@ public class GlobalManager : XSmartBehaviour
         m_stateMachine.AddState(new SpawnBattleState("mainline", this));
         m_stateMachine.AddState(new SpawnBattleState("cave", this));
         m_stateMachine.AddState(new BloodBattleState("blood_battle", this));
+        m_stateMachine.AddState(new NewbieGuideBattleState("newbieGuideBattle", this));
+        m_stateMachine.AddState(new ArenaBattleState("arena", this));
+        // 战报回放：竞技场的规则，战报的种子
+        m_stateMachine.AddState(new ArenaBattleState("playback", this));
     }
 
     // 启动后先检查更新

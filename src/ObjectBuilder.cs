@@ -16,6 +16,10 @@ public class ObjectBuilder
     // 特效类型（配置 fx.type）-> 特效脚本；表中没有的类型只有计时、声音和冻结，没有外观
     static Dictionary<string, Type> s_fxTypes = new Dictionary<string, Type>
     {
+        { "scene", typeof(SceneFxEffect) },
+        { "fly", typeof(FlyFxEffect) },
+        { "fly_surround", typeof(FlySurroundFxEffect) },
+        { "frost", typeof(FrostFxEffect) },
         { "screen_shake", typeof(ScreenShakeFxEffect) },
     };
 
@@ -62,6 +66,7 @@ public class ObjectBuilder
         go.AddComponent<AnimationController>();
         go.AddComponent<CombatController>();
         go.AddComponent<AvatarController>();
+        go.AddComponent<FlowTextController>();
         go.AddComponent<ActiveSkillController>();
         go.AddComponent<EffectController>();
         go.AddComponent<MoveController>();
@@ -104,10 +109,15 @@ public class ObjectBuilder
         return go;
     }
 
+    // 特效的外观（res_path 的对象）还回对象池
     public static void DestroyFxEffect(FxEffect fx)
     {
         if (fx != null)
         {
+            if (fx.fxObject != null)
+            {
+                ResourceObjectPool.instance.Free(fx.fxObject);
+            }
             Object.Destroy(fx.gameObject);
         }
     }

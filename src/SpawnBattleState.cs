@@ -3,12 +3,15 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // 打怪的战斗（主线 mainline、洞穴 cave）：a 方是玩家的队伍，b 方是配置 spawn 中的各波怪，沿进攻方向摆在各自的距离上
-// ps: scene_name, spawn_group_name, level_info, a_player, max_battle_time, on_over
+// ps: scene_name, spawn_group_name, level_info, a_player, max_battle_time, on_over,
+//     drop_info（进关时服务器给的掉落）：按怪的顺序（各波依次，从 "0" 起）{money, items {k: {id, count}}}
+// 每死一个怪触发 UIMgr 的 refresh_reward {drop（它的掉落）, go}；类型为 boss 的怪出场时提示，血量变化时触发 boss_hp_change {boss}
 // 结束时 on_over 得到 result（"success" / "fail"）、level_info、dead_count（a 方死了几个）
 public class SpawnBattleState : BattleState
 {
     protected string m_spawnID;
     protected JsonTree m_levelInfo;
+    private Dictionary<GameObject, JsonTree> m_drops = new Dictionary<GameObject, JsonTree>();
 
     public SpawnBattleState(string name, XSmartBehaviour owner)
         : base(name, owner)
@@ -20,6 +23,7 @@ public class SpawnBattleState : BattleState
         base.Start(ps);
         m_spawnID = ps.GetString("spawn_group_name");
         m_levelInfo = ps.GetSubJsonTree("level_info");
+        m_drops.Clear();
         LoadScene(ps.GetString("scene_name"));
     }
 
@@ -28,6 +32,7 @@ public class SpawnBattleState : BattleState
     {
         m_bPlayer = ObjectBuilder.CreateEmptyActor(ACTOR_LIFE.SCENE, JsonTree.Create("camp", bPlayerCamp));
         FormationController formation = m_bPlayer.GetFormationController();
+        JsonTree dropInfo = m_statePs.GetSubJsonTree("drop_info") ?? JsonTree.Empty;
 
         int waveCount = SpawnMgr.instance.GetWaveCount(m_spawnID);
         for (int wave = 0; wave < waveCount; ++wave)
@@ -42,8 +47,9 @@ public class SpawnBattleState : BattleState
                 JsonTree monster = ConfigManager.GetConfig("object", idCount.id);
                 for (int n = 0; n < idCount.count; ++n, ++i)
                 {
-                    CreateHero(formation, monster, bPlayerCamp, wc.monster_factor,
+                    GameObject go = CreateHero(formation, monster, bPlayerCamp, wc.monster_factor,
                         GridManager.instance.ComposeGridID(hx + i % 3 - 1, hz + i / 3));
+                    m_drops[go] = dropInfo.GetSubJsonTree(m_drops.Count.ToString()) ?? JsonTree.Create("money", 0);
                 }
             }
         }
@@ -60,6 +66,13 @@ public class SpawnBattleState : BattleState
         foreach (GameObject hero in bPlayerFormation)
         {
             hero.GetEventController().SetEventListener("die", null, OnDie);
+            if (hero.GetPropController().GetString("type") == "boss")
+            {
+                GameObject boss = hero;
+                UIMgr.instance.ShowUI("BossAppearPromptUI");
+                hero.GetEventController().SetEventListener("property_change.hp", null, e =>
+                    UIMgr.instance.eventService.FireEvent("boss_hp_change", JsonTree.Create("boss", boss)));
+            }
         }
     }
 
@@ -69,6 +82,13 @@ public class SpawnBattleState : BattleState
         if (m_battleState == BATTLE_STATE.END)
         {
             return;
+        }
+
+        GameObject dead = e.ps.GetObject("gameObject") as GameObject;
+        JsonTree drop;
+        if (m_drops.TryGetValue(dead, out drop))
+        {
+            UIMgr.instance.eventService.FireEvent("refresh_reward", JsonTree.Create("drop", drop, "go", dead));
         }
 
         if (aPlayerFormation.IsAllDead())

@@ -16,6 +16,9 @@ namespace Program.Tests
         protected Game()
         {
             PlayerLoop.Reset();
+            // the flow texts kept for reuse belonged to the world just cleared
+            ((System.Collections.IDictionary)typeof(FlowTextController).GetField("s_freeCache",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "program-tests");
             Directory.CreateDirectory(Application.persistentDataPath);
             PlayerPrefs.DeleteAll();
