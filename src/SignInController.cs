@@ -145,7 +145,7 @@ public class SignInController : XActorBehaviour
         get{
             int result = m_signInProp.GetInt("signin_count");
             var signInTime = m_signInProp.GetTime("signin_time", DateTime.MinValue);
-            if(signInTime.Month != DateTime.Now.Month) //month change
+            if(signInTime.Month != DateTime.Now.Month || signInTime.Year != DateTime.Now.Year) //month change
             {
                 return 0; //new month. reset all data . status error. or server down
             }
@@ -158,7 +158,7 @@ public class SignInController : XActorBehaviour
         get{
             int result = m_signInProp.GetInt("consec_signin_count");          
             var signInTime = m_signInProp.GetTime("signin_time", DateTime.MinValue);
-            if(signInTime.Month != DateTime.Now.Month) //month change
+            if(signInTime.Month != DateTime.Now.Month || signInTime.Year != DateTime.Now.Year) //month change
             {
                 return 0; //new month. reset all data . status error. or server down
             }

@@ -61,14 +61,20 @@ namespace GameServer
         {
             UserPaths.Register(this);
             SyncPaths.Register(this);
+            ShopPaths.Register(this);
+            PayPaths.Register(this);
+            SignInPaths.Register(this);
+            TaskPaths.Register(this);
+            ActivityPaths.Register(this);
         }
 
-        // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json and download/ (default: beside
-        // the program)
+        // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
+        // beside the program)
         public void Start(string url, string dataFolder = null)
         {
             Url = url.EndsWith("/") ? url : url + "/";
             string folder = dataFolder ?? AppContext.BaseDirectory;
+            GameConfig.Folder = Path.Combine(folder, "config");
             Store = new Store(Path.Combine(folder, "seed_actor.json"));
             Download = new Download(Path.Combine(folder, "download"));
             m_listener = new HttpListener();

@@ -53,6 +53,9 @@ namespace GameServer
 
         public IEnumerable<Account> Accounts { get { return m_accounts.Values; } }
 
+        // the orders the billing service reported paid, c_order_id → recharge id (its stand-in never pays)
+        public readonly Dictionary<string, string> PaidOrders = new Dictionary<string, string>();
+
         // the account of that sign-in (made on first sign-in) with a new session
         public Account Login(string platformId, string userId)
         {

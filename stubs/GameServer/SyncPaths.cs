@@ -21,10 +21,12 @@ namespace GameServer
             return new JsonObject { ["sync"] = new JsonObject { ["chat"] = chat } };
         }
 
-        // {first} → {sync: {shop: {refreshed_shop_list}}}: the shops restocked since (none kept yet)
+        // {first} → {sync: {shop: {refreshed_shop_list}}}: the shops stocked again since, their stock in change_set
         static JsonObject SlowSync(Call call)
         {
-            return new JsonObject { ["sync"] = new JsonObject { ["shop"] = new JsonObject { ["refreshed_shop_list"] = new JsonArray() } } };
+            JsonObject cs = new JsonObject();
+            JsonArray refreshed = call.Account.Actor != null ? ShopPaths.Refresh(call.Account.Actor, cs) : new JsonArray();
+            return new JsonObject { ["sync"] = new JsonObject { ["shop"] = new JsonObject { ["refreshed_shop_list"] = refreshed } }, ["change_set"] = cs };
         }
 
         // {} → {actor_data, server_time}
