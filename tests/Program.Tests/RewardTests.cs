@@ -92,11 +92,22 @@ namespace Program.Tests
             Assert.DoesNotContain("sold_out", screen);
         }
 
+        // signed in today: today's slot offers the VIP sign-in of the day, through a recharge
+        static void SignedInToday(JsonObject p)
+        {
+            p["signin"] = new JsonObject { ["signin_time"] = Server.Time(DateTime.Now), ["signin_count"] = 1, ["consec_signin_count"] = 1 };
+        }
+
         [Fact]
         public void RechargeIsRefusedAsUnpaidAndCreditsNothing()
         {
-            EnterWorld();
-            Show("RechargeShopUI");
+            EnterWorld(SignedInToday);
+            Show("SignInUI");
+            Type("click SignInUI/UI/ItemList/0");
+            Type("wait 0.2");
+            Assert.Contains("\"Reach VIP 1 to sign in once more today. Recharge now?\"", Type("ui"));
+            Type("click MessageBoxUI/UI/ok");
+            Type("wait 0.5");
             Type("click RechargeShopUI/UI/switch/inventory_area/inventory/0");
             Type("wait 1");
             Assert.Contains("\"Payment is not available. Nothing was charged.\"", Type("ui"));
