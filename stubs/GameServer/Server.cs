@@ -64,6 +64,11 @@ namespace GameServer
             FriendPaths.Register(this);
             MailPaths.Register(this);
             ChatPaths.Register(this);
+            ShopPaths.Register(this);
+            PayPaths.Register(this);
+            SignInPaths.Register(this);
+            TaskPaths.Register(this);
+            ActivityPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
