@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -8,10 +11,28 @@ using Xunit;
 namespace Program.Tests
 {
     // The engine stand-in is one process-wide world: each test starts from a cleared one, with a fresh game server
-    // stand-in at the address Resources/server.json names.
+    // stand-in at the address Resources/server.json names. The test run points that setting at a free port of this
+    // machine, so runs side by side don't meet.
     public abstract class Game : IDisposable
     {
+        protected static readonly string ServerUrl = PointSettingsAtAFreePort();
+
         protected readonly GameServer.Server server = new GameServer.Server();
+
+        static string PointSettingsAtAFreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string url = "http://127.0.0.1:" + port + "/";
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", "server.json");
+            JsonNode settings = JsonNode.Parse(File.ReadAllText(file));
+            settings["server_url"] = url;
+            settings["down_url"] = url + "down";
+            File.WriteAllText(file, settings.ToJsonString());
+            return url;
+        }
 
         protected Game()
         {
@@ -19,10 +40,10 @@ namespace Program.Tests
             // the flow texts kept for reuse belonged to the world just cleared
             ((System.Collections.IDictionary)typeof(FlowTextController).GetField("s_freeCache",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "program-tests");
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "program-tests-" + Environment.ProcessId);
             Directory.CreateDirectory(Application.persistentDataPath);
             PlayerPrefs.DeleteAll();
-            server.Start(GameServer.Server.DefaultUrl);
+            server.Start(ServerUrl);
         }
 
         public void Dispose()

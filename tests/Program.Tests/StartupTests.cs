@@ -27,7 +27,7 @@ namespace Program.Tests
             Assert.Contains("MessageBoxUI/UI/msg \"Network error:", Type("ui"));
             Assert.Equal("Update", GlobalManager.instance.currentState.name);
 
-            server.Start(GameServer.Server.DefaultUrl);
+            server.Start(ServerUrl);
             Type("click MessageBoxUI/UI/ok");
             Type("wait 2");
             Assert.Equal("UserPlatformLogin", GlobalManager.instance.currentState.name);
