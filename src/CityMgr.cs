@@ -32,11 +32,21 @@ public class CityMgr
         }
 
         GameObject actor = ObjectBuilder.CreateEmptyActor(ACTOR_LIFE.DONT_DELETE, actorData);
+        GlobalManager.main_actor = actor;
         foreach (Type t in MAIN_ACTOR_CONTROLLERS)
         {
-            actor.AddComponent(t);
+            // 一个控制器出错（如缺少它的配置）不影响其他控制器和进入主城
+            try
+            {
+                actor.AddComponent(t);
+            }
+            catch (Exception e)
+            {
+                GlobalManager.LogException(e);
+            }
         }
-        GlobalManager.main_actor = actor;
+        // 控制器在下一帧开始（OnStart），之后主角才能被读取
+        yield return null;
         GlobalManager.instance.eventService.FireEvent("main_player_create", JsonTree.Empty);
 
         yield return GlobalManager.instance.StartCoroutine(EnterCityAsync(ps));

@@ -164,6 +164,7 @@ public class GlobalManager : XSmartBehaviour
         m_stateMachine.AddState(new SpawnBattleState("mainline", this));
         m_stateMachine.AddState(new SpawnBattleState("cave", this));
         m_stateMachine.AddState(new BloodBattleState("blood_battle", this));
+        m_stateMachine.AddState(new NewbieGuideBattleState("newbieGuideBattle", this));
     }
 
     // 启动后先检查更新

@@ -15,6 +15,8 @@ public class MainActorController : XActorBehaviour
         m_eventCtrl = gameObject.GetEventController();
         m_nationCtrl = gameObject.GetNationCotroller();
         m_curLevel = m_psCtrl.GetInt("level");
+        // 等级相关的数据（need_exp、max_hero_level 等）来自 actor_grow，开始时就要有
+        m_psCtrl.SetPrototype(ConfigManager.GetConfig("actor_grow", m_curLevel));
         m_eventCtrl.SetEventListener("property_change.level", this, (e) =>
         {
             int level = m_psCtrl.GetInt("level");

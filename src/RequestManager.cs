@@ -43,15 +43,7 @@ public class RequestManager : MonoBehaviour
             yield return new WaitForFixedUpdate();
         }
 
-        JsonTree change_set = ret_res != null ? ret_res.GetSubJsonTree("change_set") : null;
-        if ( change_set != null )
-        {
-            if ( GlobalManager.main_actor != null )
-            {
-                GlobalManager.main_actor.GetPropController().UpdatePropertySet( change_set );
-            }
-        }
-
+        // change_set 已在 __Request 中应用到主角，这里不再重复
         yield return new ReqResult( ret_error, ret_res );
     }
 
@@ -157,6 +149,9 @@ public class RequestManager : MonoBehaviour
                     {
                         CityMgr.instance.EnterCity();
                     }
+                    // 等待结果的调用者（RequestAsync）不能一直等下去
+                    if ( handler != null && isHandleError )
+                        handler( url2, req, "s_error_repeat_req", null );
                     return;                        
                 }
 
@@ -181,6 +176,8 @@ public class RequestManager : MonoBehaviour
 						{
 							over = true;
 							GlobalManager.instance.GotoState( "UserPlatformLogin" );
+							if ( handler != null && isHandleError )
+							    handler( url2, req, errorCode, dataTree.GetSubJsonTree("body") );
 						}
 					);
 				}
@@ -194,6 +191,8 @@ public class RequestManager : MonoBehaviour
                         {
                             over = true;
                             GlobalManager.instance.GotoState( "UserPlatformLogin" );
+                            if ( handler != null && isHandleError )
+                                handler( url2, req, errorCode, dataTree.GetSubJsonTree("body") );
                         }
                     );
                 }
@@ -236,6 +235,8 @@ public class RequestManager : MonoBehaviour
     {
         JsonTree actor_data = data.GetSubJsonTree("actor_data");
         GlobalManager.Assert( actor_data != null );
+        if ( GlobalManager.main_actor == null || actor_data == null )
+            return;
         GlobalManager.main_actor.GetPropController().__GetJsonTree().Replace( actor_data );
         System.DateTime new_server_time = data.GetTime("server_time");
         GlobalManager.main_actor.GetPropertyCDController().SyncServerTime( new_server_time );

@@ -5,6 +5,15 @@ public class UIActorCreateSuccess : XUI {
         uiType = XUI.UI_TYPE.FULL_SCREEN;
     }
 
+    protected override void OnStart() {
+        base.OnStart();
+        // 看完后回到它替换掉的主界面
+        xButton("ok").SetListener(delegate() {
+            CloseUI();
+            UIOpenRecordMgr.instance.ShowLastUI();
+        });
+    }
+
     protected override void OnShow(XEvent e) {
         base.OnShow(e);
 

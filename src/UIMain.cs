@@ -167,6 +167,8 @@ public class UIMain : XUI
 		try
 		{
 			base.OnClose(ev);
+			// 聊天条属于主界面，随主界面关闭（再显示主界面时重新打开）
+			UIMgr.instance.CloseUI("PortableChatUI");
 		}
 		catch (System.Exception e)
 		{

@@ -30,6 +30,8 @@ class UIWantedPoster : XUI
             // The battle seed comes from the misc config, so the tutorial battle is set up the
             // same way on every run.
             int seed = ConfigManager.misc.GetInt("newbie_guide_combat_seed");
+            // the newbie battle has been played: a later start without an actor may skip it
+            PlayerPrefs.SetString("play_newbie_combat", "play");
 			GlobalManager.instance.StartBattle("newbieGuideBattle", JsonTree.Create ("seed", seed));
 		});
 	}

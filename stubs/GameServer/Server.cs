@@ -61,6 +61,7 @@ namespace GameServer
         {
             UserPaths.Register(this);
             SyncPaths.Register(this);
+            GlobalDataPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json and download/ (default: beside

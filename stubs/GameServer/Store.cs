@@ -83,6 +83,7 @@ namespace GameServer
         {
             JsonObject props = JsonNode.Parse(File.ReadAllText(m_seedFile)).AsObject();
             props["uid"] = (m_nextUid++).ToString();
+            props["id"] = props["uid"].ToString(); // the id the player sees
             props["name"] = name;
             props["mainland_id"] = mainlandId;
             props["nation_id"] = nationId;

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and TextAsset (not the Unity engine). Resources.Load(path) reads the folder
 // Resources/ beside the program: <path>.json|.txt|.bytes as TextAsset, <path>.prefab as a GameObject asset in the
 // view format (one object a line, two spaces of indent a level, the name, then `Type(field=value,...)`;
-// `GameObject(tag=...,layer=...)` sets the object's own tag and layer).
+// `GameObject(tag=...,layer=...)` sets the object's own tag and layer; a Vector3 is written "x y z", e.g.
+// `Transform(localPosition="0 0 10")`).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -267,6 +268,12 @@ namespace UnityEngine
             if (type == typeof(string)) return value;
             if (type.IsEnum) return Enum.Parse(type, value);
             if (type == typeof(bool)) return value == "true";
+            if (type == typeof(Vector3))
+            {
+                // "x y z" or "x,y,z" (quoted)
+                string[] v = value.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                return new Vector3(float.Parse(v[0], CultureInfo.InvariantCulture), float.Parse(v[1], CultureInfo.InvariantCulture), float.Parse(v[2], CultureInfo.InvariantCulture));
+            }
             return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
     }
