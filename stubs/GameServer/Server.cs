@@ -69,6 +69,7 @@ namespace GameServer
             SignInPaths.Register(this);
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
+            GlobalDataPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
