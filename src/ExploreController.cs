@@ -49,7 +49,7 @@ public class ExploreController : XActorBehaviour
     {
         get
         {
-            if (m_propCtrl.GetInt("explore.rank") != -1)
+            if (exploreRank != -1 && exploreRankCount > 0)
             {
                 int totalRankCount = m_propCtrl.GetInt("explore.rank_size");
                 int rank = m_propCtrl.GetInt("explore.rank");

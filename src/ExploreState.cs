@@ -19,4 +19,10 @@ public class ExploreState : GameState
         GlobalManager.mainCamera.gameObject.CheckAddComponent<CameraController>().GotoState("Explore", new JsonTree());
         yield return m_owner.StartCoroutine(UIMgr.instance.ShowUIAsync("ExploreUI", null, false));
     }
+
+    // 探索界面返回主城
+    public override void ReturnToLastUI()
+    {
+        CityMgr.instance.EnterCity();
+    }
 }

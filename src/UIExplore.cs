@@ -29,6 +29,11 @@ public class UIExplore : XUI
             StartExplore();
         });
 
+        xButton("MultiExplore").SetListener(() =>
+        {
+            DoMultiExplore();
+        });
+
         xButton("Items").SetListener(() =>
         {
             UIMgr.instance.ShowUI("ExploreTodayGetItems", JsonTree.Create("type", "item"));
@@ -272,6 +277,7 @@ public class UIExplore : XUI
                                     if (IsActive())
                                     {
                                         UpdateActorExpInfo(true);
+                                        UpdateMedalInfo();
                                     }
                                 });
 

@@ -77,7 +77,7 @@ public class UIExploreRank : XUI
                 }
 
 
-                childWidget.GetWidget<UISprite>("icon_nobility").SetSpriteName(m_arenaCtrl.nobility.GetString("icon"));
+                childWidget.GetWidget<UISprite>("icon_nobility").SetSpriteName(ConfigManager.GetConfig("nobility", rankData.GetString("nobility")).GetString("icon"));
                 childWidget.GetWidget<UILabel>("Medal").text = "X " + rankData.GetString("medal_weekly");
 
 

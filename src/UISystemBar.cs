@@ -27,7 +27,7 @@ public class UISystemBar : XUI
         {
             // 先关掉自己，上一个界面需要时会再显示系统栏
             CloseUI();
-            UIOpenRecordMgr.instance.BackToLastUI();
+            GlobalManager.instance.currentState.ReturnToLastUI();
         });
 
         PropController propCtrl = GlobalManager.main_actor.GetPropController();

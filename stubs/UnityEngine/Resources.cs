@@ -130,13 +130,21 @@ namespace UnityEngine
             }
             foreach (Pending p in refs)
             {
-                Transform t = p.path.Length == 0 ? p.root.transform : p.root.transform.Find(p.path);
+                Transform t = p.path.Length == 0 ? p.root.transform : p.root.transform.Find(p.path) ?? InOtherRoot(roots, p.path);
                 if (t == null) { Debug.LogError("view reference not found: @" + p.path); continue; }
                 Type type = MemberType(p.member);
                 object value = type == typeof(GameObject) ? t.gameObject : type == typeof(Transform) ? (object)t : t.gameObject.GetComponent(type);
                 SetMember(p.component, p.member, value);
             }
             return roots;
+        }
+
+        // a path that starts with another top-level object of the same file (as a prefab names another asset)
+        static Transform InOtherRoot(List<GameObject> roots, string path)
+        {
+            int slash = path.IndexOf('/');
+            GameObject other = roots.Find(r => r.name == (slash < 0 ? path : path.Substring(0, slash)));
+            return other == null ? null : slash < 0 ? other.transform : other.transform.Find(path.Substring(slash + 1));
         }
 
         static List<string> Tokenize(string line)
