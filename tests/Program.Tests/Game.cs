@@ -65,5 +65,30 @@ namespace Program.Tests
         }
 
         protected static string Type(string line) { return PlayerLoop.Execute(line); }
+
+        // runs the game until cond holds (at most maxSeconds of game time)
+        protected static void WaitFor(Func<bool> cond, float maxSeconds = 30f)
+        {
+            for (float t = 0; t < maxSeconds && !cond(); t += 0.1f)
+            {
+                Type("wait 0.1");
+            }
+            Assert.True(cond(), "timed out; screen:\n" + Type("ui"));
+        }
+
+        // An account with an actor on the server, signed in through the login screen, in the city on the main screen.
+        protected GameServer.Actor EnterCityAs(string userId, string name)
+        {
+            GameServer.Actor actor;
+            lock (server.Store)
+            {
+                actor = server.Store.NewActor(server.Store.Login("quavenor", userId), name, "1", "1");
+            }
+            PlayerPrefs.SetString("sy_local_user_id", userId);
+            BootToLogin();
+            Type("click PlatformLoginUI/UI/enter_game");
+            WaitFor(() => UIMgr.instance.IsUIActive("MainUI") && GlobalManager.instance.currentState.name == "City");
+            return actor;
+        }
     }
 }

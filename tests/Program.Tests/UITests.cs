@@ -79,5 +79,19 @@ namespace Program.Tests
             Assert.Equal(first.x, list.transform.Find("2").localPosition.x, 3);
             Assert.Equal(-55f, list.transform.Find("2").localPosition.y - first.y, 3);
         }
+    
+        [Fact]
+        public void ClosingAFullScreenUIGoesBackToTheMainScreen()
+        {
+            EnterCityAs("back_nav_user", "Walker");
+            Type("click MainUI/UI/Friend");
+            WaitFor(() => UIMgr.instance.IsUIActive("FriendMainUI"));
+            Type("wait 0.2");
+            Assert.False(UIMgr.instance.IsUIActive("MainUI"));
+
+            Type("click SystemBar/UI/Back");
+            WaitFor(() => UIMgr.instance.IsUIActive("MainUI"));
+            Assert.False(UIMgr.instance.IsUIActive("FriendMainUI"));
+        }
     }
 }
