@@ -10,7 +10,8 @@ public class CityBuildingController : MonoBehaviour
 
     public void OnClick()
     {
-        GlobalManager.mainCamera.GetComponent<CameraController>().GotoState("CityBuilding", JsonTree.Create("building", gameObject));
+        // 镜头已在另一座建筑上时，重新移向这一座
+        GlobalManager.mainCamera.GetComponent<CameraController>().GotoState("CityBuilding", true, false, JsonTree.Create("building", gameObject));
     }
 
     public void OpenUI()
