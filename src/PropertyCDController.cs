@@ -94,7 +94,7 @@ public class PropertyCDController : XActorBehaviour {
             if (m_lastSyncTime != 0)
             {
                 float d = cur_time - m_lastSyncTime;
-                if (d > 5.0f)
+                if (d < 5.0f) // 两次同步相隔不到 5 秒
                 {
                     Debug.LogError("sync <5 " + reason);
                 }

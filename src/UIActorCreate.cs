@@ -13,12 +13,6 @@ public class UIActorCreate : XUI {
         base.OnStart();
 
         try {
-            string nationID = PlayerPrefs.GetString("nation_id");
-            JsonTree nation = NationMgr.instance.GetNationData(nationID);
-            string nationName = Localization.Get(nation.GetString("name"));
-
-            xLabel("envoyWords").text = string.Format(Localization.Get("s_newbie_guide_word_1"), nationName, nationName);
-
             NGUIEx.SetListener(xButton("create"), delegate() {
                 JsonTree acc = GlobalManager.instance.userInfo;
                 string name = xWidget<UIInput>("name").value;
@@ -36,7 +30,8 @@ public class UIActorCreate : XUI {
                 }
 
                 GlobalManager.requestMgr.Request("/userMgr/newRole", req1, delegate(string url1, JsonTree req2, string error, JsonTree actorData) {
-                    StartCoroutine(CityMgr.instance.EnterWorldAsync(actorData, JsonTree.Create(new object[] {
+                    // 在全局对象上运行：切换场景时本界面会被关闭
+                    GlobalManager.instance.StartCoroutine(CityMgr.instance.EnterWorldAsync(actorData, JsonTree.Create(new object[] {
                         "reset", false,
                         "new_actor", true
                     })));
@@ -64,5 +59,10 @@ public class UIActorCreate : XUI {
 
         m_mainlandID = PlayerPrefs.GetString("mainland_id");
         m_nationID = PlayerPrefs.GetString("nation_id");
+
+        // 使者的话按这次选的国家
+        JsonTree nation = NationMgr.instance.GetNationData(m_nationID);
+        string nationName = Localization.Get(nation.GetString("name"));
+        xLabel("envoyWords").text = string.Format(Localization.Get("s_newbie_guide_word_1"), nationName, nationName);
     }
 }
