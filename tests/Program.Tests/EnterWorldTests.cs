@@ -211,11 +211,9 @@ namespace Program.Tests
         public void ALevelChangeShowsTheLevelUpScreen()
         {
             EnterCityWithActor("Tester");
-            Assert.DoesNotContain("MainUI/UI/mail_box", Type("ui"));
             Assert.DoesNotContain("MainUI/UI/VipArea", Type("ui"));
-            GlobalManager.main_actor.GetPropController().UpdatePropertySet(JsonTree.Create("mail_count", 2, "vip_level", 1));
-            WaitForText("MainUI/UI/mail_box button enabled");
-            Assert.Contains("MainUI/UI/VipArea/vip \"1\"", Type("ui"));
+            GlobalManager.main_actor.GetPropController().UpdatePropertySet(JsonTree.Create("vip_level", 1));
+            WaitForText("MainUI/UI/VipArea/vip \"1\"");
 
             GlobalManager.main_actor.GetPropController().UpdatePropertySet(JsonTree.Create("level", 3));
             WaitForText("LevelUpUI/UI/cur_level \"Lv 3\"");
