@@ -85,7 +85,7 @@ public partial class ArenaBattleState : BattleState, ILoadLevelCallback
         winner.GetFormationController().PlayWinAnimation(ev =>
         {
             if (m_onOverCb != null)
-                m_onOverCb.OnCall(XEvent.Create("battle_over", "winner", winner));
+                m_onOverCb.OnCall(XEvent.Create("battle_over", "winner", winner, "seed", combatSeed));
         });
     }
 }

@@ -249,9 +249,8 @@ public class ArenaController : XActorBehaviour
         // object.
         var isWin = this.gameObject == win_obj ? "success" : "fail";
         var my_nobility = nobility;
-        var state = GlobalManager.instance.currentBattleState;
-        // The seed of the current battle state is sent along with the result and the opponent uid.
-        var back_msg = JsonTree.Create("result", isWin, "seed", state.combatSeed, "opponent_uid", m_opponentActor.GetPropController().GetString("uid"));
+        // The battle's seed is sent along with the result and the opponent uid.
+        var back_msg = JsonTree.Create("result", isWin, "seed", ev.ps.GetObject("seed"), "opponent_uid", m_opponentActor.GetPropController().GetString("uid"));
 
         GlobalManager.requestMgr.Request("arena/endCombat", back_msg, (url, req, err, res) =>
         {

@@ -679,6 +679,9 @@ public class JsonTree : Dictionary<string, object>
     {
         if (value is int)
             return (int)value;
+        // 超出 int 的整数按位截取，如 uint 的种子读回后 (uint) 还原
+        if (value is long)
+            return unchecked((int)(long)value);
         double d;
         if (ToNumber(value, out d))
             return (int)d;

@@ -55,6 +55,17 @@ public class UIArena : XUI
 			NGUIEx.SetListener(xButton("shop"), delegate() {
 				UIShop.ShowShop("honor");
 			});
+
+			NGUIEx.SetListener(xButton("buy_challenge_times"), delegate() {
+				m_arenaCtrl.BuyChallengeTimes();
+			});
+
+			// 调整队伍（也是防守队伍）
+			NGUIEx.SetListener(xButton("team"), delegate() {
+				UIAdjustTeam.ShowAdjustTeamUI(m_arenaCtrl.team, delegate() {
+					m_arenaCtrl.UpdateTeamConfig(UIAdjustTeam.GetTeam().GetKeys(), null);
+				}, null);
+			});
 			
 			NGUIEx.SetListener(xButton("match"), delegate() {
 				// With no match attempts left, the player is offered a paid match instead; the

@@ -131,6 +131,8 @@ public class UIArenaReport : XUI
 			// The lambda captures this iteration's rec, so each replay button plays its own
 			// report.
 			item.GetWidget<UIButton>("play_back").SetListener(delegate() {
+				// 战报界面不随战斗场景关闭
+				CloseUI();
 				PlaybackMgr.instance.StartPlayback(rec);
 			});
 		}

@@ -94,6 +94,13 @@ namespace GameServer
 
         public List<JsonObject> Chats = new List<JsonObject>(); // every chat message spoken, oldest first
 
+        // the arena: its actors without an account (made from the seed file), the fights started and not yet ended
+        // (actor uid → opponent uid) and the reports of the fights it was told of, oldest first
+        public readonly List<Actor> ArenaBots = new List<Actor>();
+        public readonly Dictionary<string, string> ArenaFights = new Dictionary<string, string>();
+        public readonly List<JsonObject> ArenaReports = new List<JsonObject>();
+        public string SeedFile { get { return m_seedFile; } }
+
         public Actor ActorByUid(string uid)
         {
             foreach (Account a in m_accounts.Values)

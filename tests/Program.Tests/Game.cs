@@ -76,13 +76,15 @@ namespace Program.Tests
             Assert.True(cond(), "timed out; screen:\n" + Type("ui"));
         }
 
-        // An account with an actor on the server, signed in through the login screen, in the city on the main screen.
-        protected GameServer.Actor EnterCityAs(string userId, string name)
+        // An account with an actor on the server (changed by setup first), signed in through the login screen, in the
+        // city on the main screen.
+        protected GameServer.Actor EnterCityAs(string userId, string name, Action<GameServer.Actor> setup = null)
         {
             GameServer.Actor actor;
             lock (server.Store)
             {
                 actor = server.Store.NewActor(server.Store.Login("quavenor", userId), name, "1", "1");
+                if (setup != null) setup(actor);
             }
             PlayerPrefs.SetString("sy_local_user_id", userId);
             BootToLogin();
