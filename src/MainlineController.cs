@@ -644,7 +644,7 @@ public class MainlineController : XActorBehaviour, IEnumerable, IEnumerable<Json
 
 	public int GetResetBossLevelNeedDiamond(int times)
 	{
-		JsonTree buyResourceCfg = ConfigManager.GetConfig("buy_resource", GlobalManager.main_actor.GetMainActorController().vip_level);
+		JsonTree buyResourceCfg = GlobalManager.main_actor.GetMainActorController().GetBuyResourceCfg(times);
 		return buyResourceCfg.GetInt("reset_mainline_boss_level");
 	}
 

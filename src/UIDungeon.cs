@@ -382,7 +382,7 @@ public class UIDungeon : XUI
         UpdateUI();
     }
     /// <summary>
-    /// Steps back the same way; entering the previous area also lands on its first dungeon.
+    /// Steps back the same way; entering the previous area lands on its last dungeon.
     /// </summary>
     void GoPreDungeon()
     {
@@ -400,7 +400,8 @@ public class UIDungeon : XUI
             if (index != 0)
             {
                 m_area = m_mainlineCtrl.GetArea(areaIDList[index - 1]);
-                m_dungeon = m_mainlineCtrl.GetDungeon(m_area, m_area.GetStringList("dungeon_ids")[0]);
+                dungeonIDList = m_area.GetStringList("dungeon_ids");
+                m_dungeon = m_mainlineCtrl.GetDungeon(m_area, dungeonIDList[dungeonIDList.Count - 1]);
             }
         }
         m_curLevel = null;

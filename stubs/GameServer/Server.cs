@@ -61,16 +61,18 @@ namespace GameServer
         {
             UserPaths.Register(this);
             SyncPaths.Register(this);
+            MainlinePaths.Register(this);
         }
 
-        // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json and download/ (default: beside
-        // the program)
+        // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
+        // beside the program)
         public void Start(string url, string dataFolder = null)
         {
             Url = url.EndsWith("/") ? url : url + "/";
             string folder = dataFolder ?? AppContext.BaseDirectory;
             Store = new Store(Path.Combine(folder, "seed_actor.json"));
             Download = new Download(Path.Combine(folder, "download"));
+            Config.Load(Path.Combine(folder, "config"));
             m_listener = new HttpListener();
             m_listener.Prefixes.Add(Url);
             m_listener.Start();
