@@ -61,6 +61,7 @@ namespace GameServer
         {
             UserPaths.Register(this);
             SyncPaths.Register(this);
+            GlobalDataPaths.Register(this);
             MainlinePaths.Register(this);
         }
 
