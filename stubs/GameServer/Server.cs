@@ -71,6 +71,7 @@ namespace GameServer
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
             ArenaPaths.Register(this);
+            MainlinePaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
