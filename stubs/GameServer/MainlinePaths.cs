@@ -25,7 +25,7 @@ namespace GameServer
         }
 
         // {area_id, dungeon_id, level_id, team} → {change_set, drop_info}: pays the stamina, counts a boss level's
-        // time, keeps the team when one is sent (a retry sends none); drop_info is what a win gives
+        // time, keeps the team when one is sent (a retry sends none); drop_info is what a win gives, on the last monster
         static JsonObject Enter(Call call)
         {
             Actor actor = call.Account.Actor;
@@ -54,8 +54,27 @@ namespace GameServer
             {
                 items[id] = new JsonObject { ["id"] = id, ["count"] = 1 };
             }
-            JsonObject dropInfo = new JsonObject { ["money"] = Int(level["money"]), ["items"] = items };
+            // the battle drops it, by monster order (waves in turn, from "0"), from the level's last monster
+            JsonObject dropInfo = new JsonObject
+            {
+                [(MonsterCount((string)level["spawn_id"]) - 1).ToString()] = new JsonObject { ["money"] = Int(level["money"]), ["items"] = items }
+            };
             return new JsonObject { ["change_set"] = changes, ["drop_info"] = dropInfo };
+        }
+
+        // the monsters of all the waves of a spawn group (config spawn: wave_N_heros [id, count, ...])
+        static int MonsterCount(string spawnID)
+        {
+            JsonObject spawn = GameConfig.Row("spawn", spawnID);
+            int count = 0;
+            for (int wave = 1; spawn != null && spawn["wave_" + wave + "_heros"] is JsonArray heros; ++wave)
+            {
+                for (int i = 1; i < heros.Count; i += 2)
+                {
+                    count += Int(heros[i]);
+                }
+            }
+            return count;
         }
 
         // {result, area_id, dungeon_id, level_id, dead_count} → {change_set, rewards}: a win keeps the level's stars
