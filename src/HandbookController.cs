@@ -36,12 +36,8 @@ public class HandbookController : XActorBehaviour {
 	{
 		foreach(string handbookType in handbookTypeList)
 		{
-			JsonTree cfg = ConfigManager.GetConfig("hand_book", handbookType);
-			int need = cfg.GetInt("box_1_need_kinds");
-			List<JsonTree> itemIDList = m_itemController.GetFindingList(handbookType);
-			int total = itemIDList.Count;
 			string guide_id = "actor.handbook.box." + handbookType;
-			if(total >= need)
+			if(IsCanTake(handbookType))
 			{
 				m_guideCtrl.SetHandleState(guide_id, true);
 			}
@@ -56,16 +52,27 @@ public class HandbookController : XActorBehaviour {
 	{
 		foreach(string handbookType in handbookTypeList)
 		{
-			JsonTree cfg = ConfigManager.GetConfig("hand_book", handbookType);
-			int need = cfg.GetInt("box_1_need_kinds");
-			List<JsonTree> itemIDList = m_itemController.GetFindingList(handbookType);
-			int total = itemIDList.Count;
-			if(total >= need)
+			if(IsCanTake(handbookType))
 			{
 				return handbookType;
 			}
 		}
 		
 		return string.Empty;
+	}
+	
+	// 这一类图鉴中有一本（按它的 id）的第一个奖励可以领取
+	bool IsCanTake(string handbookType)
+	{
+		foreach(JsonTree cfg in UIHandbook.GetHandbooksByType(handbookType))
+		{
+			int need = cfg.GetInt("box_1_need_kinds");
+			List<JsonTree> itemIDList = m_itemController.GetFindingList(cfg.GetString("id"));
+			if(itemIDList.Count >= need)
+			{
+				return true;
+			}
+		}
+		return false;
 	}
 }

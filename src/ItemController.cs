@@ -127,15 +127,20 @@ public class ItemController : XActorBehaviour
             // Subtracts units already reserved in jt by earlier needs; e.g. holding 3 of a with 2
             // already reserved leaves 1.
             int haveCount = GetItemCount(needitemID) - jt.GetInt(needitemID);
-            // When short, the material itself must be craftable; one with no recipe, i.e. fewer
-            // than two need_item entries, makes the whole check fail.
+            // When short, the units held are reserved and each missing unit must be craftable; a
+            // material with no recipe, i.e. fewer than two need_item entries, makes the whole check
+            // fail.
             if (haveCount < needCount)
             {
+                jt.AddInt(needitemID,haveCount);
                 //如果不满足合成条件，那么就看这个材料本身能不能合成
-                if (IsCanCompound(needitemID,jt) == false)
+                for (int n = haveCount; n < needCount; ++n)
                 {
-                    //如果这个材料本身就不能合成，那么返回false
-                    return false;
+                    if (IsCanCompound(needitemID,jt) == false)
+                    {
+                        //如果这个材料本身就不能合成，那么返回false
+                        return false;
+                    }
                 }
             }
             else

@@ -191,8 +191,12 @@ public class UILottery : XUI
     {
         JsonTree lottery_config = ConfigManager.GetConfig("lottery", lottery_id);
 
+        // 免费的单抽不用付钱
+        LotteryController lotteryCtrl = GlobalManager.main_actor.GetComponent<LotteryController>();
+        bool free = !consec_ten && (lottery_id == "1" ? lotteryCtrl.moneyLotteryFreeTimes > 0 && !lotteryCtrl.IsMoneyLotteryInCD() : !lotteryCtrl.IsDiamondLotteryInCD());
+
         //判断是否有钱
-        if (lottery_config.GetInt("need_money") != 0)
+        if (!free && lottery_config.GetInt("need_money") != 0)
         {
             int total_money = lottery_config.GetInt("need_money");
             if(consec_ten)
@@ -206,7 +210,7 @@ public class UILottery : XUI
         }
 
         //判断是否有钻石
-        if (lottery_config.GetInt("need_diamond") != 0)
+        if (!free && lottery_config.GetInt("need_diamond") != 0)
         {
             int total_diamond = lottery_config.GetInt("need_diamond");
             if (consec_ten)

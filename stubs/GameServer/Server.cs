@@ -70,6 +70,10 @@ namespace GameServer
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
+            ItemPaths.Register(this);
+            VipPaths.Register(this);
+            HandbookPaths.Register(this);
+            LotteryPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
