@@ -73,6 +73,13 @@ public class UISystemBar : XUI
         }
     }
 
+    // 关闭后不再跟随：再显示时，OnShow 之前的 SmartUpdate 不能按上一个界面关掉自己
+    protected override void OnClose(XEvent e)
+    {
+        base.OnClose(e);
+        m_follow = false;
+    }
+
     // 打开着的全屏界面中最上面的一个
     private XUI FindOwner()
     {

@@ -251,6 +251,19 @@ namespace Program.Tests
             Assert.Equal(100, Record("money"));
         }
 
+        // the system bar the bag closed with comes back with the lottery, and leads back from it
+        [Fact]
+        public void LotteryOpenedAfterTheBagKeepsItsWayBack()
+        {
+            EnterWorld();
+            Click("MainUI/UI/Item", 1);
+            Click("SystemBar/UI/Back", 1);
+            Click("MainUI/UI/Lottery", 1);
+            Click("SystemBar/UI/Back", 1);
+            Assert.True(UIMgr.instance.IsUIActive("MainUI"));
+            Assert.False(UIMgr.instance.IsUIActive("LotteryUI"));
+        }
+
         // a new actor's 100 diamonds pay for no draw, but its first diamond draw is free; it comes with its gift
         [Fact]
         public void FreeDiamondDrawNeedsNoDiamondsAndStartsItsCooldown()
