@@ -70,6 +70,7 @@ namespace GameServer
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
+            ArenaPaths.Register(this);
             ItemPaths.Register(this);
             VipPaths.Register(this);
             HandbookPaths.Register(this);
