@@ -72,6 +72,10 @@ namespace GameServer
             GlobalDataPaths.Register(this);
             ArenaPaths.Register(this);
             MainlinePaths.Register(this);
+            ItemPaths.Register(this);
+            VipPaths.Register(this);
+            HandbookPaths.Register(this);
+            LotteryPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:

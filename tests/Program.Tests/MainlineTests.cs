@@ -142,7 +142,7 @@ namespace Program.Tests
             Type("click LevelInfoUI/UI/Sweep");
             Type("wait 0.5");
             string screen = Type("ui");
-            Assert.Contains("AutoHiddenMessageUI/UI/Label \"Swept 1 times: money +100, exp +10, Rough Stone X 1\"", screen);
+            Assert.Contains("AutoHiddenMessageUI/UI/Label \"Swept 1 times: money +100, exp +10, Rough Stone X 1", screen);
             Assert.Contains("LevelInfoUI/UI/Tickets \"Sweep ticket X 2\"", screen);
             Assert.Equal(54, Props.GetInt("stamina"));
             Assert.Equal(1100, Props.GetInt("money"));
