@@ -189,9 +189,16 @@ public class BattleState : GameState, ILoadLevelCallback
     }
 
     // 战斗之后的界面（结算界面的返回）：回到主城
+    // 回到主城，打开战斗之前的界面
     public override void ReturnToLastUI()
     {
-        CityMgr.instance.EnterCity();
+        m_owner.StartCoroutine(ReturnToLastUIAsync());
+    }
+
+    private IEnumerator ReturnToLastUIAsync()
+    {
+        yield return m_owner.StartCoroutine(CityMgr.instance.EnterCityAsync(new JsonTree()));
+        UIOpenRecordMgr.instance.ShowLastUI();
     }
 
     // 中途退出：算作 a 方输

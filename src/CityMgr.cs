@@ -31,6 +31,9 @@ public class CityMgr
             UnityEngine.Object.Destroy(GlobalManager.main_actor);
         }
 
+        // 界面返回记录从新角色的主界面重新开始
+        UIOpenRecordMgr.instance.Init();
+
         GameObject actor = ObjectBuilder.CreateEmptyActor(ACTOR_LIFE.DONT_DELETE, actorData);
         GlobalManager.main_actor = actor;
         foreach (Type t in MAIN_ACTOR_CONTROLLERS)

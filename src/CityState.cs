@@ -11,8 +11,6 @@ public class CityState : GameState
     public override void Start(JsonTree cfg)
     {
         base.Start(cfg);
-        // 界面返回记录从主界面重新开始
-        UIOpenRecordMgr.instance.Init();
         LoadingMgr.instance.LoadScene("zhucheng", null, OnSceneOver);
     }
 

@@ -417,7 +417,7 @@ public class UIMgr : MonoBehaviour
                 UIOpenRecordMgr.instance.AddUIRecord(ui, ps);
             }
 
-            // 同一互斥组的界面只开一个，全屏界面替换掉其他全屏界面
+            // 同一互斥组的界面只开一个，全屏界面关掉其他所有界面（它显示时再打开它自己的附属界面）
             foreach (GameObject other in new List<GameObject>(m_uis.Values))
             {
                 XUI otherUI = other != null ? other.GetComponent<XUI>() : null;
@@ -426,7 +426,7 @@ public class UIMgr : MonoBehaviour
                     continue;
                 }
                 bool sameGroup = !string.IsNullOrEmpty(xui.mutexGroup) && otherUI.mutexGroup == xui.mutexGroup;
-                if (sameGroup || (xui.isFullScreenType && otherUI.isFullScreenType))
+                if (sameGroup || xui.isFullScreenType)
                 {
                     SystemCloseUI(otherUI.uiName);
                 }

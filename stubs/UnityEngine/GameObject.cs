@@ -62,12 +62,14 @@ namespace UnityEngine
 
         public bool CompareTag(string t) { return tag == t; }
 
+        // activeSelf changes first, so OnDisable already sees the object inactive (and a SetActive(false) from
+        // inside it changes nothing)
         public void SetActive(bool value)
         {
             if (m_activeSelf == value) return;
             bool wasActive = activeInHierarchy;
-            if (!value && wasActive) Deactivate();
             m_activeSelf = value;
+            if (!value && wasActive) DeactivateTree();
             if (value && activeInHierarchy) Activate(null);
         }
 
@@ -87,7 +89,11 @@ namespace UnityEngine
 
         internal void Deactivate()
         {
-            if (!m_activeSelf) return;
+            if (m_activeSelf) DeactivateTree();
+        }
+
+        void DeactivateTree()
+        {
             foreach (Transform child in m_transform.m_children.ToArray()) child.m_gameObject.Deactivate();
             foreach (Component c in m_components.ToArray()) c.OnDeactivated();
         }

@@ -115,7 +115,7 @@ namespace Program.Tests
 
             WaitForText("ArenaRewardUI/UI/FuncBtns/Back button enabled");
             Type("click ArenaRewardUI/UI/FuncBtns/Back");
-            WaitFor(() => !UIMgr.instance.IsUIActive("ArenaRewardUI") && UIMgr.instance.IsUIActive("MainUI"));
+            WaitFor(() => !UIMgr.instance.IsUIActive("ArenaRewardUI") && UIMgr.instance.IsUIActive("ArenaUI"));
         }
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Program.Tests
         [Fact]
         public void MessageBoxButtonsReachTheCallbackWithTheirIndex()
         {
-            Boot();
+            BootToLogin();
             List<string> results = new List<string>();
             UIMgr.instance.ShowMessageBox("s_any_key", MessageBoxMode.OK_CANCEL, ps => results.Add(ps.GetString("btnIndex")));
             Type("wait 0.2");
@@ -28,7 +28,7 @@ namespace Program.Tests
         [Fact]
         public void ShowUIFiresUiShowWithItsParameters()
         {
-            Boot();
+            BootToLogin();
             Type("wait 0.1");
             string msg = null;
             UIMgr.instance.eventService.SetEventListener("ui_show.AutoHiddenMessageUI", null, e => msg = e.ps.GetString("msg"));
@@ -44,7 +44,7 @@ namespace Program.Tests
         [Fact]
         public void CloseButtonOfAWindowClosesIt()
         {
-            Boot();
+            BootToLogin();
             UIMgr.instance.ShowUI("RegisterUI");
             Type("wait 0.2");
             Assert.True(UIMgr.instance.IsUIActive("RegisterUI"));
@@ -56,7 +56,7 @@ namespace Program.Tests
         [Fact]
         public void XListLaysOutClonesOfItsTemplateInColumns()
         {
-            Boot();
+            BootToLogin();
             GameObject root = new GameObject("list");
             root.AddComponent<UIWidget>();
             XList list = root.AddComponent<XList>();
