@@ -39,12 +39,15 @@ public class BattleState : GameState, ILoadLevelCallback
         m_progress = 0;
         m_corpses.Clear();
         GlobalManager.main_combat_actor = m_aPlayer;
+        // 进战斗的界面（关卡、队伍……）留在战斗之外
+        UIMgr.instance.SystemCloseAllUI();
     }
 
     public override void End()
     {
         m_battleState = BATTLE_STATE.END;
-        UIMgr.instance.CloseUI("CombatMainUI");
+        // 战斗的界面（战斗主界面、结算界面……）留在战斗里
+        UIMgr.instance.SystemCloseAllUI();
         GlobalManager.main_combat_actor = null;
         base.End();
     }

@@ -51,6 +51,7 @@ public class BloodBattleController : XActorBehaviour
 			{
 				cb(JsonTree.Empty); 
 			}
+			return;
 		}
 
 		GlobalManager.requestMgr.Request ("/blood_battle/checkAndMatchCurrentLevelArmy", new JsonTree (), (string url, JsonTree req, string e, JsonTree msg) => {

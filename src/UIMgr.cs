@@ -515,6 +515,18 @@ public class UIMgr : MonoBehaviour
         }
     }
 
+    // 关闭所有界面，不改动返回记录
+    public void SystemCloseAllUI()
+    {
+        foreach (GameObject ui in new List<GameObject>(m_uis.Values))
+        {
+            if (ui != null)
+            {
+                ui.SetActive(false);
+            }
+        }
+    }
+
     // 调用界面上的方法
     public void OnEvent(string uiName, string method)
     {

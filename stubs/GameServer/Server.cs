@@ -70,6 +70,8 @@ namespace GameServer
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
+            CavePaths.Register(this);
+            BloodBattlePaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:

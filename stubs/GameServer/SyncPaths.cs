@@ -15,7 +15,7 @@ namespace GameServer
         }
 
         // {first} → {sync: {chat: {world, nation, private}}}: the chat messages pending, and in change_set the changes
-        // other actors made to this one since
+        // other actors made to this one since and the cave levels its level opened
         static JsonObject QuickSync(Call call)
         {
             Actor me = call.Account.Actor;
@@ -23,6 +23,7 @@ namespace GameServer
             JsonObject chat = ChatPaths.Sync(call.Store, me, call.GetString("first") == "true");
             JsonObject changeSet = me.Pending;
             me.Pending = new JsonObject();
+            CavePaths.Activate(me, changeSet);
             return new JsonObject { ["sync"] = new JsonObject { ["chat"] = chat }, ["change_set"] = changeSet };
         }
 
