@@ -33,29 +33,31 @@ namespace GameServer
         static JsonObject CheckAndMatchCurrentLevelArmy(Call call)
         {
             Actor me = call.Account.Actor;
-            string path = "blood_battle.levels." + Current(me) + ".match";
             JsonObject cs = new JsonObject();
-            if (!(Node(me, path) is JsonObject))
-            {
-                JsonObject match = new JsonObject();
-                int level = me.GetInt("level");
-                IEnumerable<Actor> others = call.Store.Accounts.Select(a => a.Actor)
-                    .Where(a => a != null && a != me && a.Props["hero"] is JsonObject heros && heros.Count > 0)
-                    .OrderBy(a => Math.Abs(a.GetInt("level") - level)).Take(ArmyCount);
-                foreach (Actor other in others)
-                {
-                    JsonObject heros = new JsonObject();
-                    foreach (KeyValuePair<string, JsonNode> hero in other.Props["hero"].AsObject())
-                        heros[hero.Key] = new JsonObject { ["uid"] = hero.Key, ["id"] = hero.Value["id"]?.DeepClone(), ["level"] = hero.Value["level"]?.DeepClone() };
-                    match["army_" + (match.Count + 1)] = new JsonObject
-                    {
-                        ["name"] = other.Name, ["level"] = other.GetInt("level"),
-                        ["arena"] = new JsonObject { ["nobility"] = other.GetInt("arena.nobility") }, ["hero"] = heros,
-                    };
-                }
-                me.Set(path, match, cs);
-            }
+            if (!(Node(me, "blood_battle.levels." + Current(me) + ".match") is JsonObject)) Match(call.Store, me, cs);
             return new JsonObject { ["change_set"] = cs };
+        }
+
+        // the current level's match
+        static void Match(Store store, Actor me, JsonObject changeSet)
+        {
+            JsonObject match = new JsonObject();
+            int level = me.GetInt("level");
+            IEnumerable<Actor> others = store.Accounts.Select(a => a.Actor)
+                .Where(a => a != null && a != me && a.Props["hero"] is JsonObject heros && heros.Count > 0)
+                .OrderBy(a => Math.Abs(a.GetInt("level") - level)).Take(ArmyCount);
+            foreach (Actor other in others)
+            {
+                JsonObject heros = new JsonObject();
+                foreach (KeyValuePair<string, JsonNode> hero in other.Props["hero"].AsObject())
+                    heros[hero.Key] = new JsonObject { ["uid"] = hero.Key, ["id"] = hero.Value["id"]?.DeepClone(), ["level"] = hero.Value["level"]?.DeepClone() };
+                match["army_" + (match.Count + 1)] = new JsonObject
+                {
+                    ["name"] = other.Name, ["level"] = other.GetInt("level"),
+                    ["arena"] = new JsonObject { ["nobility"] = other.GetInt("arena.nobility") }, ["hero"] = heros,
+                };
+            }
+            me.Set("blood_battle.levels." + Current(me) + ".match", match, changeSet);
         }
 
         // {team {heroUid: {}}} → {change_set}: the current level, activated by the actor's level, is fought by the team
@@ -114,6 +116,7 @@ namespace GameServer
         }
 
         // {} → {change_set}: one reset less, back to level 1 with every level to fight again (best scores and times kept)
+        // against a new match
         static JsonObject Reset(Call call)
         {
             Actor me = call.Account.Actor;
@@ -128,6 +131,7 @@ namespace GameServer
                 me.Set("blood_battle.levels." + id + ".battle_score", 0, cs);
                 me.Set("blood_battle.levels." + id + ".match", null, cs);
             }
+            Match(call.Store, me, cs);
             return new JsonObject { ["change_set"] = cs };
         }
 

@@ -66,8 +66,9 @@ namespace UnityEngine
         {
             if (m_activeSelf == value) return;
             bool wasActive = activeInHierarchy;
-            if (!value && wasActive) Deactivate();
+            // as in Unity, the object is inactive already when its OnDisable runs
             m_activeSelf = value;
+            if (!value && wasActive) DeactivateTree();
             if (value && activeInHierarchy) Activate(null);
         }
 
@@ -88,6 +89,11 @@ namespace UnityEngine
         internal void Deactivate()
         {
             if (!m_activeSelf) return;
+            DeactivateTree();
+        }
+
+        void DeactivateTree()
+        {
             foreach (Transform child in m_transform.m_children.ToArray()) child.m_gameObject.Deactivate();
             foreach (Component c in m_components.ToArray()) c.OnDeactivated();
         }
