@@ -231,6 +231,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheCaveAndBloodBattleTeamsAreSavedAndAnEmptyOneIsRefused()
+        {
+            EnterCity();
+            int saved = 0;
+            GlobalManager.main_actor.GetCaveController().UpdateTeam(JsonTree.Create("h2", new JsonTree()), () => saved++);
+            GlobalManager.main_actor.GetBloodBattleController().UpdateTeam(JsonTree.Create("h1", new JsonTree(), "h3", new JsonTree()), () => saved++);
+            Type("wait 0.5");
+            Assert.Equal(2, saved);
+            Assert.Equal(new[] { "h2" }, GlobalManager.main_actor.GetCaveController().team.GetKeys());
+            Assert.Equal(new[] { "h1", "h3" }, GlobalManager.main_actor.GetBloodBattleController().team.GetKeys());
+            lock (server.Store) Assert.Equal("{\"h2\":{}}", m_actor.Props["cave"]["team"].ToJsonString());
+
+            GlobalManager.main_actor.GetCaveController().UpdateTeam(new JsonTree(), () => saved++);
+            Assert.Equal("Select at least one hero.", Message());
+            Assert.Equal(2, saved);
+        }
+
+        [Fact]
         public void TheBloodBattleScreenIsDrawnOnceWhenItsLevelHasItsArmy()
         {
             EnterCity(("blood_battle.levels.1.match", new JsonObject { ["army_1"] = new JsonObject { ["name"] = "Rival", ["level"] = 3, ["arena"] = new JsonObject { ["nobility"] = "1" }, ["hero"] = new JsonObject() } }));
