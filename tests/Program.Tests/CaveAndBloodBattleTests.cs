@@ -46,7 +46,7 @@ namespace Program.Tests
         // the team editor's Fight, then the battle to its end screen
         static void Fight(string endScreen)
         {
-            Type("click AdjustTeamUI/UI/GoNext/Button");
+            Type("click AdjustTeamUI/UI/GoNext/btn");
             WaitFor(() => GlobalManager.instance.currentState is BattleState, 10);
             WaitFor(() => UIMgr.instance.IsUIActive(endScreen));
             Type("wait 1");
@@ -132,7 +132,7 @@ namespace Program.Tests
             Assert.Contains("MessageBoxUI/UI/msg \"Not enough stamina. Buy some?\"", Type("ui"));
             Type("click MessageBoxUI/UI/ok");
             Type("wait 0.5");
-            Assert.Contains("MessageBoxUI/UI/msg \"Buy 60 stamina (+0 by your nation) for 20 diamonds? Bought today: 0\"", Type("ui"));
+            Assert.Contains("MessageBoxUI/UI/msg \"Buy 60 stamina for 20 diamonds? (nation bonus 0, bought 0 times today)\"", Type("ui"));
             Type("click MessageBoxUI/UI/cancel");
 
             // the stamina reaches the client with the next quick sync; the screen reads it when it shows

@@ -211,6 +211,10 @@ namespace Program.Tests
         public void ALevelChangeShowsTheLevelUpScreen()
         {
             EnterCityWithActor("Tester");
+            Assert.DoesNotContain("MainUI/UI/VipArea", Type("ui"));
+            GlobalManager.main_actor.GetPropController().UpdatePropertySet(JsonTree.Create("vip_level", 1));
+            WaitForText("MainUI/UI/VipArea/vip \"1\"");
+
             GlobalManager.main_actor.GetPropController().UpdatePropertySet(JsonTree.Create("level", 3));
             WaitForText("LevelUpUI/UI/cur_level \"Lv 3\"");
             string ui = Type("ui");
