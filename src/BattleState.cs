@@ -44,7 +44,6 @@ public class BattleState : GameState, ILoadLevelCallback
     public override void End()
     {
         m_battleState = BATTLE_STATE.END;
-        UIMgr.instance.CloseUI("CombatMainUI");
         GlobalManager.main_combat_actor = null;
         base.End();
     }

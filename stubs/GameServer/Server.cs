@@ -76,6 +76,8 @@ namespace GameServer
             VipPaths.Register(this);
             HandbookPaths.Register(this);
             LotteryPaths.Register(this);
+            CavePaths.Register(this);
+            BloodBattlePaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
