@@ -94,8 +94,10 @@ public class HeroController : XActorBehaviour, System.Collections.IEnumerable, S
     public IEnumerator<JsonTree> GetEnumerator()
     {
         if (m_heros == null)
+        {
             yield return null;
-
+            yield break;
+        }
 
         foreach (var i in m_heros)
         {

@@ -96,12 +96,12 @@ public class UIHeroDetail : XUI
 		XLayout layout = xWidget<XLayout>("PropertyLayout").SetCSSTag("hero/prop");
 		layout.auto_adjust_size = false;
 		JsonTree cp = m_hero.GetSubJsonTree("n_cp");
-		List<string>  cpNames = cp.GetKeys();
-		LocalizationMgr.SortPropNameList(cpNames);
 		JsonTree memoryCp = GlobalManager.main_actor.GetSoulEquipController().GetEquipCp(m_hero);
 		int level = m_hero.GetInt("level");
 
 		if (cp != null) {
+			List<string>  cpNames = cp.GetKeys();
+			LocalizationMgr.SortPropNameList(cpNames);
 			foreach (string s in cpNames) {
 				string n = s;
 				if (!LocalizationMgr.IsShowProp(n, false)) continue;

@@ -70,6 +70,7 @@ namespace GameServer
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
+            HeroPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
