@@ -70,6 +70,7 @@ namespace GameServer
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
+            ArenaPaths.Register(this);
             HeroPaths.Register(this);
         }
 
