@@ -1,0 +1,215 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    // The heroes as a player reaches them from the main screen's Heroes button: the roster and its panels, the locked
+    // heroes, exp items, quality, skills and soul equipment; the server stand-in's record of the actor.
+    public class HeroTests : Game
+    {
+        // the actor (changed by setup first) in the city, on the roster with hero h1 (hero_1) picked
+        Actor EnterRoster(string userId, Action<Actor> setup = null)
+        {
+            Actor actor = EnterCityAs(userId, userId, setup);
+            Type("click MainUI/UI/Hero");
+            WaitForText("HeroListUI/UI/XScrollView/MyHeroList/hero_1 clickable");
+            Type("click HeroListUI/UI/XScrollView/MyHeroList/hero_1");
+            Type("wait 0.1");
+            return actor;
+        }
+
+        static void WaitForText(string text)
+        {
+            WaitFor(() => Type("ui").Contains(text));
+        }
+
+        static string Message()
+        {
+            Type("wait 0.1");
+            return UIMgr.instance.FindUI("AutoHiddenMessageUI").GetWidget<UILabel>("Label").text;
+        }
+
+        static int Count(Actor actor, string itemId)
+        {
+            return actor.Props["items"].AsObject().Where(kv => (string)kv.Value["id"] == itemId).Sum(kv => (int)kv.Value["count"]);
+        }
+
+        [Fact]
+        public void ALockedHeroIsActivatedWithItsStonesAndOneShortOfThemIsNot()
+        {
+            Actor actor = EnterRoster("collector");
+            Assert.Contains("HeroListUI/UI/hero_count \"3/5\"", Type("ui"));
+
+            Type("click HeroListUI/UI/XScrollView/OtherHeroList/hero_5/vb");
+            WaitForText("HeroIntroUI/UI/gather_progress \"5/20\"");
+            Assert.Equal("click: HeroIntroUI/UI/activate_hero is disabled", Type("click HeroIntroUI/UI/activate_hero"));
+            Type("click HeroIntroUI/UI/Close");
+
+            Type("click HeroListUI/UI/XScrollView/OtherHeroList/hero_4/vb");
+            WaitForText("HeroIntroUI/UI/gather_progress \"10/10\"");
+            Type("click HeroIntroUI/UI/activate_hero");
+            WaitForText("GetHeroUI/UI/Content/HeroName \"Archer(Sela)\"");
+            Assert.Contains("HeroListUI/UI/hero_count \"4/5\"", Type("ui"));
+            lock (server.Store)
+            {
+                JsonObject hero = actor.Props["hero"]["h4"].AsObject();
+                Assert.Equal("hero_4", (string)hero["id"]);
+                Assert.Equal(1, (int)hero["level"]);
+                Assert.True((bool)hero["skill"]["fireball_1"]["usable"]);
+                Assert.Equal(0, Count(actor, "hero_4_stone"));
+            }
+        }
+
+        [Fact]
+        public void ExpItemsRaiseAHeroUpToTheActorsHeroLevelCap()
+        {
+            // h2 (level 2) comes first in the list; at actor level 1 heroes go up to level 5 (actor_grow)
+            Actor actor = EnterCityAs("trainer", "trainer", a => a.Props["hero"]["h2"]["level"] = 2);
+            ItemController itemCtrl = GlobalManager.main_actor.GetItemController();
+            UIMgr.instance.ShowUI("AddHeroExpUI", JsonTree.Create("item", itemCtrl.GetItemByID("exp_item_2")));
+            WaitForText("AddHeroExpUI/UI/HeroList/0/NameArea/HeroName \"Mage\"");
+
+            // 500 exp from level 2: past 100, 150 and 200 to level 5; the second fills level 5 (250) and stops there
+            Type("click AddHeroExpUI/UI/HeroList/0");
+            Assert.Contains("AddHeroExpUI/UI/HeroList/0/Level \"Lv.5\"", Type("ui"));
+            Type("click AddHeroExpUI/UI/HeroList/0");
+            Assert.Contains("AddHeroExpUI/UI/HeroList/0/FullExpTips \"Full\"", Type("ui"));
+            Type("click AddHeroExpUI/UI/Close");
+            WaitFor(() => GlobalManager.main_actor.GetHeroController().GetHeroByUID("h2").GetInt("level") == 5);
+            lock (server.Store)
+            {
+                Assert.Equal(250, (int)actor.Props["hero"]["h2"]["exp"]);
+                Assert.Equal(0, Count(actor, "exp_item_2"));
+                // the grow of 3 levels: hero_2's n_cp_grow attack 15 a level
+                Assert.Equal(150 + 45, (double)actor.Props["hero"]["h2"]["n_cp"]["attack"]);
+            }
+
+            // a full hero takes no more
+            UIMgr.instance.ShowUI("AddHeroExpUI", JsonTree.Create("item", itemCtrl.GetItemByID("exp_item_1")));
+            Type("wait 0.5");
+            Type("click AddHeroExpUI/UI/HeroList/0");
+            Assert.Equal(Localization.Get("s_error_hero_exp_max"), Message());
+        }
+
+        [Fact]
+        public void RaisingAQualityPaysTheMemoryAndShowsWhatGrew()
+        {
+            Actor actor = EnterRoster("elder");
+            Type("click HeroListUI/UI/FuncTab/Memory");
+            WaitForText("MemoryUI/UI/next/need_items/0/count \"5/2\"");
+            Type("click MemoryUI/UI/next/activate");
+            WaitForText("HeroQualityLevelupUI/UI/lbl_next_quality \"Common +1\"");
+            Assert.Contains("MemoryUI/UI/cur_quality \"Common +1\"", Type("ui"));
+            Assert.Contains("HeroQualityLevelupUI/UI/grow_info/XLayout/XLayout/lbl_default \"Attack growth\"", Type("ui"));
+            lock (server.Store)
+            {
+                Assert.Equal(1, (int)actor.Props["hero"]["h1"]["sub_quality"]);
+                Assert.Equal(900, (int)actor.Props["money"]);
+                Assert.Equal(3, Count(actor, "hero_1_stone"));
+                Assert.Equal(12 * 1.1, (double)actor.Props["hero"]["h1"]["n_cp_grow"]["attack"], 4);
+            }
+        }
+
+        [Fact]
+        public void ASkillLevelsUpAndPointsAreBoughtWhenShort()
+        {
+            Actor actor = EnterRoster("scholar", a => a.Props["skill_points"] = 0);
+            Type("click HeroListUI/UI/FuncTab/Skill");
+            WaitForText("SkillUI/UI/skill_points \"0/10\"");
+
+            Type("click SkillUI/UI/skill_list/0/HadActivate/CanAdd/level_up");
+            WaitForText("MessageBoxUI/UI/msg \"Buy 10 skill points for 20 diamonds? (bought 0 times today)\"");
+            Type("click MessageBoxUI/UI/ok");
+            WaitForText("SkillUI/UI/skill_points \"10/10\"");
+
+            Type("click SkillUI/UI/skill_list/0/HadActivate/CanAdd/level_up");
+            WaitForText("SkillUI/UI/skill_list/0/HadActivate/level \"Lv.2\"");
+            lock (server.Store)
+            {
+                Assert.Equal(2, (int)actor.Props["hero"]["h1"]["skill"]["attack_1"]["level"]);
+                Assert.Equal(9, (int)actor.Props["skill_points"]);
+                Assert.Equal(950, (int)actor.Props["money"]);
+                Assert.Equal(80, (int)actor.Props["diamond"]);
+                Assert.Equal(1, (int)actor.Props["vip"]["buy_sp_times"]);
+            }
+
+            // a VIP 0 actor buys once a day
+            actor.Props["skill_points"] = 0;
+            GlobalManager.main_actor.GetPropController().SetInt("skill_points", 0, true);
+            Type("click SkillUI/UI/skill_list/0/HadActivate/CanAdd/level_up");
+            Assert.Equal(Localization.Get("s_buy_times_used_up"), Message());
+        }
+
+        [Fact]
+        public void SkillPointsActivateALockedSkillOnceItHasThemAll()
+        {
+            Actor actor = EnterRoster("apprentice");
+            Type("click HeroListUI/UI/FuncTab/Skill");
+            WaitForText("SkillUI/UI/skill_list/2/NotActivate/CanAdd/progress/Label \"0/3\"");
+            for (int i = 1; i <= 3; ++i)
+            {
+                Type("click SkillUI/UI/skill_list/2/NotActivate/CanAdd/AddPoint");
+                WaitFor(() => GlobalManager.main_actor.GetPropController().GetInt("skill_points") == 10 - i);
+            }
+            WaitForText("SkillUI/UI/skill_list/2/HadActivate/level \"Lv.1\"");
+            lock (server.Store) Assert.True((bool)actor.Props["hero"]["h1"]["skill"]["ice_strike_1"]["usable"]);
+        }
+
+        [Fact]
+        public void AtItsQualityEndASkillWaitsForTheSoulEquipmentStarItNames()
+        {
+            // fireball_1 goes past level 10 (skill_quality 1) once soul_equip_1 has 2 stars
+            EnterRoster("sage", a => a.Props["hero"]["h1"]["skill"]["fireball_1"]["level"] = 10);
+            Type("click HeroListUI/UI/FuncTab/Skill");
+            WaitForText("SkillUI/UI/skill_list/1/HadActivate/CanNotAdd/UpgradeSoulEquipQuality/title \"To reach Fine, raise this soul equipment:\"");
+            Assert.DoesNotContain("SkillUI/UI/skill_list/1/HadActivate/CanAdd", Type("ui"));
+        }
+
+        [Fact]
+        public void FilledSlotsRaiseASoulEquipmentStarAndItsCpShowsApartInTheDetail()
+        {
+            Actor actor = EnterRoster("smith");
+            WaitForText("SoulEquipMainUI/UI/soul_equip_list/0/quality \"Not activated\"");
+            for (int slot = 0; slot < 2; ++slot)
+            {
+                Type("click SoulEquipMainUI/UI/soul_equip_list/0/slots/slot_" + slot);
+                WaitForText("EquipInfoUI/UI/FuncBtn/EquipOnBtn button enabled");
+                Type("click EquipInfoUI/UI/FuncBtn/EquipOnBtn");
+                WaitForText("SoulEquipMainUI/UI/soul_equip_list/0/slots/slot_" + slot + "/Tick");
+            }
+            Type("click SoulEquipMainUI/UI/soul_equip_list/0/star_up");
+            WaitForText("SoulEquipMainUI/UI/soul_equip_list/0/quality \"One star\"");
+            Type("click SoulEquipMainUI/UI/soul_equip_list/0/enchant");
+            WaitForText("EnchantLevelUpUI/UI/CombatPower/curValue \"385\"");
+            lock (server.Store)
+            {
+                JsonObject soulEquip = actor.Props["hero"]["h1"]["soul_equips"]["soul_equip_1"].AsObject();
+                Assert.Equal(1, (int)soulEquip["star_level"]);
+                Assert.Equal(1, (int)soulEquip["enchant_level"]);
+                Assert.Empty(soulEquip["slots"].AsObject());
+                // 120, with 20 from the first star, 5 from the enchant
+                Assert.Equal(145, (double)actor.Props["hero"]["h1"]["n_cp"]["attack"]);
+            }
+
+            Type("click EnchantLevelUpUI/ModalShade");
+            Type("click HeroListUI/UI/FuncTab/Detail");
+            WaitForText("HeroDetailUI/UI/position_desc \"Front");
+            Type("click HeroDetailUI/UI/panel_tab/tab_property");
+            WaitForText("\"120\"\n  HeroDetailUI/UI/PropertyLayout/XLayout/XLayout/lbl_default \"[00ff00]  +  25[-]\"");
+        }
+
+        [Fact]
+        public void CombatPowerCountsPropertiesByTheirUnitAndUsableSkillsByLevel()
+        {
+            JsonTree hero = JsonTree.Create(
+                "n_cp", JsonTree.Create("max_hp", 1000, "attack", 120, "max_rage", 100),
+                "skill", JsonTree.Create("a", JsonTree.Create("level", 2, "usable", true), "b", JsonTree.Create("level", 3, "usable", false)));
+            // max_hp by 10, attack by 1, max_rage not at all (property_desc); a usable level 2 skill 40 (skill_levelup)
+            Assert.Equal(100 + 120 + 40, HeroController.GetCombatPower(hero));
+        }
+    }
+}
