@@ -145,6 +145,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASpentSkillPointComesBackWhenItsCountdownEnds()
+        {
+            Actor actor = EnterRoster("patient", a => a.Props["skill_points"] = 9);
+            Type("click HeroListUI/UI/FuncTab/Skill");
+            WaitForText("SkillUI/UI/restore_time \"04:");
+
+            // five minutes later, on both sides
+            string past = Server.Time(DateTime.Now.AddSeconds(-301));
+            lock (server.Store) actor.Props["property_cd"]["skill_points"]["restore_time"] = past;
+            GlobalManager.main_actor.GetPropController().SetString("property_cd.skill_points.restore_time", past, false);
+            WaitForText("SkillUI/UI/skill_points \"10/10\"");
+        }
+
+        [Fact]
         public void SkillPointsActivateALockedSkillOnceItHasThemAll()
         {
             Actor actor = EnterRoster("apprentice");
