@@ -71,6 +71,11 @@ namespace GameServer
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
             ArenaPaths.Register(this);
+            MainlinePaths.Register(this);
+            ItemPaths.Register(this);
+            VipPaths.Register(this);
+            HandbookPaths.Register(this);
+            LotteryPaths.Register(this);
             HeroPaths.Register(this);
         }
 

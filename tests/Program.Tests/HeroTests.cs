@@ -186,7 +186,11 @@ namespace Program.Tests
         [Fact]
         public void FilledSlotsRaiseASoulEquipmentStarAndItsCpShowsApartInTheDetail()
         {
-            Actor actor = EnterRoster("smith");
+            Actor actor = EnterRoster("smith", a =>
+            {
+                a.Props["items"]["e1"] = new JsonObject { ["uid"] = "e1", ["id"] = "hero_equip_1", ["count"] = 1 };
+                a.Props["items"]["e2"] = new JsonObject { ["uid"] = "e2", ["id"] = "hero_equip_2", ["count"] = 1 };
+            });
             WaitForText("SoulEquipMainUI/UI/soul_equip_list/0/quality \"Not activated\"");
             for (int slot = 0; slot < 2; ++slot)
             {
