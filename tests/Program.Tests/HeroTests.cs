@@ -33,6 +33,16 @@ namespace Program.Tests
             return UIMgr.instance.FindUI("AutoHiddenMessageUI").GetWidget<UILabel>("Label").text;
         }
 
+        // the bag's consumable at index, its detail, its use
+        static void UseFromTheBag(int index, string name)
+        {
+            Type("click MainUI/UI/Item");
+            WaitForText("PacketUI/UI/Packet/list/" + index + "/vb");
+            Type("click PacketUI/UI/Packet/list/" + index + "/vb");
+            WaitForText("ItemDetailUI/UI/EquipName \"" + name + "\"");
+            Type("click ItemDetailUI/UI/FuncBtn");
+        }
+
         static int Count(Actor actor, string itemId)
         {
             return actor.Props["items"].AsObject().Where(kv => (string)kv.Value["id"] == itemId).Sum(kv => (int)kv.Value["count"]);
@@ -69,8 +79,7 @@ namespace Program.Tests
         {
             // h2 (level 2) comes first in the list; at actor level 1 heroes go up to level 5 (actor_grow)
             Actor actor = EnterCityAs("trainer", "trainer", a => a.Props["hero"]["h2"]["level"] = 2);
-            ItemController itemCtrl = GlobalManager.main_actor.GetItemController();
-            UIMgr.instance.ShowUI("AddHeroExpUI", JsonTree.Create("item", itemCtrl.GetItemByID("exp_item_2")));
+            UseFromTheBag(1, "Large Exp Potion");
             WaitForText("AddHeroExpUI/UI/HeroList/0/NameArea/HeroName \"Mage\"");
 
             // 500 exp from level 2: past 100, 150 and 200 to level 5; the second fills level 5 (250) and stops there
@@ -89,8 +98,9 @@ namespace Program.Tests
             }
 
             // a full hero takes no more
-            UIMgr.instance.ShowUI("AddHeroExpUI", JsonTree.Create("item", itemCtrl.GetItemByID("exp_item_1")));
-            Type("wait 0.5");
+            Type("click ItemDetailUI/UI/Close");
+            UseFromTheBag(0, "Small Exp Potion");
+            WaitForText("AddHeroExpUI/UI/HeroList/0/FullExpTips");
             Type("click AddHeroExpUI/UI/HeroList/0");
             Assert.Equal(Localization.Get("s_error_hero_exp_max"), Message());
         }
@@ -218,6 +228,33 @@ namespace Program.Tests
             WaitForText("HeroDetailUI/UI/position_desc \"Front");
             Type("click HeroDetailUI/UI/panel_tab/tab_property");
             WaitForText("\"120\"\n  HeroDetailUI/UI/PropertyLayout/XLayout/XLayout/lbl_default \"[00ff00]  +  25[-]\"");
+        }
+
+        [Fact]
+        public void TheMainlineTeamChosenInTheTeamEditorFightsTheNextBattle()
+        {
+            // h1 (level 2) comes first in the editor's list
+            Actor actor = EnterCityAs("leader", "leader", a => a.Props["hero"]["h1"]["level"] = 2);
+            Type("click /zhucheng_logic/fuben");
+            WaitForText("MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
+            Type("click MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
+            WaitForText("DungeonUI/UI/Levels/LevelList/0");
+            Type("click DungeonUI/UI/Levels/LevelList/0");
+            WaitForText("LevelInfoUI/UI/Name \"Wolf Trail\"");
+            Type("click LevelInfoUI/UI/Team");
+            WaitForText("AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb/level \"Lv 2\"");
+
+            Type("click AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb");
+            Type("click AdjustTeamUI/UI/OK/btn");
+            WaitFor(() => GlobalManager.main_actor.GetMainlineController().team.Count == 2);
+            lock (server.Store) Assert.Equal(new[] { "h2", "h3" }, actor.Props["mainline"]["team"].AsObject().Select(kv => kv.Key).OrderBy(k => k));
+
+            Type("click AdjustTeamUI/UI/Close");
+            Type("click LevelInfoUI/UI/Fight");
+            WaitFor(() => GlobalManager.instance.currentBattleState != null && GlobalManager.instance.currentBattleState.aPlayerFormation != null
+                && GlobalManager.instance.currentBattleState.aPlayerFormation.HeroCount > 0);
+            Assert.Equal(new[] { "h2", "h3" }, GlobalManager.instance.currentBattleState.aPlayerFormation.GetHeros()
+                .Select(h => h.GetPropController().GetString("uid")).OrderBy(k => k));
         }
 
         [Fact]
