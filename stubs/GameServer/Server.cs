@@ -78,6 +78,7 @@ namespace GameServer
             LotteryPaths.Register(this);
             CavePaths.Register(this);
             BloodBattlePaths.Register(this);
+            HeroPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:
