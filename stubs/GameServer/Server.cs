@@ -70,6 +70,15 @@ namespace GameServer
             TaskPaths.Register(this);
             ActivityPaths.Register(this);
             GlobalDataPaths.Register(this);
+            ArenaPaths.Register(this);
+            MainlinePaths.Register(this);
+            ItemPaths.Register(this);
+            VipPaths.Register(this);
+            HandbookPaths.Register(this);
+            LotteryPaths.Register(this);
+            CavePaths.Register(this);
+            BloodBattlePaths.Register(this);
+            HeroPaths.Register(this);
             ExplorePaths.Register(this);
         }
 
