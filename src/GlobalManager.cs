@@ -192,7 +192,8 @@ public class GlobalManager : XSmartBehaviour
     {
         GotoState(name, ps);
         yield return null;
-        while (currentScene != null && !currentScene.GetBool("loaded"))
+        // 等到场景加载完，它的完成回调（如主城显示主界面）也做完
+        while ((currentScene != null && !currentScene.GetBool("loaded")) || !LoadingMgr.instance.isLoadOver)
         {
             yield return null;
         }

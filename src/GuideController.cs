@@ -240,7 +240,7 @@ public class GuideController : XActorBehaviour
     {
         // Only sends the request. m_guideProp is not changed here, so the finished state seen by
         // GetGuideIsFinishFlag depends on the player properties being updated afterwards.
-        GlobalManager.requestMgr.Request("guide/setFinishFlag", JsonTree.Create(new object[] { "type_id", guideTypeID }), null, true, false);
+        GlobalManager.requestMgr.Request("/guide/setFinishFlag", JsonTree.Create(new object[] { "type_id", guideTypeID }), null, true, false);
     }
 
     /// <summary>

@@ -118,7 +118,7 @@ public class GuideManager : XSmartBehaviour
 				bool isGo = CheckAndGoto(cfg, ps);
 				if (isGo)
 				{
-					id = gotoID;
+					id = gotoID - 1; // the loop's id++ makes goto_id the next step
 				}
 				continue;
 
@@ -206,7 +206,7 @@ public class GuideManager : XSmartBehaviour
 			GlobalManager.LogException(new Exception("unknown guide command:" + command));
 		}
 
-		if(m_onOver != null)
+		if(m_onOver != null && m_state != STATE.CANCEL)
 			m_onOver();
 
 		ResumeBattle();

@@ -16,6 +16,12 @@ public class LoadingMgr : XSmartBehaviour
         m_asyncLoad = ResourceManager.LoadLevelAsync(scene_name, onCreateHeros, on_over);
     }
 
+    // 场景加载连同它的完成回调都做完了
+    public bool isLoadOver
+    {
+        get { return m_asyncLoad == null || m_asyncLoad.isLoadOver; }
+    }
+
     public float GetLoadProgress()
     {
         if (m_asyncLoad != null)

@@ -425,6 +425,11 @@ public class UIMgr : MonoBehaviour
                 {
                     continue;
                 }
+                // 新手引导的界面留在界面之上（引导等着它们的点击）
+                if (otherUI is UIGuideClick || otherUI is UIGuideDialog || otherUI is UIGuideHeroDialog)
+                {
+                    continue;
+                }
                 bool sameGroup = !string.IsNullOrEmpty(xui.mutexGroup) && otherUI.mutexGroup == xui.mutexGroup;
                 if (sameGroup || xui.isFullScreenType)
                 {

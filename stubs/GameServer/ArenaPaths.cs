@@ -63,13 +63,13 @@ namespace GameServer
         }
 
         // every actor of the arena: the players with a role and the bots
-        static List<Actor> Actors(Store store)
+        internal static List<Actor> Actors(Store store)
         {
             return store.Accounts.Where(a => a.Actor != null).Select(a => a.Actor).Concat(Bots(store)).ToList();
         }
 
         // the actor as its opponents and reports see it: uid, name, level, arena {nobility, <team>} and the team's heroes
-        static JsonObject Opponent(Actor a, string team)
+        internal static JsonObject Opponent(Actor a, string team)
         {
             JsonObject heroes = new JsonObject();
             foreach (var kv in Sub(a, "arena." + team)) heroes[kv.Key] = Sub(a, "hero." + kv.Key).DeepClone();

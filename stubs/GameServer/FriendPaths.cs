@@ -39,7 +39,7 @@ namespace GameServer
             };
         }
 
-        static JsonObject Friend(Actor a)
+        internal static JsonObject Friend(Actor a)
         {
             JsonObject card = Card(a);
             card["stamina"] = 0;

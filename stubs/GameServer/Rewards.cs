@@ -1,6 +1,7 @@
 // Stand-in of the game server (not the real server): what an actor is given and what it pays, for the shop, sign-in,
 // task, redeem and pay paths. A reward is a config row's amounts (money, diamond, exp, ...) and item_list
-// [id, count, ...]; items are kept as items.<id> {uid = id, id, count}; exp raises the level by actor_grow's need_exp.
+// [id, count, ...]; items are kept as items.<uid> {uid, id, count}, a new one with uid = id; exp raises the level by actor_grow's need_exp.
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -36,7 +37,9 @@ namespace GameServer
 
         public static void AddItem(Actor actor, string id, int count, JsonObject changeSet)
         {
-            actor.Set("items." + id, new JsonObject { ["uid"] = id, ["id"] = id, ["count"] = Int(actor, "items." + id + ".count") + count }, changeSet);
+            // a stack the actor already holds under another uid (as the seed actor's) grows
+            string uid = (actor.Props["items"] as JsonObject)?.FirstOrDefault(kv => (string)kv.Value?["id"] == id).Key ?? id;
+            actor.Set("items." + uid, new JsonObject { ["uid"] = uid, ["id"] = id, ["count"] = Int(actor, "items." + uid + ".count") + count }, changeSet);
         }
 
         // takes price of the currency (config currency: its property holds the amount); false when the actor has less

@@ -80,6 +80,8 @@ namespace GameServer
             BloodBattlePaths.Register(this);
             HeroPaths.Register(this);
             ExplorePaths.Register(this);
+            GuidePaths.Register(this);
+            TestPaths.Register(this);
         }
 
         // url: http://127.0.0.1:<port>/ ; dataFolder: the folder holding seed_actor.json, download/ and config/ (default:

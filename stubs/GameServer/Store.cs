@@ -101,6 +101,9 @@ namespace GameServer
         public readonly List<JsonObject> ArenaReports = new List<JsonObject>();
         public string SeedFile { get { return m_seedFile; } }
 
+        // the names whose new actors are testers (is_tester: the game's test panel and the test paths)
+        public readonly HashSet<string> TesterNames = new HashSet<string>();
+
         public Actor ActorByUid(string uid)
         {
             foreach (Account a in m_accounts.Values)
@@ -124,6 +127,7 @@ namespace GameServer
             props["name"] = name;
             props["mainland_id"] = mainlandId;
             props["nation_id"] = nationId;
+            props["is_tester"] = TesterNames.Contains(name);
             account.Actor = new Actor { Props = props };
             MailPaths.SendWelcomeMails(account.Actor);
             return account.Actor;

@@ -91,7 +91,7 @@ namespace Program.Tests
             Assert.Equal(1000 + 300, Int("money"));
             Assert.Equal(20, Int("exp"));
             Assert.Equal(30, Int("hero.h3.exp"));
-            Assert.Equal(1, Int("items.material_1.count"));
+            Assert.Equal(10 + 1, Int("items.i3.count"));
             Assert.True(GlobalManager.main_actor.GetPropController().GetBool("cave.caves.1.levels.1_1.pass"));
 
             Type("click LevelCombatSuccessUI/UI/Back");
