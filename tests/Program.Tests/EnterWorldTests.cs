@@ -20,16 +20,6 @@ namespace Program.Tests
             PlayerPrefs.SetString("sy_local_user_id", UserID);
         }
 
-        // runs the game until cond holds (at most maxSeconds of game time)
-        static void WaitFor(Func<bool> cond, float maxSeconds = 30f)
-        {
-            for (float t = 0; t < maxSeconds && !cond(); t += 0.1f)
-            {
-                Type("wait 0.1");
-            }
-            Assert.True(cond(), "timed out; screen:\n" + Type("ui"));
-        }
-
         // runs the game until the screen shows text
         static void WaitForText(string text, float maxSeconds = 30f)
         {

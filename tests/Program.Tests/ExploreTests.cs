@@ -16,23 +16,9 @@ namespace Program.Tests
 
         void EnterExplore(Action<JsonObject> setup = null)
         {
-            BootToLogin();
-            PlayerPrefs.SetString("sy_local_user_id", "u1");
-            lock (server.Store)
-            {
-                m_actor = server.Store.NewActor(server.Store.Login("quavenor", "u1"), "Tester", "1", "1");
-                setup?.Invoke(m_actor.Props);
-            }
-            Type("click PlatformLoginUI/UI/enter_game");
-            Type("wait 3");
+            m_actor = EnterCityAs("u1", "Tester", a => setup?.Invoke(a.Props));
             Type("click /zhucheng_logic/explore");
             WaitFor(() => Type("ui").Contains("ExploreUI/UI/Explore/Cost"));
-        }
-
-        static void WaitFor(Func<bool> cond, float maxSeconds = 20f)
-        {
-            for (float t = 0; t < maxSeconds && !cond(); t += 0.1f) Type("wait 0.1");
-            Assert.True(cond(), "timed out; screen:\n" + Type("ui"));
         }
 
         int Record(string path)

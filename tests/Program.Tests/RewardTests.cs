@@ -15,15 +15,7 @@ namespace Program.Tests
 
         void EnterWorld(Action<JsonObject> setup = null)
         {
-            BootToLogin();
-            PlayerPrefs.SetString("sy_local_user_id", "u1");
-            lock (server.Store)
-            {
-                m_actor = server.Store.NewActor(server.Store.Login("quavenor", "u1"), "Tester", "1", "1");
-                setup?.Invoke(m_actor.Props);
-            }
-            Type("click PlatformLoginUI/UI/enter_game");
-            Type("wait 3");
+            m_actor = EnterCityAs("u1", "Tester", a => setup?.Invoke(a.Props));
         }
 
         // the actor's record on the server
