@@ -197,7 +197,7 @@ public class BattleState : GameState, ILoadLevelCallback
     private IEnumerator ReturnToLastUIAsync()
     {
         yield return m_owner.StartCoroutine(CityMgr.instance.EnterCityAsync(new JsonTree()));
-        UIOpenRecordMgr.instance.ShowLastUI();
+        UIOpenRecordMgr.instance.BackToLastUI();
     }
 
     // 中途退出：算作 a 方输

@@ -320,7 +320,7 @@ public class GuideManager : XSmartBehaviour
 			yield return new WaitForSeconds(second); // 等待若干秒
 
 		UIGuideHeroDialog.Say(cfg, (e)=>{over = true;});
-		while(!over)
+		while(!over && m_state != STATE.CANCEL) // 取消（如退出登录）时不再等
 		{
 			yield return new WaitForSeconds(0.2f);
 		}
@@ -349,7 +349,7 @@ public class GuideManager : XSmartBehaviour
 			yield return new WaitForSeconds(second); // 等待若干秒
 
 		UIGuideDialog.ShowGuideDialog(cfg, (e)=>{over = true; ResumeBattle();});
-		while(!over)
+		while(!over && m_state != STATE.CANCEL)
 		{
 			yield return new WaitForSeconds(0.2f);
 		}

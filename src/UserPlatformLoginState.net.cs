@@ -17,6 +17,12 @@ public class UserPlatformLoginState : GameState
 		{
 			UnityEngine.Object.Destroy(GlobalManager.main_actor);
 		}
+		// 退出登录：进行中的新手引导取消（不算完成，进入后从它的触发重新开始），关掉它的界面
+		GlobalManager.instance.guideMgr.CancelGuide();
+		foreach (string guideUI in new[] { "GuideDialogUI", "HeroDialogUI", "GuideClickUI" })
+		{
+			UIMgr.instance.SystemCloseUI(guideUI);
+		}
         UIPlatformLogin.Show(this);
     }
 

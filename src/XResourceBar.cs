@@ -14,17 +14,19 @@ public class XResourceBar : XUIBehaviour
 {
     static readonly string[] s_props = { "money", "diamond", "stamina", "energy" };
 
-    protected override void OnStart()
-    {
-        base.OnStart();
+    // 监听的主角：换了主角（重新登录）后，下次刷新时改听新的主角
+    private GameObject m_actor;
 
-        PropController propCtrl = GlobalManager.main_actor.GetPropController();
+    private void ListenToMainActor()
+    {
+        m_actor = GlobalManager.main_actor;
+        PropController propCtrl = m_actor.GetPropController();
         foreach (string prop in s_props)
         {
             propCtrl.SetPropertyChangeEventListener(prop, this, (e) => UpdateUI());
         }
 
-        MainActorController actorCtrl = GlobalManager.main_actor.GetMainActorController();
+        MainActorController actorCtrl = m_actor.GetMainActorController();
         __SetBuyListener("add_money", () => UIBuyMoney.Show());
         __SetBuyListener("add_stamina", actorCtrl.BuyStamina);
         __SetBuyListener("add_energy", actorCtrl.BuyEnergy);
@@ -39,8 +41,13 @@ public class XResourceBar : XUIBehaviour
         }
     }
 
+    // 显示资源栏的界面每次显示时调用
     public void UpdateUI()
     {
+        if (m_actor != GlobalManager.main_actor)
+        {
+            ListenToMainActor();
+        }
         PropController propCtrl = GlobalManager.main_actor.GetPropController();
         foreach (string prop in s_props)
         {

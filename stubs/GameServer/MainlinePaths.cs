@@ -230,8 +230,7 @@ namespace GameServer
         {
             int money = Int(level["money"]);
             int actorExp = Int(level["actor_exp"]);
-            AddInt(actor, "money", money, changes);
-            AddInt(actor, "exp", actorExp, changes);
+            Rewards.Give(actor, new JsonObject { ["money"] = money, ["exp"] = actorExp }, changes);
             JsonObject items = new JsonObject();
             foreach (string id in Strings(level["drop_item_ids"]))
             {

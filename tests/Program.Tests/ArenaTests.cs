@@ -84,8 +84,9 @@ namespace Program.Tests
             Assert.Equal(2, GlobalManager.main_actor.GetPropController().GetInt("arena.nobility"));
 
             Type("click NobilityLevelupUI/ModalShade");
+            // back in the city, on the arena screen the fight started from
             Type("click ArenaRewardUI/UI/FuncBtns/Back");
-            WaitFor(() => UIMgr.instance.IsUIActive("MainUI") && GlobalManager.instance.currentState.name == "City");
+            WaitFor(() => UIMgr.instance.IsUIActive("ArenaUI") && GlobalManager.instance.currentState.name == "City");
         }
 
         [Fact]

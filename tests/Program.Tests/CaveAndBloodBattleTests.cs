@@ -94,8 +94,9 @@ namespace Program.Tests
             Assert.Equal(10 + 1, Int("items.i3.count"));
             Assert.True(GlobalManager.main_actor.GetPropController().GetBool("cave.caves.1.levels.1_1.pass"));
 
+            // back in the city, on the cave screen the fight started from (the level list is not a screen to go back to)
             Type("click LevelCombatSuccessUI/UI/Back");
-            WaitFor(() => UIMgr.instance.IsUIActive("MainUI"), 10);
+            WaitFor(() => UIMgr.instance.IsUIActive("CaveUI") && GlobalManager.instance.currentState.name == "City", 10);
             Assert.False(UIMgr.instance.IsUIActive("LevelCombatSuccessUI"));
         }
 
@@ -114,7 +115,7 @@ namespace Program.Tests
             Assert.Equal(1000, Int("money"));
 
             Type("click LevelCombatFailUI/UI/Back");
-            WaitFor(() => UIMgr.instance.IsUIActive("MainUI"), 10);
+            WaitFor(() => UIMgr.instance.IsUIActive("CaveUI") && GlobalManager.instance.currentState.name == "City", 10);
             Assert.False(UIMgr.instance.IsUIActive("LevelCombatFailUI"));
             Assert.False(GlobalManager.main_actor.GetPropController().GetBool("cave.caves.1.levels.1_2.pass"));
         }
@@ -180,8 +181,8 @@ namespace Program.Tests
             Assert.Equal(2, Int("blood_battle.current_challenge_level"));
 
             Type("click BloodBattleSuccessUI/UI/Close");
-            WaitFor(() => UIMgr.instance.IsUIActive("MainUI"), 10);
-            Open("blood_battle", "BloodBattleUI");
+            WaitFor(() => UIMgr.instance.IsUIActive("BloodBattleUI") && GlobalManager.instance.currentState.name == "City", 10);
+            Type("wait 0.5");
             ui = Type("ui");
             Assert.Contains("BloodBattleUI/UI/InfoArea/Score/Value \"No score yet\"", ui);
             Assert.DoesNotContain("TopScoreActorArea", ui);

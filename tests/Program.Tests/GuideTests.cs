@@ -109,5 +109,25 @@ namespace Program.Tests
             WaitFor(() => GlobalManager.main_actor.GetItemController().GetItemCount("material_1") == 17);
             lock (server.Store) Assert.Equal(5, actor.Props["hero"].AsObject().Count);
         }
+
+        [Fact]
+        public void ALogoutCancelsTheRunningGuideUnfinishedAndItRunsAgainAfterTheNextEntry()
+        {
+            GameServer.Actor actor = EnterCityAs("u1", "Leaver");
+            WaitFor(() => UIMgr.instance.IsUIActive("GuideDialogUI"));
+            Type("click MainUI/UI/portrait_area");
+            Click("ActorDetailUI/UI/category/setting");
+            Click("ActorDetailUI/UI/switch_account");
+            WaitFor(() => UIMgr.instance.IsUIActive("PlatformLoginUI"));
+            Type("wait 1");
+            Assert.False(UIMgr.instance.IsUIActive("GuideDialogUI"));
+            Assert.False(UIMgr.instance.IsUIActive("HeroDialogUI"));
+            Assert.False(GuideFinished(actor, "first_level"));
+
+            Type("click PlatformLoginUI/UI/enter_game");
+            WaitFor(() => UIMgr.instance.IsUIActive("MainUI") && UIMgr.instance.IsUIActive("GuideDialogUI"));
+            Click("GuideDialogUI/UI/SayArea");
+            WaitFor(() => UIMgr.instance.IsUIActive("HeroDialogUI"));
+        }
     }
 }

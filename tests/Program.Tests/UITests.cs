@@ -93,5 +93,55 @@ namespace Program.Tests
             WaitFor(() => UIMgr.instance.IsUIActive("MainUI"));
             Assert.False(UIMgr.instance.IsUIActive("FriendMainUI"));
         }
+
+        [Fact]
+        public void TheNationButtonShowsTheNationsLevelPowerAndTheBonusesOfItsLevel()
+        {
+            EnterCityAs("nation_user", "Citizen", a => a.Props["guide"] = System.Text.Json.Nodes.JsonNode.Parse("{\"first_level\": true}"));
+            JsonTree level1 = ConfigManager.GetConfig("nation_grow", "1");
+            string[] bonuses = { "stamina", "energy", "money", "nobility_honor", "nobility_money" };
+            for (int i = 0; i < bonuses.Length; ++i) level1.SetFloat(bonuses[i], (i + 1) / 100f);
+
+            Type("click MainUI/UI/nation");
+            WaitFor(() => UIMgr.instance.IsUIActive("NationDetailUI"));
+            Type("wait 0.5");
+            string ui = Type("ui");
+            Assert.Contains("NationDetailUI/UI/Name \"Kingdom of Dawn\"", ui);
+            Assert.Contains("NationDetailUI/UI/Level \"Lv.1\"", ui);
+            Assert.Contains("NationDetailUI/UI/Power \"1\"", ui);
+            Assert.Contains("NationDetailUI/UI/StaminaAdd \"+1%\"", ui);
+            Assert.Contains("NationDetailUI/UI/EnergyAdd \"+2%\"", ui);
+            Assert.Contains("NationDetailUI/UI/MoneyAdd \"+3%\"", ui);
+            Assert.Contains("NationDetailUI/UI/NobilityHonorAdd \"+4%\"", ui);
+            Assert.Contains("NationDetailUI/UI/NobilityMoneyAdd \"+5%\"", ui);
+            Type("click NationDetailUI/UI/Close");
+            Type("wait 0.5");
+            Assert.False(UIMgr.instance.IsUIActive("NationDetailUI"));
+        }
+
+        // the main screen is shown again, not started again, after a logout and a new entry: its resource bar follows
+        // the new main actor
+        [Fact]
+        public void TheMainScreensResourceBarFollowsTheActorOfANewEntry()
+        {
+            EnterCityAs("bar_user", "Buyer", a => a.Props["guide"] = System.Text.Json.Nodes.JsonNode.Parse("{\"first_level\": true}"));
+            Type("wait 1");
+            Type("click MainUI/UI/portrait_area");
+            WaitFor(() => UIMgr.instance.IsUIActive("ActorDetailUI"));
+            Type("wait 0.5");
+            Type("click ActorDetailUI/UI/category/setting");
+            Type("click ActorDetailUI/UI/switch_account");
+            WaitFor(() => UIMgr.instance.IsUIActive("PlatformLoginUI"));
+            Type("wait 0.5");
+            Type("click PlatformLoginUI/UI/enter_game");
+            WaitFor(() => UIMgr.instance.IsUIActive("MainUI") && GlobalManager.instance.currentState.name == "City");
+
+            Type("click MainUI/UI/ResourceBar/add_stamina");
+            WaitFor(() => UIMgr.instance.IsUIActive("MessageBoxUI"));
+            Type("wait 0.5");
+            Type("click MessageBoxUI/UI/ok");
+            WaitFor(() => Type("ui").Contains("MainUI/UI/ResourceBar/stamina \"120\""));
+            Assert.Contains("MainUI/UI/ResourceBar/diamond \"80\"", Type("ui"));
+        }
     }
 }
