@@ -72,11 +72,6 @@ namespace UnityEngine
 
         public void CrossFade(string name) { Play(name); }
 
-        public bool IsPlaying(string name)
-        {
-            AnimationState state = this[name];
-            return state != null && state.enabled;
-        }
 
         public void Stop()
         {

@@ -1,11 +1,8 @@
-// Stand-in for Unity's audio (not the Unity engine): clips are blank placeholders with a length; a source keeps
+// Stand-in for Unity's audio (not the Unity engine): clips are blank placeholders; a source keeps
 // its clip and play state, and nothing is heard.
 namespace UnityEngine
 {
-    public class AudioClip : Object
-    {
-        public float length { get; internal set; }
-    }
+    public class AudioClip : Object { }
 
     public class AudioSource : Behaviour
     {

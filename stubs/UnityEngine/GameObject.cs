@@ -23,10 +23,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, (Transform)null) { }
-        public GameObject(string name, params Type[] components) : this(name, (Transform)null)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, Transform parent)
         {
@@ -58,7 +54,6 @@ namespace UnityEngine
                 return !m_destroyed;
             }
         }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
         public bool CompareTag(string t) { return tag == t; }
 
@@ -121,32 +116,13 @@ namespace UnityEngine
                 if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
         public T[] GetComponents<T>() { return GetComponentsInChildren<T>(true, false); }
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> list = new List<Component>();
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             T[] all = GetComponentsInChildren<T>(includeInactive, true);
             return all.Length > 0 ? all[0] : default(T);
-        }
-        public Component GetComponentInChildren(Type type)
-        {
-            foreach (Component c in GetComponentsInChildren<Component>(false, true))
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false, true); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive, true); }
@@ -176,8 +152,6 @@ namespace UnityEngine
             foreach (Transform child in m_transform.m_children) child.m_gameObject.Collect(list, includeInactive, true);
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -185,22 +159,12 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
         public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Broadcast(methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = m_transform; t != null; t = t.m_parent) received |= t.m_gameObject.Send(methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-        }
 
         bool Broadcast(string methodName, object value)
         {
@@ -249,12 +213,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in AllSceneObjects())
-                if (go.tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
 
         internal override void DestroyNow()
         {

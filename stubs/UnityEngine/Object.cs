@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public virtual string name { get; set; }
 
-        public int GetInstanceID() { return m_id; }
 
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
@@ -38,9 +37,7 @@ namespace UnityEngine
             PlayerLoop.ScheduleDestroy(obj, t);
         }
         public static void DestroyObject(Object obj) { Destroy(obj); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
-        public static void DestroyImmediate(Object obj, bool allowAssets) { DestroyImmediate(obj); }
 
         internal virtual void DestroyNow() { m_destroyed = true; }
 
@@ -81,12 +78,6 @@ namespace UnityEngine
             return o;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in FindObjectsOfType(type)) return o;
-            return null;
-        }
         public static Object[] FindObjectsOfType(Type type)
         {
             List<Object> found = new List<Object>();

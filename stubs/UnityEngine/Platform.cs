@@ -4,10 +4,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static int systemMemorySize { get { return (int)(System.GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-        public static string deviceUniqueIdentifier { get { return System.Environment.MachineName; } }
-        public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return System.Environment.MachineName; } }
-        public static string operatingSystem { get { return System.Environment.OSVersion.ToString(); } }
     }
 
     public class AudioListener : Behaviour

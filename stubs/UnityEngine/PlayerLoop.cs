@@ -20,7 +20,6 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public string methodName;
-            public IEnumerator root;
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
             public readonly Coroutine handle = new Coroutine();
             public Phase phase;
@@ -213,7 +212,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Routine r = new Routine { owner = owner, methodName = methodName, root = routine };
+            Routine r = new Routine { owner = owner, methodName = methodName };
             r.stack.Push(routine);
             s_routines.Add(r);
             Advance(r);
@@ -302,12 +301,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Routine r in s_routines.ToArray())
-                if (r.owner == (object)owner && r.root == routine) Stop(r);
-        }
-
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine handle)
         {
             foreach (Routine r in s_routines.ToArray())
@@ -330,11 +323,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string methodName)
         {
             s_invokes.RemoveAll(e => e.owner == (object)owner && (methodName == null || e.methodName == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return s_invokes.Exists(e => e.owner == (object)owner && (methodName == null || e.methodName == methodName));
         }
 
         static void RunInvokes()

@@ -17,7 +17,6 @@ namespace UnityEngine
         readonly byte[] m_bytes;
         public TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text { get { return Encoding.UTF8.GetString(m_bytes); } }
-        public byte[] bytes { get { return m_bytes; } }
     }
 
     public static class Resources
@@ -27,7 +26,6 @@ namespace UnityEngine
 
         public static string root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path, Type type)
         {

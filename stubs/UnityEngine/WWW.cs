@@ -25,7 +25,6 @@ namespace UnityEngine
         public string url { get; private set; }
 
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -127,7 +126,6 @@ namespace UnityEngine
 
     public class ResourceRequest : AsyncOperation
     {
-        public Object asset { get; internal set; }
     }
 
     public class AssetBundle : Object
