@@ -38,15 +38,7 @@ public class CityMgr
         GlobalManager.main_actor = actor;
         foreach (Type t in MAIN_ACTOR_CONTROLLERS)
         {
-            // 一个控制器出错（如缺少它的配置）不影响其他控制器和进入主城
-            try
-            {
-                actor.AddComponent(t);
-            }
-            catch (Exception e)
-            {
-                GlobalManager.LogException(e);
-            }
+            actor.AddComponent(t);
         }
         // 控制器在下一帧开始（OnStart），之后主角才能被读取
         yield return null;

@@ -39,8 +39,10 @@ public class FSM<T> where T : IState
     }
 
     // restartSame: 目标即当前状态时重新开始; pauseCurrent: 暂停当前状态以便 ResumeLastState 恢复
+    // 没有给参数 (cfg) 时，状态得到一个空的参数表
     public bool GotoState(string name, bool restartSame, bool pauseCurrent, JsonTree cfg)
     {
+        cfg = cfg ?? new JsonTree();
         T next;
         if (!m_states.TryGetValue(name, out next))
         {

@@ -43,7 +43,6 @@ public class RequestManager : MonoBehaviour
             yield return new WaitForFixedUpdate();
         }
 
-        // change_set 已在 __Request 中应用到主角，这里不再重复
         yield return new ReqResult( ret_error, ret_res );
     }
 
@@ -98,7 +97,7 @@ public class RequestManager : MonoBehaviour
         headers["dataVer"] = dataVersion.ToString();
 		GlobalManager.instance.http.Post ( url, cipherReq, delegate ( string url2, string body, string net_error, string data ) 
 		{         
-            if (dataVersion == 1 && string.IsNullOrEmpty(net_error) && !string.IsNullOrEmpty(data) )
+            if (dataVersion == 1 && !string.IsNullOrEmpty(data) )
             {
                 data = XUtil.DesDecipher(data, desKey, desKey);
             }
@@ -235,8 +234,6 @@ public class RequestManager : MonoBehaviour
     {
         JsonTree actor_data = data.GetSubJsonTree("actor_data");
         GlobalManager.Assert( actor_data != null );
-        if ( GlobalManager.main_actor == null || actor_data == null )
-            return;
         GlobalManager.main_actor.GetPropController().__GetJsonTree().Replace( actor_data );
         System.DateTime new_server_time = data.GetTime("server_time");
         GlobalManager.main_actor.GetPropertyCDController().SyncServerTime( new_server_time );

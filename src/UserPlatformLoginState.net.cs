@@ -53,6 +53,10 @@ public class UserPlatformLoginState : GameState
 			yield break;
 		}
 
+		// global data manager
+		var wait = m_owner.StartCoroutine(GlobalDataMgr.instance.GlobalDataStartUp());
+        yield return wait;
+
         JsonTree actorData = enterResult.res;
 
         // world info
@@ -61,10 +65,6 @@ public class UserPlatformLoginState : GameState
         string node_id = actorData.GetString("node_id");
         GlobalManager.instance.globalProperties.SetString("session_id", session_id, false);
         GlobalManager.instance.globalProperties.SetString("node_id", node_id, false);
-
-		// global data manager: after the session is stored, so its request goes out with it
-		var wait = m_owner.StartCoroutine(GlobalDataMgr.instance.GlobalDataStartUp());
-        yield return wait;
 
         if (uid == string.Empty)
         {

@@ -73,7 +73,7 @@ public class XAnimationState : IState {
 			m_animation.CrossFade(name);
 		}
 
-			string sound = cfg != null ? cfg.GetString("sound") : null;
+			string sound = cfg.GetString("sound");
 			if (!string.IsNullOrEmpty(sound)) {
 				m_audioClip = GlobalManager.instance.LoadAudioClip(sound);
 			}
