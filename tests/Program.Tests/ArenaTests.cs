@@ -48,11 +48,6 @@ namespace Program.Tests
             return UIMgr.instance.FindUI("AutoHiddenMessageUI").GetWidget<UILabel>("Label").text;
         }
 
-        static void WaitForText(string text, float maxSeconds = 30f)
-        {
-            WaitFor(() => Type("ui").Contains(text), maxSeconds);
-        }
-
         [Fact]
         public void AWinShowsItsRewardsAndTheStarsItBringsRaiseTheNobility()
         {

@@ -1,4 +1,3 @@
-using System;
 using System.Text.Json.Nodes;
 using GameServer;
 using UnityEngine;
@@ -15,25 +14,11 @@ namespace Program.Tests
         // an existing actor (the seed's, with changes at dotted paths) in the city
         void EnterCity(params (string path, JsonNode value)[] changes)
         {
-            PlayerPrefs.SetString("sy_local_user_id", "cave_user");
-            lock (server.Store)
+            m_actor = EnterCityAs("cave_user", "Digger", actor =>
             {
-                m_actor = server.Store.NewActor(server.Store.Login("quavenor", "cave_user"), "Digger", "1", "1");
-                foreach (var change in changes) m_actor.Set(change.path, change.value, new JsonObject());
-            }
-            BootToLogin();
-            Type("click PlatformLoginUI/UI/enter_game");
-            WaitFor(() => UIMgr.instance.IsUIActive("MainUI"));
+                foreach (var change in changes) actor.Set(change.path, change.value, new JsonObject());
+            });
             Type("wait 1");
-        }
-
-        static void WaitFor(Func<bool> cond, float maxSeconds = 120f)
-        {
-            for (float t = 0; t < maxSeconds && !cond(); t += 0.5f)
-            {
-                Type("wait 0.5");
-            }
-            Assert.True(cond(), "timed out; screen:\n" + Type("ui"));
         }
 
         static void Open(string building, string ui)
@@ -48,7 +33,7 @@ namespace Program.Tests
         {
             Type("click AdjustTeamUI/UI/GoNext/btn");
             WaitFor(() => GlobalManager.instance.currentState is BattleState, 10);
-            WaitFor(() => UIMgr.instance.IsUIActive(endScreen));
+            WaitFor(() => UIMgr.instance.IsUIActive(endScreen), 120f);
             Type("wait 1");
         }
 

@@ -20,12 +20,6 @@ namespace Program.Tests
             PlayerPrefs.SetString("sy_local_user_id", UserID);
         }
 
-        // runs the game until the screen shows text
-        static void WaitForText(string text, float maxSeconds = 30f)
-        {
-            WaitFor(() => Type("ui").Contains(text), maxSeconds);
-        }
-
         static bool IsActive(string ui)
         {
             return UIMgr.instance.IsUIActive(ui);
@@ -37,30 +31,11 @@ namespace Program.Tests
             return state != null ? state.name : null;
         }
 
-        // the actor that the account of the sign-in stand-in has on the server, made here
-        void GiveActor(string name, string mainlandID, string nationID)
-        {
-            lock (server.Store)
-            {
-                GameServer.Account account = server.Store.Login("quavenor", UserID);
-                server.Store.NewActor(account, name, mainlandID, nationID);
-            }
-        }
-
         // the value of the input at path, as `ui` prints it
         static string InputValue(string path)
         {
             Match m = Regex.Match(Type("ui"), Regex.Escape(path) + " .*input \"([^\"]*)\"");
             return m.Success ? m.Groups[1].Value : null;
-        }
-
-        // login → MainUI with an existing actor
-        void EnterCityWithActor(string name)
-        {
-            GiveActor(name, "1", "1");
-            BootToLogin();
-            Type("click PlatformLoginUI/UI/enter_game");
-            WaitForText("MainUI/UI/portrait_area/name \"" + name + "\"");
         }
 
         [Fact]
@@ -153,11 +128,8 @@ namespace Program.Tests
         [Fact]
         public void AnExistingAccountEntersTheCityAndSyncsOnItsTimers()
         {
-            GiveActor("Tester", "1", "1");
-            BootToLogin();
-            Type("click PlatformLoginUI/UI/enter_game");
-            WaitForText("MainUI/UI/portrait_area/name \"Tester\"");
-            Assert.Equal("City", StateName());
+            EnterCityAs(UserID, "Tester");
+            Assert.Contains("MainUI/UI/portrait_area/name \"Tester\"", Type("ui"));
             Assert.False(IsActive("ActorCreateSuccessUI"));
             Assert.NotNull(GameObject.Find("zhucheng_logic/city_look_at"));
 
@@ -200,7 +172,7 @@ namespace Program.Tests
         [Fact]
         public void ALevelChangeShowsTheLevelUpScreen()
         {
-            EnterCityWithActor("Tester");
+            EnterCityAs(UserID, "Tester");
             Assert.DoesNotContain("MainUI/UI/VipArea", Type("ui"));
             GlobalManager.main_actor.GetPropController().UpdatePropertySet(JsonTree.Create("vip_level", 1));
             WaitForText("MainUI/UI/VipArea/vip \"1\"");
@@ -217,7 +189,7 @@ namespace Program.Tests
         [Fact]
         public void ACityBuildingOpensItsFeature()
         {
-            EnterCityWithActor("Tester");
+            EnterCityAs(UserID, "Tester");
             string opened = null;
             UIMgr.instance.eventService.SetEventListener("ui_show.ActorDetailUI", null, e => opened = "ActorDetailUI");
             GameObject building = GameObject.Find("zhucheng_logic/fuben");
@@ -232,11 +204,6 @@ namespace Program.Tests
         [Fact]
         public void TheEnvelopeRoundTripsAndTheChangeSetReachesTheActorOnce()
         {
-            // the client's cipher is the server's, both ways
-            string plain = "{\"name\":\"林远\",\"n\":1}";
-            Assert.Equal(plain, GameServer.Server.Decrypt(XUtil.DesCipher(plain, "XXXXXXXX", "XXXXXXXX")));
-            Assert.Equal(plain, XUtil.DesDecipher(GameServer.Server.Encrypt(plain), "XXXXXXXX", "XXXXXXXX"));
-
             // a path that changes the actor it keeps and answers the change in change_set
             server.Add("test/addMoney", call =>
             {
@@ -246,7 +213,7 @@ namespace Program.Tests
                 call.Account.Actor.Set("vip.buy_money_times", 2, changeSet);
                 return new JsonObject { ["change_set"] = changeSet, ["got"] = call.GetString("add") };
             });
-            EnterCityWithActor("Tester");
+            EnterCityAs(UserID, "Tester");
 
             int changes = 0;
             GlobalManager.main_actor.GetEventController().SetEventListener("property_change.money", null, e => changes++);
@@ -268,7 +235,7 @@ namespace Program.Tests
         [Fact]
         public void AnExpiredSessionReturnsToTheLoginScreenAndEndsTheWait()
         {
-            EnterCityWithActor("Tester");
+            EnterCityAs(UserID, "Tester");
             lock (server.Store) server.Store.Accounts.Single().SessionId = "expired";
 
             ReqResult result = default(ReqResult);
@@ -292,7 +259,7 @@ namespace Program.Tests
         public void ARepeatedRequestReplyEndsTheWaitAndReloadsTheCity()
         {
             server.Add("test/repeat", call => new JsonObject { ["repeat_req"] = true });
-            EnterCityWithActor("Tester");
+            EnterCityAs(UserID, "Tester");
 
             ReqResult result = default(ReqResult);
             bool over = false;

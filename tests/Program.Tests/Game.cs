@@ -76,6 +76,12 @@ namespace Program.Tests
             Assert.True(cond(), "timed out; screen:\n" + Type("ui"));
         }
 
+        // runs the game until the screen shows text
+        protected static void WaitForText(string text, float maxSeconds = 30f)
+        {
+            WaitFor(() => Type("ui").Contains(text), maxSeconds);
+        }
+
         // An account with an actor on the server (changed by setup first), signed in through the login screen, in the
         // city on the main screen.
         protected GameServer.Actor EnterCityAs(string userId, string name, Action<GameServer.Actor> setup = null)

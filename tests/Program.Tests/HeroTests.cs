@@ -22,11 +22,6 @@ namespace Program.Tests
             return actor;
         }
 
-        static void WaitForText(string text)
-        {
-            WaitFor(() => Type("ui").Contains(text));
-        }
-
         static string Message()
         {
             Type("wait 0.1");

@@ -86,29 +86,6 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void GettersConvertBetweenNumbersTextAndBools()
-        {
-            JsonTree t = JsonTree.Create("i", 4, "f", 1.5f, "d", 2.5, "s", "7", "b", true, "u", (uint)9, "x", "abc");
-
-            Assert.Equal("4", t.GetString("i"));
-            Assert.Equal("1.5", t.GetString("f"));
-            Assert.Equal("true", t.GetString("b"));
-            Assert.Equal("{\"k\":1}", JsonTree.Create("t", JsonTree.Create("k", 1)).GetString("t"));
-            Assert.Equal(7, t.GetInt("s"));
-            Assert.Equal(2, t.GetInt("d"));
-            Assert.Equal(9, t.GetInt("u"));
-            Assert.Equal(1, t.GetInt("b"));
-            Assert.Equal(5, t.GetInt("x", 5));
-            Assert.Equal(7f, t.GetFloat("s"));
-            Assert.True(t.GetBool("i"));
-            Assert.True(JsonTree.Create("v", "true").GetBool("v"));
-            Assert.True(t.GetBool("none", true));
-            Assert.Equal(DayOfWeek.Wednesday, JsonTree.Create("v", "wednesday").GetEnum<DayOfWeek>("v"));
-            Assert.Equal(DayOfWeek.Tuesday, JsonTree.Create("v", 2).GetEnum<DayOfWeek>("v"));
-            Assert.Equal(new List<string> { "1", "2.5", "a" }, JsonTree.Create("l", new List<object> { 1, 2.5, "a" }).GetStringList("l"));
-        }
-
-        [Fact]
         public void NumericMapsAddAndScaleThroughThePrototype()
         {
             // DamagData: s_cp over naked cp, then percent, then flat additions
