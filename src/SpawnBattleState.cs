@@ -12,6 +12,7 @@ public class SpawnBattleState : BattleState
     protected string m_spawnID;
     protected JsonTree m_levelInfo;
     private Dictionary<GameObject, JsonTree> m_drops = new Dictionary<GameObject, JsonTree>();
+    private JsonTree m_overPs;   // 战斗结束到回调 on_over 之间：on_over 的参数
 
     public SpawnBattleState(string name, XSmartBehaviour owner)
         : base(name, owner)
@@ -101,7 +102,7 @@ public class SpawnBattleState : BattleState
         }
     }
 
-    // 输的一方停下，赢的一方播完胜利动作后回调 on_over
+    // 输的一方停下，赢的一方播完胜利动作后回调 on_over；播完之前战斗就结束了（中途退出回主城，赢的一方随场景销毁）时，下一帧回调
     public override void OnBattleOver(GameObject winner, GameObject loser)
     {
         if (m_battleState == BATTLE_STATE.END)
@@ -110,15 +111,26 @@ public class SpawnBattleState : BattleState
         }
         base.OnBattleOver(winner, loser);
 
-        string result = winner == m_aPlayer ? "success" : "fail";
+        m_overPs = GetBattleOverPs(winner, winner == m_aPlayer ? "success" : "fail");
         loser.GetFormationController().GotoState("CombatOver", new JsonTree());
-        winner.GetFormationController().PlayWinAnimation(ev =>
+        winner.GetFormationController().PlayWinAnimation(ev => CallOnOver());
+    }
+
+    public override void End()
+    {
+        base.End();
+        m_owner.NextFrame(ev => CallOnOver());
+    }
+
+    // on_over 只回调一次
+    void CallOnOver()
+    {
+        JsonTree ps = m_overPs;
+        m_overPs = null;
+        if (ps != null && m_onOverCb != null)
         {
-            if (m_onOverCb != null)
-            {
-                m_onOverCb.OnCall("battle_over", GetBattleOverPs(winner, result));
-            }
-        });
+            m_onOverCb.OnCall("battle_over", ps);
+        }
     }
 
     protected virtual JsonTree GetBattleOverPs(GameObject winner, string result)

@@ -110,6 +110,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LeavingAFightFromThePauseScreenSendsTheLeaveAsALoss()
+        {
+            EnterCityAs("leaver", "Leaver", a => a.Props["guide"] = JsonNode.Parse("{\"first_level\": true}"));
+            string result = null;
+            UIMgr.instance.eventService.SetEventListener("mainline_combat_over", null, e => result = e.ps.GetString("result"));
+            Mainline.EnterMainlineLevel(LevelInfo("10101"), Mainline.team);
+            WaitFor(() => UIMgr.instance.IsUIActive("CombatMainUI"));
+
+            Type("click CombatMainUI/UI/PauseBtn");
+            Type("wait 0.5");
+            Type("click BattlePauseUI/UI/ExitBtn");
+            WaitFor(() => result != null);
+            Assert.Equal("fail", result);
+            Assert.False(Mainline.IsLevelPass(Mainline.GetLevel("10101")));
+            Assert.Equal(60 - 6, Props.GetInt("stamina"));
+        }
+
+        [Fact]
         public void EntryRulesCheckActivationStaminaAndTheBossTimesOfTheDay()
         {
             EnterWorld("{\"stamina\": 8, \"" + LevelPath("10103") + "\": {\"cur_times\": 3, \"cur_times_reset_time\": \"" + Today + "\"}}", "10101", "10102");
