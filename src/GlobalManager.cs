@@ -49,10 +49,10 @@ public class GlobalManager : XSmartBehaviour
         get { return Camera.main; }
     }
 
-    // 服务器时间
+    // 服务器时间：主角的 PropertyCDController 与服务器同步的时间；还没有主角时用本机时间
     public static DateTime serverTime
     {
-        get { return DateTime.Now; }
+        get { return main_actor ? main_actor.GetPropertyCDController().serverTime : DateTime.Now; }
     }
 
     private FSM<GameState> m_stateMachine = new FSM<GameState>();

@@ -72,6 +72,17 @@ namespace Program.Tests
             Assert.Equal(body, XUtil.DesDecipher(cipher, "XXXXXXXX", "XXXXXXXX"));
         }
 
+        // The server time the lottery, arena, task and activity callers read is the main actor's, as a sync sets it;
+        // before there is a main actor, the local clock.
+        [Fact]
+        public void ServerTimeFollowsTheMainActorsSync()
+        {
+            Assert.InRange((GlobalManager.serverTime - System.DateTime.Now).TotalSeconds, -1, 1);
+            EnterCityAs("clock", "clock");
+            GlobalManager.main_actor.GetPropertyCDController().SyncServerTime(System.DateTime.Now.AddHours(2));
+            Assert.InRange((GlobalManager.serverTime - System.DateTime.Now.AddHours(2)).TotalSeconds, -1, 1);
+        }
+
         class Delayed : XSmartBehaviour
         {
             public readonly List<string> calls = new List<string>();
