@@ -27,14 +27,20 @@ public class TestController : XActorBehaviour
     // 与 id 为 actorID 的玩家打一场
     public IEnumerator TestCombat(string actorID)
     {
-        yield return this.StartCoroutine<bool>(__TestCombat(actorID)).coroutine;
-        CityMgr.instance.EnterCity();
+        Coroutine<bool> combat = this.StartCoroutine<bool>(__TestCombat(actorID));
+        yield return combat.coroutine;
+        // 没打成（如没有这个玩家）就留在原处，拒绝的提示还在
+        if (combat.Value)
+        {
+            CityMgr.instance.EnterCity();
+        }
     }
 
     // 连续打 times 场，对手由服务器挑
     public IEnumerator TestCombat(int times)
     {
-        for (int i = 0; i < times; ++i)
+        int fought = 0;
+        for (; fought < times; ++fought)
         {
             Coroutine<bool> combat = this.StartCoroutine<bool>(__TestCombat(string.Empty));
             yield return combat.coroutine;
@@ -43,7 +49,10 @@ public class TestController : XActorBehaviour
                 break;
             }
         }
-        CityMgr.instance.EnterCity();
+        if (fought > 0)
+        {
+            CityMgr.instance.EnterCity();
+        }
     }
 
     // 取对手，打一场竞技场战斗，等到结束；结果为是否打完
