@@ -168,6 +168,7 @@ namespace GameServer
             {
                 stars -= GameConfig.Int(nobility["need_stars"]);
                 Rewards.Add(me, "max_skill_points", GameConfig.Int(nobility["reward_max_skill_points"]), cs);
+                me.Set("property_cd.skill_points.max_value", me.GetInt("max_skill_points"), cs);
                 Rewards.Give(me, new JsonObject { ["diamond"] = GameConfig.Int(nobility["reward_diamonds"]), ["item_list"] = nobility["reward_items"]?.DeepClone() }, cs);
                 me.Set("arena.nobility", (me.GetInt("arena.nobility") + 1).ToString(), cs);
                 nobility = Nobility(me);
