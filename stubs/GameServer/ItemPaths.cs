@@ -1,7 +1,7 @@
 // Stand-in of the game server (not the real server): the item paths. An actor's items.<key> {id, count} are stacks of
 // the config item <id>; an id's count is the sum of its stacks. Selling gives the item's sale_get_* for each one sold;
-// crafting takes the item's need_item [id, count, ...] and need_money, and crafts a material that is short the same
-// way, as the client's check (ItemController.IsCanCompound) counts it.
+// crafting takes the item's need_money and need_item [id, count, ...], and crafts a material that is short from its own
+// need_item at no cost, as the client's check (ItemController.OnCompound, IsCanCompound) counts it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,7 +46,7 @@ namespace GameServer
             string id = call.GetString("item_id");
             JsonObject props = (JsonObject)me.Props.DeepClone(), pending = (JsonObject)me.Pending.DeepClone();
             JsonObject cs = new JsonObject();
-            string error = TakeMaterials(me, id, cs);
+            string error = Rewards.Pay(me, "money", GameConfig.Int(GameConfig.Row("item", id)?["need_money"]), cs) ? TakeMaterials(me, id, cs) : "s_not_enough_money";
             if (error != null)
             {
                 me.Props = props;
@@ -63,7 +63,6 @@ namespace GameServer
         {
             JsonArray need = GameConfig.Row("item", id)?["need_item"] as JsonArray;
             if (need == null || need.Count < 2) return "s_not_enough_items";
-            if (!Rewards.Pay(me, "money", GameConfig.Int(GameConfig.Row("item", id)["need_money"]), cs)) return "s_not_enough_money";
             for (int i = 0; i + 1 < need.Count; i += 2)
             {
                 string material = need[i].ToString();

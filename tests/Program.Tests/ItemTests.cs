@@ -107,7 +107,7 @@ namespace Program.Tests
             Assert.Equal(can ? 1 : 0, Held("equip_3"));
             Assert.Equal(can ? 0 : ore, Held("material_1"));
             Assert.Equal(can ? 0 : swords, Held("equip_1"));
-            Assert.Equal(can ? 5000 - 500 - 100 * (2 - swords) : 5000, Record("money"));
+            Assert.Equal(can ? 5000 - 500 : 5000, Record("money"));
         }
 
         [Fact]
