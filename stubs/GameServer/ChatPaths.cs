@@ -1,6 +1,7 @@
 // Stand-in of the game server (not the real server): chat. Every message spoken is kept in the store with its sn; an
 // actor's quick sync brings the world messages and the private ones to it that it was not sent yet, newest first.
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -14,7 +15,7 @@ namespace GameServer
         }
 
         // {channel: world | private, words[, target_uid]} → {msg: {sn, channel, uid, name, words, level, nobility, nation
-        // [, target_uid]}}
+        // (its name, as the chat card shows it)[, target_uid]}}
         static JsonObject Speak(Call call)
         {
             Actor me = call.Account.Actor;
@@ -26,11 +27,20 @@ namespace GameServer
             JsonObject msg = new JsonObject
             {
                 ["sn"] = call.Store.Chats.Count + 1, ["channel"] = channel, ["uid"] = me.Uid, ["name"] = me.Name, ["words"] = words,
-                ["level"] = me.GetInt("level"), ["nobility"] = me.GetInt("arena.nobility"), ["nation"] = (string)me.Props["nation_id"],
+                ["level"] = me.GetInt("level"), ["nobility"] = me.GetInt("arena.nobility"), ["nation"] = NationName((string)me.Props["nation_id"]),
             };
             if (channel == "private") msg["target_uid"] = call.GetString("target_uid");
             call.Store.Chats.Add(msg);
             return new JsonObject { ["msg"] = msg.DeepClone() };
+        }
+
+        // the name of config nation <id> in the game's texts (Localization.txt, copied beside config/)
+        static string NationName(string id)
+        {
+            string key = (string)GameConfig.Row("nation", id)?["name"] + ",";
+            string file = Path.Combine(GameConfig.Folder, "..", "Localization.txt");
+            string line = File.Exists(file) ? File.ReadLines(file).FirstOrDefault(l => l.StartsWith(key)) : null;
+            return line == null ? id : line.Substring(key.Length).Trim('"');
         }
 
         // {world, nation, private} for the quick sync of the actor: the messages after the last it was sent (at the
