@@ -77,21 +77,21 @@ namespace Program.Tests
         [Fact]
         public void ExpItemsRaiseAHeroUpToTheActorsHeroLevelCap()
         {
-            // h2 (level 2) comes first in the list; at actor level 1 heroes go up to level 5 (actor_grow)
-            Actor actor = EnterCityAs("trainer", "trainer", a => a.Props["hero"]["h2"]["level"] = 2);
+            // h2 (level 3) comes first in the list; at actor level 3 heroes go up to level 6 (actor_grow)
+            Actor actor = EnterCityAs("trainer", "trainer", a => { a.Props["level"] = 3; a.Props["hero"]["h2"]["level"] = 3; });
             UseFromTheBag(1, "Large Exp Potion");
             WaitForText("AddHeroExpUI/UI/HeroList/0/NameArea/HeroName \"Mage\"");
 
-            // 500 exp from level 2: past 100, 150 and 200 to level 5; the second fills level 5 (250) and stops there
+            // 500 exp from level 3: past 150 and 200 to level 5; the second passes 250 to level 6, fills it (300) and stops there
             Type("click AddHeroExpUI/UI/HeroList/0");
             Assert.Contains("AddHeroExpUI/UI/HeroList/0/Level \"Lv.5\"", Type("ui"));
             Type("click AddHeroExpUI/UI/HeroList/0");
             Assert.Contains("AddHeroExpUI/UI/HeroList/0/FullExpTips \"Full\"", Type("ui"));
             Type("click AddHeroExpUI/UI/Close");
-            WaitFor(() => GlobalManager.main_actor.GetHeroController().GetHeroByUID("h2").GetInt("level") == 5);
+            WaitFor(() => GlobalManager.main_actor.GetHeroController().GetHeroByUID("h2").GetInt("level") == 6);
             lock (server.Store)
             {
-                Assert.Equal(250, (int)actor.Props["hero"]["h2"]["exp"]);
+                Assert.Equal(300, (int)actor.Props["hero"]["h2"]["exp"]);
                 Assert.Equal(0, Count(actor, "exp_item_2"));
                 // the grow of 3 levels: hero_2's n_cp_grow attack 15 a level
                 Assert.Equal(150 + 45, (double)actor.Props["hero"]["h2"]["n_cp"]["attack"]);
