@@ -82,6 +82,17 @@ namespace Program.Tests
             WaitFor(() => Type("ui").Contains(text), maxSeconds);
         }
 
+        // The actor detail's settings, switch_account: back on the login screen.
+        protected static void LogOut()
+        {
+            Type("click MainUI/UI/portrait_area");
+            WaitFor(() => UIMgr.instance.IsUIActive("ActorDetailUI"));
+            Type("wait 0.5");
+            Type("click ActorDetailUI/UI/category/setting");
+            Type("click ActorDetailUI/UI/switch_account");
+            WaitFor(() => UIMgr.instance.IsUIActive("PlatformLoginUI"));
+        }
+
         // An account with an actor on the server (changed by setup first), signed in through the login screen, in the
         // city on the main screen.
         protected GameServer.Actor EnterCityAs(string userId, string name, Action<GameServer.Actor> setup = null)

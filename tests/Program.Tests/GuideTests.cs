@@ -115,10 +115,7 @@ namespace Program.Tests
         {
             GameServer.Actor actor = EnterCityAs("u1", "Leaver");
             WaitFor(() => UIMgr.instance.IsUIActive("GuideDialogUI"));
-            Type("click MainUI/UI/portrait_area");
-            Click("ActorDetailUI/UI/category/setting");
-            Click("ActorDetailUI/UI/switch_account");
-            WaitFor(() => UIMgr.instance.IsUIActive("PlatformLoginUI"));
+            LogOut();
             Type("wait 1");
             Assert.False(UIMgr.instance.IsUIActive("GuideDialogUI"));
             Assert.False(UIMgr.instance.IsUIActive("HeroDialogUI"));

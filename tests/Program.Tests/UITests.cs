@@ -126,12 +126,7 @@ namespace Program.Tests
         {
             EnterCityAs("bar_user", "Buyer", a => a.Props["guide"] = System.Text.Json.Nodes.JsonNode.Parse("{\"first_level\": true}"));
             Type("wait 1");
-            Type("click MainUI/UI/portrait_area");
-            WaitFor(() => UIMgr.instance.IsUIActive("ActorDetailUI"));
-            Type("wait 0.5");
-            Type("click ActorDetailUI/UI/category/setting");
-            Type("click ActorDetailUI/UI/switch_account");
-            WaitFor(() => UIMgr.instance.IsUIActive("PlatformLoginUI"));
+            LogOut();
             Type("wait 0.5");
             Type("click PlatformLoginUI/UI/enter_game");
             WaitFor(() => UIMgr.instance.IsUIActive("MainUI") && GlobalManager.instance.currentState.name == "City");
