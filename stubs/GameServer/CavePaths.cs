@@ -79,12 +79,12 @@ namespace GameServer
                     itemList.Add(id);
                     itemList.Add(1);
                 }
+                Rewards.Give(me, new JsonObject { ["money"] = level["money"]?.DeepClone(), ["exp"] = level["actor_exp"]?.DeepClone(), ["item_list"] = itemList }, cs);
                 int heroExp = GameConfig.Int(level["hero_exp"]);
                 foreach (KeyValuePair<string, JsonNode> hero in me.Props["cave"]?["team"] as JsonObject ?? new JsonObject())
                 {
-                    if (me.Props["hero"]?[hero.Key] is JsonObject) Rewards.Add(me, "hero." + hero.Key + ".exp", heroExp, cs);
+                    if (me.Props["hero"]?[hero.Key] is JsonObject) HeroPaths.AddExp(me, hero.Key, heroExp, cs);
                 }
-                Rewards.Give(me, new JsonObject { ["money"] = level["money"]?.DeepClone(), ["exp"] = level["actor_exp"]?.DeepClone(), ["item_list"] = itemList }, cs);
                 Activate(me, cs);
                 rewards = new JsonObject { ["money"] = GameConfig.Int(level["money"]), ["actor_exp"] = GameConfig.Int(level["actor_exp"]), ["hero_exp"] = heroExp, ["drop_items"] = items };
             }

@@ -35,8 +35,32 @@ namespace GameServer
             return new JsonObject
             {
                 ["uid"] = a.Uid, ["name"] = a.Name, ["level"] = a.GetInt("level"), ["nobility"] = a.GetInt("arena.nobility"),
-                ["combat_power"] = a.GetInt("combat_power"),
+                ["combat_power"] = CombatPower(a),
             };
+        }
+
+        // the actor's mainline team power as the client counts it: per hero, each n_cp × combat_power_conversion /
+        // combat_power_unit (property_desc) and each usable skill's level2power (skill_levelup), rounded
+        static int CombatPower(Actor a)
+        {
+            int power = 0;
+            foreach (KeyValuePair<string, JsonNode> member in Sub(a, "mainline.team"))
+            {
+                double cp = 0;
+                foreach (KeyValuePair<string, JsonNode> p in Sub(a, "hero." + member.Key + ".n_cp"))
+                {
+                    JsonObject desc = GameConfig.Row("property_desc", p.Key);
+                    double unit = HeroPaths.Number(desc?["combat_power_unit"]);
+                    if (unit != 0) cp += HeroPaths.Number(p.Value) * HeroPaths.Number(desc["combat_power_conversion"]) / unit;
+                }
+                foreach (KeyValuePair<string, JsonNode> skill in Sub(a, "hero." + member.Key + ".skill"))
+                {
+                    if (skill.Value?["usable"]?.GetValue<bool>() == true)
+                        cp += HeroPaths.Number(GameConfig.Row("skill_levelup", skill.Value["level"]?.ToString())?["level2power"]);
+                }
+                power += (int)Math.Round(cp);
+            }
+            return power;
         }
 
         internal static JsonObject Friend(Actor a)

@@ -1,6 +1,7 @@
 // Stand-in of the game server (not the real server): the global data every player sees (the nations' kings and
 // power), made from the actors it keeps.
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -14,8 +15,9 @@ namespace GameServer
         }
 
         // {} → {nation: {<nation_id>: {nation_id, king_name, nation_power, level}}}: each nation that has actors, its
-        // power the sum of their levels, its king the actor of the highest level; a nation without actors is left out
-        // (the client then shows its config row)
+        // power the sum of their levels, its level the highest nation_grow row whose need_power that power reaches,
+        // its king the actor of the highest level; a nation without actors is left out (the client then shows its
+        // config row)
         static JsonObject StartUp(Call call)
         {
             Dictionary<string, Actor> kings = new Dictionary<string, Actor>();
@@ -38,7 +40,8 @@ namespace GameServer
                     ["nation_id"] = pair.Key,
                     ["king_name"] = kings[pair.Key].Name,
                     ["nation_power"] = pair.Value,
-                    ["level"] = 1,
+                    ["level"] = GameConfig.Table("nation_grow").Where(kv => pair.Value >= GameConfig.Int(kv.Value["need_power"]))
+                        .Select(kv => GameConfig.Int(kv.Value["id"])).DefaultIfEmpty(1).Max(),
                 };
             }
             return new JsonObject { ["nation"] = nations };

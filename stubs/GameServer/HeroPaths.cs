@@ -72,23 +72,28 @@ namespace GameServer
 
             JsonObject cs = new JsonObject();
             TakeItem(me, itemId, total, cs);
-            foreach (KeyValuePair<string, JsonNode> kv in use)
-            {
-                JsonObject hero = Hero(me, kv.Key);
-                int level = GameConfig.Int(hero["level"]), heroExp = GameConfig.Int(hero["exp"]) + exp * GameConfig.Int(kv.Value);
-                while (level < maxLevel && heroExp >= NeedExp(level))
-                {
-                    heroExp -= NeedExp(level);
-                    ++level;
-                }
-                if (level >= maxLevel) heroExp = Math.Min(heroExp, NeedExp(level));
-                ChangeHero(me, kv.Key, cs, () =>
-                {
-                    me.Set("hero." + kv.Key + ".level", level, cs);
-                    me.Set("hero." + kv.Key + ".exp", heroExp, cs);
-                });
-            }
+            foreach (KeyValuePair<string, JsonNode> kv in use) AddExp(me, kv.Key, exp * GameConfig.Int(kv.Value), cs);
             return new JsonObject { ["change_set"] = cs };
+        }
+
+        // the hero's exp grows by exp, levelling up by hero_grow up to the actor's max_hero_level (actor_grow), whose
+        // need_exp it may fill; the item paths and the fights' wins give hero exp so
+        public static void AddExp(Actor me, string uid, int exp, JsonObject cs)
+        {
+            JsonObject hero = Hero(me, uid);
+            int maxLevel = GameConfig.Int(GameConfig.Row("actor_grow", Rewards.Int(me, "level").ToString())?["max_hero_level"]);
+            int level = GameConfig.Int(hero["level"]), heroExp = GameConfig.Int(hero["exp"]) + exp;
+            while (level < maxLevel && heroExp >= NeedExp(level))
+            {
+                heroExp -= NeedExp(level);
+                ++level;
+            }
+            if (level >= maxLevel) heroExp = Math.Min(heroExp, NeedExp(level));
+            ChangeHero(me, uid, cs, () =>
+            {
+                me.Set("hero." + uid + ".level", level, cs);
+                me.Set("hero." + uid + ".exp", heroExp, cs);
+            });
         }
 
         // {hero_uid, memory_id} → the hero's quality and sub_quality become the memory's, for its need_money and
@@ -382,7 +387,7 @@ namespace GameServer
             return added;
         }
 
-        static double Number(JsonNode node)
+        internal static double Number(JsonNode node)
         {
             return node != null && double.TryParse(node.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double d) ? d : 0;
         }

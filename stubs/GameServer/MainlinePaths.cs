@@ -105,7 +105,7 @@ namespace GameServer
                     foreach (var member in team)
                     {
                         if (Get(actor.Props, "hero." + member.Key) == null) continue;
-                        actor.Set("hero." + member.Key + ".exp", Int(Get(actor.Props, "hero." + member.Key + ".exp")) + heroExp, changes);
+                        HeroPaths.AddExp(actor, member.Key, heroExp, changes);
                     }
                 }
                 rewards["hero_exp"] = heroExp;
