@@ -419,6 +419,8 @@ public class ArenaController : XActorBehaviour
         // entry or the time has passed.
         var arena_info = this.GetArenaInfo();
         var cds = arena_info.GetSubJsonTree("hero_cd");
+        if (cds == null)
+            return 0;
         var cd = cds.GetSubJsonTree(hero.GetString("uid"));
 
         if (cd == null)
