@@ -92,10 +92,15 @@ public class ChatController : XActorBehaviour {
 
                 has_newchat = true;
                 List<JsonTree> new_chat = m_chats[channel];
+                int add_count = add_list.FindAll((JsonTree chat) => {
+                    return !new_chat.Exists((JsonTree msg) => {
+                        return msg.GetInt("sn") == chat.GetInt("sn");
+                    });
+                }).Count;
 
-                if (new_chat.Count + add_list.Count > max_channel_show_count)
+                if (new_chat.Count + add_count > max_channel_show_count)
                 {
-                    int remove_count = new_chat.Count + add_list.Count - max_channel_show_count;
+                    int remove_count = new_chat.Count + add_count - max_channel_show_count;
 
                     if (remove_count > new_chat.Count)
                     {
