@@ -29,7 +29,7 @@ public class DamagePercentDecreaseEffect : XObjectEffect {
 			return ;
 		}
 		
-		context.value *= Mathf.Min (1.0f - m_decreasePercent, 1.0f);
+		context.value *= Mathf.Clamp01 (1.0f - m_decreasePercent);
 
         if (m_decreasePercent < 1.0f)
         {
