@@ -256,7 +256,7 @@ public class EffectBuilder
         if (effectType == "ObjectNumeric")
         {
             // 对于对象数值 buff也是debuff
-            return effectProp.GetInt("buff_type") == (int)BUFF_TYPE.BUFF;
+            return effectProp.GetInt("buff_type") != (int)BUFF_TYPE.BUFF;
         }
         else if (effectType == "Composite")
         {
@@ -311,6 +311,7 @@ public class EffectBuilder
         props.SetObject("master", target);
         props.SetSubJsonTree("skill_prop", skillProp);
         props.SetString("camp", camp);
+        props.SetString("attacker_id", attackerID);
         props.SetSubJsonTree("attacker_naked_ncp", attackerNakedNcp);
         props.SetInt("attacker_level", attackerLevel);
         props.SetSubJsonTree("effect_ecp", effectEcp);
