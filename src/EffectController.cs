@@ -129,6 +129,10 @@ public class EffectController : XObjectBehaviour
         {
             effect.Stop();
         }
+        else
+        {
+            m_addEffects.Remove(effect_uid);
+        }
     }
 
     public void RemoveAllEffect()
