@@ -137,10 +137,11 @@ public class ExploreController : XActorBehaviour
     public JsonTree GetTodayGetItems()
     {
         var last_explore_time = m_exploreProp.GetTime("last_explore_time", DateTime.MinValue);
-        int hours = last_explore_time.GetHoursBetween(todayResetTime);
-        if (hours >= 24)
+        DateTime lastResetTime = todayResetTime;
+        if (GlobalManager.serverTime < lastResetTime) lastResetTime = lastResetTime.AddDays(-1);
+        if (last_explore_time < lastResetTime)
         {
-            // 如果上次探险时间与今天重置时间相差24小时以上,今天产生的物品返回为空
+            // 如果上次探险时间早于最近一次重置时间,今天产生的物品返回为空
             return JsonTree.Empty;
         }
 
