@@ -220,7 +220,7 @@ public class FlowTextController : MonoBehaviour
 
             float offsetY = offsetYCurve.Evaluate(liveTime);
             float offsetX = offsetXCurve.Evaluate(liveTime);
-            Vector3 pos = fo.startPos + new Vector3(offsetX, offsetY, fo.startPos.z);
+            Vector3 pos = fo.startPos + new Vector3(offsetX, offsetY, 0);
             // 防止飘字重叠
             if (pos.y < minY)
             {
