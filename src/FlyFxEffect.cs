@@ -396,9 +396,9 @@ public class FlyFxEffect : FxEffect
         randomRadiusY = random.Range (randomMoveRadius / 20, randomMoveRadius * 100) / 100;
         randomSpeed = random.Range (randomMoveSpeed / 20, randomMoveSpeed * 100) / 100;
         // Each sign is 1 or -1 and flips one term of the wobble.
-        randomDirection1 = random.Range(0f, 2f) > 0 ? 1 : -1;
-        randomDirection2 = random.Range(0f, 2f) > 0 ? 1 : -1;
-        randomDirection3 = random.Range(0f, 2f) > 0 ? 1 : -1;
+        randomDirection1 = random.Range(0f, 2f) > 1 ? 1 : -1;
+        randomDirection2 = random.Range(0f, 2f) > 1 ? 1 : -1;
+        randomDirection3 = random.Range(0f, 2f) > 1 ? 1 : -1;
     }
 
     /// <summary>
