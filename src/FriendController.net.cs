@@ -286,7 +286,14 @@ public class FriendController : XActorBehaviour
 
     public bool IsCanGiveStamina(JsonTree friend)
     {
-        return m_friend.GetTime("give_stamina_list." + friend.GetString("uid") + ".give_stamina_time", DateTime.MinValue).GetHoursBetween(DateTime.Now) > 24;
+        DateTime giveTime = m_friend.GetTime("give_stamina_list." + friend.GetString("uid") + ".give_stamina_time", DateTime.MinValue);
+        DateTime now = GlobalManager.serverTime;
+        DateTime resetTime = giveStaminaResetTime;
+        if (resetTime > now)
+        {
+            resetTime = resetTime.AddDays(-1);
+        }
+        return giveTime < resetTime;
     }
 
     public JsonTree GetFriendRequestList()

@@ -173,15 +173,18 @@ namespace GameServer
             return new JsonObject { ["change_set"] = cs };
         }
 
-        // {uid} → a friend gets my gift (once in 24 hours): give_stamina_list.<uid>.give_stamina_time is now, and my
-        // card in its friend list carries the stamina
+        // {uid} → a friend gets my gift (once a day, the day starting at misc friend_give_stamina_reset_time):
+        // give_stamina_list.<uid>.give_stamina_time is now, and my card in its friend list carries the stamina
         static JsonObject GiveStamina(Call call)
         {
             Actor me = call.Account.Actor, other = Other(call);
             if (other == null) return new JsonObject();
             if (Sub(me, "friend.friends")[other.Uid] == null || Sub(other, "friend.friends")[me.Uid] == null) return call.Fail("s_error_not_your_friend");
             string path = "friend.give_stamina_list." + other.Uid + ".give_stamina_time";
-            if (DateTime.TryParse((string)Sub(me, "friend.give_stamina_list." + other.Uid)["give_stamina_time"], out DateTime last) && (DateTime.Now - last).TotalHours <= 24)
+            JsonArray reset = GameConfig.Table("misc")["friend_give_stamina_reset_time"].AsArray();
+            DateTime dayStart = DateTime.Today.AddHours(GameConfig.Int(reset[0])).AddMinutes(GameConfig.Int(reset[1]));
+            if (dayStart > DateTime.Now) dayStart = dayStart.AddDays(-1);
+            if (DateTime.TryParse((string)Sub(me, "friend.give_stamina_list." + other.Uid)["give_stamina_time"], out DateTime last) && last >= dayStart)
                 return call.Fail("s_error_give_stamina_tomorrow");
             JsonObject cs = new JsonObject();
             me.Set(path, Server.Time(DateTime.Now), cs);

@@ -140,9 +140,11 @@ namespace Program.Tests
             friends.GiveStamina(alice.Uid, null);
             Assert.Equal("You already gave stamina to this friend today.", Message());
             string given = "friend.give_stamina_list." + alice.Uid + ".give_stamina_time";
-            props.SetTime(given, DateTime.Now.AddHours(-23), false);
+            DateTime dayStart = friends.giveStaminaResetTime;
+            if (dayStart > GlobalManager.serverTime) dayStart = dayStart.AddDays(-1);
+            props.SetTime(given, dayStart, false);
             Assert.False(friends.IsCanGiveStamina(friends.GetFriend(alice.Uid)));
-            props.SetTime(given, DateTime.Now.AddHours(-26), false);
+            props.SetTime(given, dayStart.AddMinutes(-1), false);
             Type("click FriendMainUI/UI/FuncBtns/FriendList");
             Type("wait 0.5");
             Assert.Contains("FriendListUI/UI/FriendList/0/GiveStamina/btn button enabled", Type("ui"));
