@@ -26,6 +26,7 @@ using static FxEffect;
 public class FrostFxEffect : FxEffect
 {
     GameObject m_hero;
+    List<Mesh> m_bakedMeshes = new List<Mesh>();
     public FrostFxEffect()
     {
 
@@ -49,6 +50,7 @@ public class FrostFxEffect : FxEffect
                 Mesh t_shareMesh = new Mesh();
                 // Each bake creates a new Mesh holding the pose at this instant.
                 _skin.BakeMesh(t_shareMesh);
+                m_bakedMeshes.Add(t_shareMesh);
                 go.GetComponent<MeshFilter>().sharedMesh = t_shareMesh;
                 go.SyncTransform(render.gameObject);
                 go.SetScale(1.05f);
@@ -77,6 +79,11 @@ public class FrostFxEffect : FxEffect
                 ac.OnAttachFxDestroyed(this);
             }
         }
+        foreach (Mesh mesh in m_bakedMeshes)
+        {
+            UnityEngine.Object.Destroy(mesh);
+        }
+        m_bakedMeshes.Clear();
         base.Dispose();
     }
 }
