@@ -147,7 +147,7 @@ public class FxEffect : XSmartBehaviour
         }
         set
         {
-            this.m_fx = null;
+            this.m_fx = value;
         }
     }
 
@@ -288,6 +288,10 @@ public class FxEffect : XSmartBehaviour
             res_path = config.GetString("sound");
             if (!string.IsNullOrEmpty(res_path))
             {
+                if (res_path.IndexOf("/") == -1)
+                {
+                    res_path = "sound/" + res_path;
+                }
                 preloads[res_path] = true;
             }
 
@@ -324,6 +328,14 @@ public class FxEffect : XSmartBehaviour
 
         base.Resume();
         AwakeAllParticleSystems(gameObject, true);
-        PlaySound();
+        ResumeSound();
+    }
+
+    private void ResumeSound()
+    {
+        if (m_audioClip != null && m_audio != null)
+        {
+            m_audio.UnPause();
+        }
     }
 }

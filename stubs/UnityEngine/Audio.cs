@@ -15,5 +15,6 @@ namespace UnityEngine
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
+        public void UnPause() { isPlaying = clip != null; }
     }
 }
