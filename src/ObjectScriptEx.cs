@@ -91,7 +91,7 @@ public class ObjectScriptEx: MonoBehaviour
 
 	public bool IsButtonEnabled()
 	{
-		return gameObject.GetComponentInChildren<UIButton>().enabled;
+		return gameObject.GetComponentInChildren<UIButton>().isEnabled;
 	}
 
 	public void SetUserData(string name, object value)
