@@ -636,6 +636,10 @@ public class ResourceManager : XSmartBehaviour
         {
             return S_WEBPLAYER;
         }
+        else if (Application.platform == RuntimePlatform.WebGLPlayer)
+        {
+            return S_WEBGL;
+        }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
             return S_IOS;

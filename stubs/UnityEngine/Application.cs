@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor,
-        IPhonePlayer, Android, LinuxPlayer, WP8Player, WSAPlayerX86, WSAPlayerX64, WSAPlayerARM
+        IPhonePlayer, Android, LinuxPlayer, WP8Player, WSAPlayerX86, WSAPlayerX64, WSAPlayerARM, WebGLPlayer
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
