@@ -270,7 +270,10 @@ public class TakeSoulEffect : XEffect
 
     public override void Stop()
     {
-        GameObjectComponentEx.GetEventController(m_master).RemoveEventListener("attack_end", null, UseSkill);
+        if (m_master != null)
+        {
+            GameObjectComponentEx.GetEventController(m_master).RemoveEventListener("attack_end", null, UseSkill);
+        }
         base.Stop();
 
         foreach (GameObject obj in m_fxObjs)
