@@ -35,11 +35,16 @@ public class SpawnMgr
             return;
         }
 
+        JsonTree conf = ConfigManager.GetConfig("spawn", spawn_id);
+        if (conf == null)
+        {
+            return;
+        }
+
         l = new List<WaveConfig>();
         m_spawns[spawn_id] = l;
 
         int wave_index = 0;
-        JsonTree conf = ConfigManager.GetConfig("spawn", spawn_id);
         while(true)
         {
             WaveConfig wc = new WaveConfig();
@@ -130,7 +135,7 @@ public class SpawnMgr
 		JsonTree spawnConfig = ConfigManager.GetConfig ("spawn", spawnID);
 		if (spawnConfig != null) 
 		{
-			for (int waveIndex = 1; waveIndex < 10; waveIndex++) 
+			for (int waveIndex = 1; ; waveIndex++) 
 			{
 				List<string> heroes = spawnConfig.GetStringList("wave_" + waveIndex + "_heros");
 				if (heroes.Count == 0) 
