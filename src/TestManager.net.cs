@@ -65,7 +65,7 @@ public class TestManager : XSmartBehaviour
 
     private void HandleLog(string logString, string stackTrace, LogType type)
     {
-        if ((m_testError != "ok" && type == LogType.Exception) ||
+        if (type == LogType.Exception ||
             type == LogType.Error ||
             type == LogType.Assert)
         {
