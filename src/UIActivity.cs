@@ -113,6 +113,7 @@ public class UIActivity : XUI {
             case "1":
             case "2":
             case "3":
+            case "4":
             case "6":
             case "8":
                 layout.AddTextKey("s_activity_reward");
