@@ -291,6 +291,8 @@ public class UIAdjustTeam : XUI
         {
             GameObject friendHero = gameObject.FindSubObjectRecursive("FriendHero");
             friendHero.SetActive(false);
+            GameObject tip = gameObject.FindSubObjectRecursive("Tip");
+            tip.SetActive(false);
             string name = m_heroFilterTab.currentTab.name;
             m_selectAll = false;
             // Front, Middle and Back filter by HeroController.GetHeroLineUpType; any other tab
@@ -347,15 +349,13 @@ public class UIAdjustTeam : XUI
                 {
                     xViewBox.SetGray(true);
                     xViewBox.SetMidText(Localization.Get("s_hero_death"));
+                    xViewBox.SetTick(false);
                 }
                 else
                 {
                     xViewBox.SetMidText(string.Empty);
                     xViewBox.SetGray(false);
-                    if (IsInTeam(hero))
-                    {
-                        xViewBox.SetTick(true);
-                    }
+                    xViewBox.SetTick(IsInTeam(hero));
                 }
                 // Clicking toggles membership. IsCanFight gives an empty error for dead heroes, so
                 // such clicks are ignored without a message.
@@ -428,15 +428,13 @@ public class UIAdjustTeam : XUI
                     {
                         xViewBox.SetGray(true);
                         xViewBox.SetMidText(Localization.Get("s_hero_death"));
+                        xViewBox.SetTick(false);
                     }
                     else
                     {
                         xViewBox.SetMidText(string.Empty);
                         xViewBox.SetGray(false);
-                        if (IsInTeam(hero))
-                        {
-                            xViewBox.SetTick(true);
-                        }
+                        xViewBox.SetTick(IsInTeam(hero));
                     }
                     xViewBox.SetListener(null, (e) =>
                     {
@@ -518,7 +516,8 @@ public class UIAdjustTeam : XUI
                     // the same slot of the next row. For example, four heroes all in row 1 fill
                     // slots 0, 1, 2, 0, so the first hero moves to row 2 slot 0. Rows are walked
                     // in order, so a cell crowded by a push is spread on the next pass; the last
-                    // row is not walked, and only heroList[0] of each cell is displayed.
+                    // row is spread back by the pass below, and only heroList[0] of each cell is
+                    // displayed.
                     while (pos.heroList != null && pos.heroList.Count > 1) // 格子里有多个英雄进入了后面行
                     {
                         var hero = pos.heroList[0];
@@ -526,6 +525,22 @@ public class UIAdjustTeam : XUI
 
                         FormationPos newPos = m_layout[column + 1, line];
                         newPos.AddHero(hero);
+                    }
+                }
+            }
+
+            // Cells still crowded, walking from the last row back, send earlier heroes to the same
+            // slot of the row before.
+            for (column = row - 1; column > 0; column--)
+            {
+                for (line = 0; line < 3; line++)
+                {
+                    FormationPos pos = m_layout[column, line];
+                    while (pos.heroList != null && pos.heroList.Count > 1)
+                    {
+                        var hero = pos.heroList[0];
+                        pos.heroList.RemoveAt(0);
+                        m_layout[column - 1, line].AddHero(hero);
                     }
                 }
             }

@@ -253,6 +253,29 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void FourBackRowHeroesAllStandInTheTeamEditorsFormation()
+        {
+            EnterCityAs("rearguard", "rearguard", a =>
+            {
+                a.Props["hero"]["h4"] = a.Props["hero"]["h1"].DeepClone();
+                a.Props["hero"]["h4"]["uid"] = "h4";
+                a.Props["mainline"]["team"]["h4"] = new JsonObject();
+                foreach (var hero in a.Props["hero"].AsObject()) hero.Value["formation_row"] = FormationController.FORMATION_LENGTH;
+            });
+            Type("click /zhucheng_logic/fuben");
+            WaitForText("MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
+            Type("click MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
+            WaitForText("DungeonUI/UI/Levels/LevelList/0");
+            Type("click DungeonUI/UI/Levels/LevelList/0");
+            WaitForText("LevelInfoUI/UI/Name \"Wolf Trail\"");
+            Type("click LevelInfoUI/UI/Team");
+            WaitForText("AdjustTeamUI/UI/heros_panel/MyHeroList/3/vb");
+            // slots 0, 1, 2, 0 of the last row: the crowded slot sends a hero to the row before
+            Assert.Equal(new[] { "12", "15", "16", "17" }, Type("ui").Split('\n')
+                .Where(l => l.StartsWith("  AdjustTeamUI/UI/my_team/")).Select(l => l.Split('/')[3].Split(' ')[0]));
+        }
+
+        [Fact]
         public void CombatPowerCountsPropertiesByTheirUnitAndUsableSkillsByLevel()
         {
             JsonTree hero = JsonTree.Create(
