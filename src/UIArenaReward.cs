@@ -192,7 +192,7 @@ public class UIArenaReward : XUI
 			curState += 0.5f;
 			UpdateCombatRewards(ts, curState);
 
-			curState += (float)m_reward_stars * 0.5f;
+			curState += (float)Mathf.Abs(m_reward_stars) * 0.5f;
 			UpdateConsecRewards(ts, curState);
 
 			curState += (float)m_consecStars * 0.5f ;
