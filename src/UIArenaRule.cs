@@ -95,7 +95,7 @@ public class UIArenaRule : XUI
             GameObject rankIcon = xItem.gameObject.FindSubObjectRecursive("RankNoIcon");
             rankIcon.SetActive(false);
 
-            float value = Convert.ToSingle(rewards[i]);
+            float value = Convert.ToSingle(rewards[i], System.Globalization.CultureInfo.InvariantCulture);
             if (value >= 1f && i != rewards.Count - 2)
             {
                 int rank = (int)value;
@@ -117,7 +117,7 @@ public class UIArenaRule : XUI
             }
             else
             {
-                xItem.GetWidget<UILabel>("RankNo").text = Mathf.RoundToInt(lastPercent * 100f) + "%-" + (int)(value * 100f) + "%";
+                xItem.GetWidget<UILabel>("RankNo").text = Mathf.RoundToInt(lastPercent * 100f) + "%-" + Mathf.RoundToInt(value * 100f) + "%";
                 lastPercent = value;
             }
 
