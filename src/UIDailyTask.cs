@@ -134,7 +134,7 @@ public class UIDailyTask : XUI
 						}
                         else
 						{
-							xTask.gameObject.FindSubObject("finish").SetActive(true);
+							xTask.gameObject.FindSubObject("finish").SetActive(false);
 	                        actionBtn.SetListener(() =>
 	                        {
 	                            UITakeTaskReward.Show(task);

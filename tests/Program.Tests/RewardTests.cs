@@ -182,6 +182,8 @@ namespace Program.Tests
         {
             EnterWorld(p => p["tasks"]["1001"]["value"] = 1);
             Show("DailyTaskUI");
+            // a claimable task is not marked as taken
+            Assert.False(UIMgr.instance.FindUI("DailyTaskUI").FindSubObjectRecursive("100101").FindSubObject("finish").activeSelf);
             Type("click DailyTaskUI/UI/task_list/100101/action");
             Type("wait 0.5");
             Type("click TakeTaskRewardUI/UI/take");
