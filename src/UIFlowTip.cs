@@ -97,6 +97,11 @@ public class UIFlowTip : XUI
 
     private void StartFlow(JsonTree msg)
     {
+        float height = msg.GetFloat("flow_height");
+        m_flowHeight = height > 0 ? height : FLOW_HEIGHT;
+        float time = msg.GetFloat("flow_time");
+        m_flowTime = time > 0 ? time : FLOW_TIME;
+
         GameObject go = CreateWidget(gameObject, msg);
         Vector3 localPos = go.transform.localPosition;
         localPos.y += m_flowHeight;
