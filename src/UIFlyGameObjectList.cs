@@ -73,6 +73,12 @@ public class UIFlyGameObjectList : XUI
         ts.Clear();
         int i = 0;
         int count = goList.Count();
+        if (count == 0)
+        {
+            if (cb != null)
+                cb();
+            return;
+        }
         foreach (GameObject go in goList)
         {
             GameObject go1 = go;
@@ -105,7 +111,7 @@ public class UIFlyGameObjectList : XUI
         JsonTree data = new JsonTree();
         data.SetObject("go_list", goList);
         data.SetObject("target_pos", targetPos);
-        data.SetFloat("target_scale_factor", 0.9f);
+        data.SetFloat("target_scale_factor", targetScaleFactor);
         data.SetFloat("fly_time", flyTime);
         data.SetFloat("fly_interval", flyInterval);
         data.SetBool("world_space", true);
