@@ -74,7 +74,7 @@ public class UIGuideHeroDialog : XUI {
 			}
 		}
 		if (string.IsNullOrEmpty (hero_id)) {
-			CloseUI ();
+			ClickCallBack ();
 			return;
 		}
 
