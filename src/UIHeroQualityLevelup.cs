@@ -102,8 +102,8 @@ public class UIHeroQualityLevelup : XUI
 		JsonTree old_total_grow = MemoryController.GetQualityTotalGrow(m_hero, m_old_quality, m_old_sub_quality);
 		JsonTree now_total_grow = MemoryController.GetQualityTotalGrow(m_hero, m_now_quality, m_now_sub_quality);
 		// Only properties whose total grow at the new quality exceeds the old total are listed.
-		// Properties with grow_hide set in their property_desc config are skipped, and a missing
-		// config counts as empty.
+		// Properties with grow_hide set in their property_desc config, or with no grow_max there,
+		// are skipped, and a missing config counts as empty.
 		foreach (var e in now_total_grow) {
 			JsonTree config = ConfigManager.GetConfig("property_desc", e.Key);
 			if (config == null) config = JsonTree.Empty;
@@ -114,14 +114,16 @@ public class UIHeroQualityLevelup : XUI
 			float old_value = old_total_grow.GetFloat(e.Key);
 			float diff = new_value - old_value;
 			if (diff <= 0.0f) continue;
+			float grow_max = config.GetFloat("grow_max");
+			if (grow_max <= 0.0f) continue;
 
 			r = layout.AddHorizontal();
 			r.AddHorizontal().SetCSSTag("memory/prop_name").AddTextKey(n);
 			// Shown grow values are scaled to grow_max times ten with one decimal, e.g. 0.5
 			// against a grow_max of 2 shows 2.5.
-			r.AddHorizontal().SetCSSTag("memory/prop_value_short").AddText((old_value * 10.0f / config.GetFloat("grow_max")).ToString("F1"));
+			r.AddHorizontal().SetCSSTag("memory/prop_value_short").AddText((old_value * 10.0f / grow_max).ToString("F1"));
 			r.AddHorizontal().SetCSSTag("memory/prop_value_short").AddSprite("arrow_right");
-			r.AddHorizontal().SetCSSTag("memory/prop_value_short").AddText((new_value * 10.0f / config.GetFloat("grow_max")).ToString("F1"));
+			r.AddHorizontal().SetCSSTag("memory/prop_value_short").AddText((new_value * 10.0f / grow_max).ToString("F1"));
 			r.BeginColor("green");
 
 			// The green figure is the grow increase times the levels gained beyond level 1. For
