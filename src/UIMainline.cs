@@ -188,7 +188,7 @@ public class UIMainline : XUI
                 else
                 {
                     xBox.GetComponent<UIButton>().SetListener(() => {
-                        int left_star_needed = (int)(starCount * ((float)boxIndex / boxNum) - curStar);
+                        int left_star_needed = (starCount * boxIndex + boxNum - 1) / boxNum - curStar;
                         UIMainlineAreaBoxRewards.Show(area.GetString("id"), boxIndex, left_star_needed);                        
                     });
                 }
