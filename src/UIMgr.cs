@@ -199,7 +199,7 @@ public class UIOpenRecordMgr
 			UIOpenRecord lastSubUIRecord = lastFullScreenUIRecord.PopUIOpenRecord();
 			if (lastSubUIRecord != null)
 			{
-				UIMgr.instance.ShowUI(lastSubUIRecord.uiName);
+				GlobalManager.instance.StartCoroutine(UIMgr.instance.ShowUIAsync(lastSubUIRecord.uiName, lastSubUIRecord.cfg, false));
 			}
 		}
 	}
