@@ -223,6 +223,11 @@ public class UIRechargeShop : XUI
                     button.isEnabled = true;
 				}
 	        }
+	        else
+	        {
+	            widget.gameObject.FindSubObject("bought").SetActive(false);
+	            button.isEnabled = true;
+	        }
 	        if (button.isEnabled)
 	        {
 	            JsonTree sku = item;
