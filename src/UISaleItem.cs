@@ -52,6 +52,7 @@ public class UISaleItem : XUI
         GameObject CurPrice = GameObjectEx.FindSubObjectRecursive(gameObject, "CurPrice");
         if (m_item.GetBool("can_sale"))
         {
+            CurAmount.SetActive(true);
             CurAmount.GetComponent<XItemPricePanel>().SetPrice(m_item);
         }else{
             CurAmount.SetActive(false);
