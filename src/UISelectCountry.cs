@@ -29,6 +29,7 @@ public class UISelectCountry : XUI
 		m_nationEachPageCount = ConfigManager.GetConfig("misc").GetInt("nation_each_page_count",10);
 		m_mainlandID = e.ps.GetString("mainland_id");
 		m_malineCfg = ConfigManager.GetConfig("mainland",m_mainlandID);
+		UpdateUI();
 	}
 
 	private void UpdateUI()
