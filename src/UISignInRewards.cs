@@ -91,7 +91,7 @@ public class UISignInRewards : XUI
 
                     // For hero stones, each listed entry also opens the get-hero popup with the
                     // hero id and the stone item and count.
-                    if(heroStoneInfo != null)
+                    if(itemsInfo == null)
                     {
                         UIGetHero.Show(JsonTree.Create(
                             "id", heroID,
