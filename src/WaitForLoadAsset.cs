@@ -78,7 +78,7 @@ public class WaitForLoadAsset<T> : IWaitForLoad, System.IDisposable where T : Un
                         }
                         if (m_asyncBundleLoad != null)
                         {
-                            progress += m_asyncBundleLoad.progress;
+                            progress += m_asyncBundleLoad.progress * .5f;
                         }
                     }
                     else if (m_asyncResourceLoad != null)
