@@ -209,6 +209,7 @@ public class XSmartBehaviour : MonoBehaviour
 		IDLE = 0,
 		RUNNING = 1,
 		STOPPED = 2,
+		DISABLED = 3,
 	}
 	
 	COROUTINE_STATE	m_coroutine_state; 
@@ -307,7 +308,7 @@ public class XSmartBehaviour : MonoBehaviour
 	
 	protected void OnEnable()
 	{
-		if (m_useSmartUpdate && m_coroutine_state == COROUTINE_STATE.STOPPED)
+		if (m_useSmartUpdate && m_coroutine_state == COROUTINE_STATE.DISABLED)
 		{
 			StartSmartUpdate();
 		}
@@ -315,7 +316,11 @@ public class XSmartBehaviour : MonoBehaviour
 	
 	protected void OnDisable()
 	{
-		StopSmartUpdate();
+		if (m_useSmartUpdate && m_coroutine_state == COROUTINE_STATE.RUNNING)
+		{
+			StopSmartUpdate();
+			m_coroutine_state = COROUTINE_STATE.DISABLED;
+		}
 	}
 	
 	public virtual void TimeInit()
