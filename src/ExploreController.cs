@@ -75,7 +75,7 @@ public class ExploreController : XActorBehaviour
             int downLevel = 0, upLevel = 0;
             for (int i = 0; i < rankRewards.Count - 1; i += 2)
             {
-                float upper = Convert.ToSingle(rankRewards[i]);
+                float upper = Convert.ToSingle(rankRewards[i], System.Globalization.CultureInfo.InvariantCulture);
                 string rewardID = rankRewards[i + 1];
                 if (upper >= 1 && i != rankRewards.Count - 2)
                 {

@@ -102,7 +102,7 @@ public class UIExploreRule : XUI
             GameObject w_rankIcon = subItem.gameObject.FindSubObjectRecursive("RankNoIcon");
             w_rankIcon.SetActive(false);
 
-            float rank = Convert.ToSingle(rewardsData[i]);
+            float rank = Convert.ToSingle(rewardsData[i], System.Globalization.CultureInfo.InvariantCulture);
 
             if (rank >= 1 && i != rewardsData.Count - 2)
             {
@@ -127,7 +127,7 @@ public class UIExploreRule : XUI
             }
             else
             {
-                subItem.GetWidget<UILabel>("RankNo").text = Mathf.RoundToInt(lastPercent * 100) + "%-" + (int)(rank * 100) + "%";
+                subItem.GetWidget<UILabel>("RankNo").text = Mathf.RoundToInt(lastPercent * 100) + "%-" + Mathf.RoundToInt(rank * 100) + "%";
                 lastPercent = rank;
             }
 
