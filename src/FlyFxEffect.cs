@@ -7,24 +7,10 @@
  * spawns the hit effect and always ends in FlyEnd. FlyEnd sets m_hit and m_state so no further
  * movement runs, fires the on_hit callback and disposes the effect, possibly after a delay.
  */
-using SysObject = System.Object;
-using SysConvert = System.Convert;
-using SysString = System.String;
 using SysInt = System.Int32;
-using SysDouble = System.Double;
-using SysFloat = System.Single;
-using SysType = System.Type;
-using SysDecimal = System.Decimal;
 using System.Text;
 using System.IO;
 using UnityEngine;
-using SysArray = System.Array;
-using SysMath = System.Math;
-using SysConsole = System.Console;
-using SysRandom = System.Random;
-using static FxEffect;
-using static GlobalManager;
-using static ObjectBuilder;
 
 public class FlyFxEffect : FxEffect
 {

@@ -6,24 +6,10 @@
  * frame around a configured axis, and FlyEnd disposes the effect once time runs out or the target
  * bone is gone.
  */
-using SysObject = System.Object;
-using SysConvert = System.Convert;
-using SysString = System.String;
 using SysInt = System.Int32;
-using SysDouble = System.Double;
-using SysFloat = System.Single;
-using SysType = System.Type;
-using SysDecimal = System.Decimal;
 using System.Text;
 using System.IO;
 using UnityEngine;
-using SysArray = System.Array;
-using SysMath = System.Math;
-using SysConsole = System.Console;
-using SysRandom = System.Random;
-using static FxEffect;
-using static GlobalManager;
-using static ObjectBuilder;
 
 public class FlySurroundFxEffect : FlyFxEffect
 {

@@ -6,22 +6,8 @@
  * character's AvatarController that it is being destroyed.
  */
 using UnityEngine;
-using SysArray = System.Array;
-using SysObject = System.Object;
-using SysConvert = System.Convert;
-using SysString = System.String;
 using SysInt = System.Int32;
-using SysDouble = System.Double;
-using SysFloat = System.Single;
-using SysType = System.Type;
-using SysDecimal = System.Decimal;
-using SysMath = System.Math;
-using SysConsole = System.Console;
-using SysRandom = System.Random;
 using System.Collections.Generic;
-using static GlobalManager;
-using static ObjectBuilder;
-using static FxEffect;
 
 public class FrostFxEffect : FxEffect
 {

@@ -6,23 +6,10 @@
  * passed, unless it is paused or keep_time is zero. A freeze listener calls Pause and Resume,
  * which halt and restart particles, animations and sound across the whole hierarchy.
  */
-using SysObject = System.Object;
-using SysConvert = System.Convert;
-using SysString = System.String;
 using SysInt = System.Int32;
-using SysDouble = System.Double;
-using SysFloat = System.Single;
-using SysType = System.Type;
-using SysDecimal = System.Decimal;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using SysArray = System.Array;
-using SysMath = System.Math;
-using SysConsole = System.Console;
-using SysRandom = System.Random;
-using static GlobalManager;
-using static ObjectBuilder;
 
 public class FxEffect : XSmartBehaviour
 {
