@@ -148,7 +148,7 @@ public class ArenaController : XActorBehaviour
                 int rank = m_psCtrl.GetInt("arena.rank");
                 int n_desc = (100 * (size - rank)) / size;
 
-                return string.Format(Localization.Get("s_arena_rank_desc_have_rank"), n_desc).ToString();
+                return string.Format(Localization.Get("s_arena_rank_desc_have_rank"), n_desc);
             }
             else
             {
@@ -453,7 +453,7 @@ public class ArenaController : XActorBehaviour
 
         var cfg = mac.GetBuyResourceCfg(mac.buy_arena_times);
         var msg = string.Format(Localization.Get("s_buy_arena_prompt"), cfg.GetInt("buy_arena_times"),
-            cfg.GetInt("buy_arena_times_count"), mac.buy_arena_times).ToString();
+            cfg.GetInt("buy_arena_times_count"), mac.buy_arena_times);
 
         UIMgr.instance.ShowOKCancelMessageBox(msg, () =>
             {

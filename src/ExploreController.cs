@@ -54,7 +54,7 @@ public class ExploreController : XActorBehaviour
                 int totalRankCount = m_propCtrl.GetInt("explore.rank_size");
                 int rank = m_propCtrl.GetInt("explore.rank");
                 int percent = 100 * (totalRankCount - rank) / totalRankCount;
-                return string.Format(Localization.Get("s_explore_rank_desc_have_rank"), percent).ToString();
+                return string.Format(Localization.Get("s_explore_rank_desc_have_rank"), percent);
             }
             else
             {
