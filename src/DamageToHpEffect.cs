@@ -51,7 +51,7 @@ public class DamageToHpEffect : XObjectEffect {
 		{
 			decrease = m_decreaseValue;
 			context.value -= m_decreaseValue;
-			addHp = System.Convert.ToInt32((float)m_decreaseValue * m_percent);
+			addHp = System.Convert.ToInt32(m_decreaseValue * m_percent);
 		}
 		
 		
