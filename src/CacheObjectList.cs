@@ -53,8 +53,7 @@ public class CacheObjectList
         }
         else
         {
-            GameObject m_sceneRoot = GlobalManager.sceneRoot;
-            go.SetParent( m_sceneRoot );
+            go.SetParent( GlobalManager.sceneRoot );
         }
         go.SetPosition( pos );
         go.SetOrientation( orient );

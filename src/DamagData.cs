@@ -23,9 +23,7 @@ public class DamageCalContext : IResetable
     private static SimplePool<DamageCalContext> s_pool = new SimplePool<DamageCalContext>();
     public static DamageCalContext Allocate()
     {
-        DamageCalContext cxt = s_pool.Allocate();
-
-        return cxt;
+        return s_pool.Allocate();
     }
 
     public static void Free(DamageCalContext cxt)

@@ -7,9 +7,8 @@ public class DamageDecreaseEffect : XObjectEffect {
 
 	public DamageDecreaseEffect (JsonTree prop) : base (prop)
 	{
-		bool istrue = true;
 		m_decreaseValue = ObjectNumericEffect.GetAddValue (m_prop, effect_level);
-		m_isDecreaseHasNotLimit = m_prop.GetBool ("is_decrease_has_not_limit") == istrue;
+		m_isDecreaseHasNotLimit = m_prop.GetBool ("is_decrease_has_not_limit");
 	}
 	
 	public override bool Start ()

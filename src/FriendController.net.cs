@@ -375,8 +375,7 @@ public class FriendController : XActorBehaviour
 
     public static JsonTree GetHiredFriend(JsonTree hiredFriends, string heroUID)
     {
-        JsonTree list = hiredFriends;
-        foreach (var kvp in list)
+        foreach (var kvp in hiredFriends)
         {
             JsonTree friend = kvp.Value as JsonTree;
             if (friend.GetString("hero.uid") == heroUID)
