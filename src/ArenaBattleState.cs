@@ -52,8 +52,6 @@ public partial class ArenaBattleState : BattleState, ILoadLevelCallback
 
         GameObject win = null;
         GameObject lose = null;
-        var die_obj = e.ps.GetObject("gameObject") as GameObject;
-        var killer = e.ps.GetObject("killer") as GameObject;
 
         // Side a is checked first, so if both formations are all dead at the same moment, side b
         // wins.

@@ -248,7 +248,6 @@ public class ArenaController : XActorBehaviour
         // The result is "success" only when the winner passed by the battle is this player's own
         // object.
         var isWin = this.gameObject == win_obj ? "success" : "fail";
-        var my_nobility = nobility;
         // The battle's seed is sent along with the result and the opponent uid.
         var back_msg = JsonTree.Create("result", isWin, "seed", ev.ps.GetObject("seed"), "opponent_uid", m_opponentActor.GetPropController().GetString("uid"));
 

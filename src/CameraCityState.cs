@@ -78,7 +78,6 @@ public class CameraCityState : CameraState
 		}
 
 		// get position
-		Vector3 x = Vector3.forward;
 		Vector3 y = Vector3.right;
 		Vector3 z = Vector3.up;
 		
@@ -90,8 +89,6 @@ public class CameraCityState : CameraState
 		Quaternion rotationYaw = Quaternion.AngleAxis(m_yawAngle, z);
 		
 		lengthYaw = rotationYaw * lengthYaw;
-		
-		Vector3 pos = lengthPitch + lengthYaw + target;
 		
 		// move to LookAt target
 		m_camTransform.position = target + Vector3.Slerp( m_camTransform.position - target, lengthPitch + lengthYaw, 0.5f);
@@ -108,7 +105,6 @@ public class CameraCityState : CameraState
 		}
 		
 		// get position
-		Vector3 x = Vector3.forward;
 		Vector3 y = Vector3.right;
 		Vector3 z = Vector3.up;
 		

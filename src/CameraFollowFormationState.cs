@@ -27,8 +27,6 @@ public class CameraFollowFormationState : CameraFollowState
         GridManager gm = GridManager.instance;
         float dist = float.MaxValue;
 
-        Vector3 attackDir = GlobalManager.GetAttackDirection();
-        Vector3 midOrigin = GlobalManager.instance.GetMidLineOrigin();
         List<GameObject> heroes = GlobalManager.instance.currentBattleState.GetAPlayer().GetFormationController().GetHeros();
         var refTf = gm.GetRefTransform();
         foreach (var h in heroes)

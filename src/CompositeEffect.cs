@@ -19,7 +19,7 @@ public class CompositeEffect : XObjectEffect {
 		List<string> attach_list = m_prop.GetStringList ("attach_effect_id");
 		foreach(string effect_id in attach_list)
 		{
-			string effect_uid = EffectBuilder.AddXObjectEffect(m_attacker, m_master, effect_id, m_skillProp, 
+			EffectBuilder.AddXObjectEffect(m_attacker, m_master, effect_id, m_skillProp, 
 			                            m_camp, m_attackerID, m_attackerNakedNcp, m_attackerEcp, m_attackerEcpPercent, m_attackerLevel, true);
 		}
 		Stop ();

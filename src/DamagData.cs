@@ -372,10 +372,6 @@ public class DamageObject : IResetable
         float s_magicalRd1 = t.GetFloat("magical_damage_round_min");
         float s_magicalRd2 = t.GetFloat("magical_damage_round_max");
 
-        float s_criticalF1 = t.GetFloat("critical_attack_factor_1");
-        float s_criticalF2 = t.GetFloat("critical_attack_factor_2");
-        float s_criticalFactor = t.GetFloat("critical_attack_percent");
-
         // 魔防
         float t_def = t_combatProp.GetFloat("magical_defense");
         // 魔攻

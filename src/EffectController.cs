@@ -206,7 +206,6 @@ public class EffectController : XObjectBehaviour
 
         foreach (var p in m_addEffects)
         {
-            var effect = p.Value;
             this.m_effects.Add(p.Key, p.Value);
             this.m_effects[p.Key].Start();
         }

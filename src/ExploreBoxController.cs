@@ -12,7 +12,6 @@ public class ExploreBoxController : BoxController
 		m_cb = cb;
 		m_state = STATE.IDLE;
 
-		Vector3 from = this.gameObject.GetPosition();
 		Vector3 to = GameObject.Find("BoxSpawnPointEnd").GetPosition();
 		to.z += GetEndPosZOffset();
 		

@@ -53,7 +53,6 @@ public class FeatureController : XActorBehaviour
             return Localization.Get("s_feature_no_open");
         }
 
-        int m_playerLevel = m_psCtrl.GetInt("level");
         List<int> lvls = config.GetIntList("limit_level");
         string name = Localization.Get(config.GetString("name"));
         if (lvls.Count == 2)

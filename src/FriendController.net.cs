@@ -208,8 +208,6 @@ public class FriendController : XActorBehaviour
             return;
         }
 
-        JsonTree req = new JsonTree();
-        req.SetString("name", name);
         SearchFriend(name, (info) =>
         {
             UIMgr.instance.ShowMessageBox(
