@@ -9,8 +9,6 @@ using UnityEngine;
 public class DimmerScreenEffect : MonoBehaviour
 
 {
-	private const int OVERLAY_RENDER_ORDER = 4000;
-	
 	private GameObject camera;
 	
 	public DimmerScreenEffect()
