@@ -97,7 +97,7 @@ public class CombatFreezeController : XActorBehaviour
     }
 
 
-    public static bool IsShouldBeFreeze(GameObject m_sender, string skillID)
+    public static bool IsShouldBeFreeze(GameObject sender, string skillID)
     {
         if (GlobalManager.instance.currentBattleState.IsPause())
         {
@@ -106,10 +106,10 @@ public class CombatFreezeController : XActorBehaviour
 
         if (CombatFreezeController.instance.IsCombatFreezeState())
         {
-            if (m_sender == null)
+            if (sender == null)
                 return true;
 
-            return m_sender.GetActiveSkillController().IsShouldBeFreeze(skillID);
+            return sender.GetActiveSkillController().IsShouldBeFreeze(skillID);
         }
 
         return false;

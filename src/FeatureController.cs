@@ -26,15 +26,15 @@ public class FeatureController : XActorBehaviour
             return false;
         }
 
-        int m_playerLevel = m_psCtrl.GetInt("level");
+        int playerLevel = m_psCtrl.GetInt("level");
         List<int> lvls = config.GetIntList("limit_level");
         if (lvls.Count == 2)
         {
-            return m_playerLevel >= lvls[0] && m_playerLevel < lvls[1];
+            return playerLevel >= lvls[0] && playerLevel < lvls[1];
         }
         else
         {
-            return m_playerLevel >= lvls[0];
+            return playerLevel >= lvls[0];
         }
     }
 
