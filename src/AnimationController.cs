@@ -209,20 +209,20 @@ public class AnimationController : XObjectBehaviour {
 	
 	public GameObject CheckFindAttach(string name)
 	{
-		GameObject outt;
+		GameObject attach;
 		// A null cached entry, from a failed lookup or a destroyed object, falls through to a
 		// fresh recursive search.
-		if (m_attachs.TryGetValue(name, out outt) && outt != null) {
-			return outt;
+		if (m_attachs.TryGetValue(name, out attach) && attach != null) {
+			return attach;
 		}
 		
-		outt = gameObject.FindSubObjectRecursive(name);
-		if (outt == null) {
+		attach = gameObject.FindSubObjectRecursive(name);
+		if (attach == null) {
 			Debug.LogError("fail to find attach " + name);
 		}
 		// Caches even a null result, which the check above treats as a miss on the next call.
-		m_attachs[name] = outt;
-		return outt;
+		m_attachs[name] = attach;
+		return attach;
 	}
 	
 	public void ClearAttachCache()

@@ -288,9 +288,9 @@ public class ArenaController : XActorBehaviour
 
         heros.Sort((e1, e2) =>
         {
-            HERO_LINEUP_TYPE lintType1 = heroCtrl.GetHeroLineUpType(e1);
-            HERO_LINEUP_TYPE lintType2 = heroCtrl.GetHeroLineUpType(e2);
-            return lintType1.CompareTo(lintType2);
+            HERO_LINEUP_TYPE lineupType1 = heroCtrl.GetHeroLineUpType(e1);
+            HERO_LINEUP_TYPE lineupType2 = heroCtrl.GetHeroLineUpType(e2);
+            return lineupType1.CompareTo(lineupType2);
         });
 
         return heros;

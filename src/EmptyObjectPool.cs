@@ -33,8 +33,8 @@ public class EmptyObjectPool : ObjectPool
         if (go == null)
         {
             go = create_f();
-            PoolController pooCtrl = go.CheckAddComponent<PoolController>();
-            pooCtrl.Init(type, cache);
+            PoolController poolCtrl = go.CheckAddComponent<PoolController>();
+            poolCtrl.Init(type, cache);
         }
 
         if (parent != null)
