@@ -2,22 +2,8 @@
  * Places a static effect at the configured src_pos, facing the way its sender faces when there is
  * a sender. It then allocates the visual under itself and finishes with LaterInit.
  */
-using SysObject = System.Object;
-using SysConvert = System.Convert;
-using SysString = System.String;
-using SysInt = System.Int32;
-using SysDouble = System.Double;
-using SysFloat = System.Single;
-using SysType = System.Type;
-using SysDecimal = System.Decimal;
 using System.Text;
 using UnityEngine;
-using SysArray = System.Array;
-using SysMath = System.Math;
-using SysConsole = System.Console;
-using SysRandom = System.Random;
-using static GlobalManager;
-using static ObjectBuilder;
 
 public class SceneFxEffect : FxEffect
 {

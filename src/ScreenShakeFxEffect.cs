@@ -3,23 +3,8 @@
  * Shake state of the main camera's CameraController, then disposes the effect, so the camera alone
  * carries out the shake.
  */
-using SysObject = System.Object;
-using SysConvert = System.Convert;
-using SysString = System.String;
-using SysInt = System.Int32;
-using SysDouble = System.Double;
-using SysFloat = System.Single;
-using SysType = System.Type;
-using SysDecimal = System.Decimal;
 using System.IO;
 using UnityEngine;
-using SysArray = System.Array;
-using SysMath = System.Math;
-using SysConsole = System.Console;
-using SysRandom = System.Random;
-using static GlobalManager;
-using static ObjectBuilder;
-using static FxEffect;
 
 public class ScreenShakeFxEffect : FxEffect {
     public ScreenShakeFxEffect()
