@@ -312,7 +312,7 @@ public class ObjectNumericEffect : XObjectEffect
     protected void AddValue(bool add)
     {
         var numericType = m_prop.GetString("numeric_type");
-        bool isdropin = (m_prop.GetInt("buff_type", 1) == (int)ECP_TYPE.DEBUFF);
+        bool isDebuff = (m_prop.GetInt("buff_type", 1) == (int)ECP_TYPE.DEBUFF);
         bool isPercent = m_prop.GetEnum<UNIT>("unit") == UNIT.PERCENT;
 
         float value = GetAddValue(m_prop, effect_level);
@@ -332,7 +332,7 @@ public class ObjectNumericEffect : XObjectEffect
             value = -value;
         }
 
-        if (isdropin)
+        if (isDebuff)
         {
             value = -value;
         }

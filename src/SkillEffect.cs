@@ -35,7 +35,7 @@ public class SkillNumericEffect : XEffect
     protected virtual void AddValue(bool add)
     {
         var numericType = m_prop.GetString("numeric_type");
-        bool isdropin = (m_prop.GetInt("buff_type", 1) == (int)ECP_TYPE.DEBUFF);
+        bool isDebuff = (m_prop.GetInt("buff_type", 1) == (int)ECP_TYPE.DEBUFF);
         bool isPercent = m_prop.GetEnum<UNIT>("unit") == UNIT.PERCENT;
        
 
@@ -46,7 +46,7 @@ public class SkillNumericEffect : XEffect
             value = -value;
         }
 
-        if (isdropin)
+        if (isDebuff)
         {
             value = -value;
         }
