@@ -45,7 +45,7 @@ public class PropController : XSmartBehaviour
     }
 
     /// <summary>
-    /// (4.low)get the json tree
+    /// get the json tree
     /// </summary>
     /// <returns></returns>
     public JsonTree __GetJsonTree()
