@@ -12,7 +12,7 @@ public class HealEffect : XObjectEffect
         m_count = prop.GetInt("count");
         m_depth = prop.GetFloat("depth", 1);
         m_nextTime = 0;
-        m_intervalTime = (float)this.keep_time / m_count;
+        m_intervalTime = this.keep_time / m_count;
     }
 
     public override void Update()

@@ -134,7 +134,7 @@ public class StealNumericEffect : XObjectEffect
         m_count = m_prop.GetInt("count");
         // Example: keep_time 6 and count 3 give an interval of 2, so installments fall at 0, 2 and
         // 4 seconds after the first Update.
-        m_intervalTime = (float)this.keep_time / m_count;
+        m_intervalTime = this.keep_time / m_count;
       
         var numericType = m_prop.GetString("numeric_type");
         // Example: value_added_limit 0.2 with the master's combat prop at 500 allows 100 in total.
