@@ -266,7 +266,7 @@ public class ResourceManager : XSmartBehaviour
         {
             if (Application.internetReachability != NetworkReachability.ReachableViaLocalAreaNetwork) // not wifi
             {
-                string prompt = string.Format(Localization.Get("s_no_wifi_prompt"), size /1024/1024).ToString();
+                string prompt = string.Format(Localization.Get("s_no_wifi_prompt"), size /1024/1024);
                 Coroutine<string> w_prompt = _inst.StartCoroutine<string>(UIMgr.instance.ShowOKCancelMessageBoxAsync(prompt));
                 yield return w_prompt.coroutine;
                 if (w_prompt.Value != "ok")

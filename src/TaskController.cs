@@ -246,15 +246,15 @@ public class TaskController : XActorBehaviour
 		switch (type)
 		{
 			case "3":
-				return string.Format(Localization.Get(desc), GetLevelName(task_cfg.GetString("target_id")), task_cfg.GetString("target_value")).ToString();
+				return string.Format(Localization.Get(desc), GetLevelName(task_cfg.GetString("target_id")), task_cfg.GetString("target_value"));
 				
 			case "1":
 			case "7":
 			case "8":
 			case "9":
-				return string.Format(Localization.Get(desc), GetLevelName(task_cfg.GetString("target_id"))).ToString();
+				return string.Format(Localization.Get(desc), GetLevelName(task_cfg.GetString("target_id")));
 		}
-		return string.Format(Localization.Get(desc), task_cfg.GetString("target_value")).ToString();
+		return string.Format(Localization.Get(desc), task_cfg.GetString("target_value"));
 	}
 
 	static string GetLevelName(string level_id)
