@@ -240,7 +240,7 @@ public class GuideController : XActorBehaviour
     {
         // Only sends the request. m_guideProp is not changed here, so the finished state seen by
         // GetGuideIsFinishFlag depends on the player properties being updated afterwards.
-        GlobalManager.requestMgr.Request("/guide/setFinishFlag", JsonTree.Create(new object[] { "type_id", guideTypeID }), null, true, false);
+        GlobalManager.requestMgr.Request("/guide/setFinishFlag", JsonTree.Create("type_id", guideTypeID), null, true, false);
     }
 
     /// <summary>
@@ -455,7 +455,7 @@ public class GuideController : XActorBehaviour
         {
             // The guide receives the hero's config id, not its uid, together with the slot index
             // as a string.
-            ps = JsonTree.Create(new object[] { "hero_id", heroID, "slot_id", slotID });
+            ps = JsonTree.Create("hero_id", heroID, "slot_id", slotID);
             return true;
         }
         return false;
@@ -547,7 +547,7 @@ public class GuideController : XActorBehaviour
         {
             return false;
         }
-        ps = JsonTree.Create(new object[] { "hero_id", heroID, "skill_idx", skillIdx});
+        ps = JsonTree.Create("hero_id", heroID, "skill_idx", skillIdx);
         return true;
     }
 
@@ -613,7 +613,7 @@ public class GuideController : XActorBehaviour
             bool isOwn = ownCount >= needCount;
             if (isOwn)
             {
-                ps = JsonTree.Create(new object[] { "hero_id", heroID });
+                ps = JsonTree.Create("hero_id", heroID);
                 return true;
             }
         }
@@ -648,7 +648,7 @@ public class GuideController : XActorBehaviour
         string handbookType = ctrl.GetCanTakeHandbookType();
         if (!string.IsNullOrEmpty(handbookType))
         {
-            ps = JsonTree.Create(new object[] { "handbook_type", handbookType });
+            ps = JsonTree.Create("handbook_type", handbookType);
             return true;
         }
         return false;
@@ -692,7 +692,7 @@ public class GuideController : XActorBehaviour
             bool canActivate = memoryCtrl.IsMemoryCanActivate(memory);
             if (canActivate)
             {
-                ps = JsonTree.Create(new object[]{"hero_id", heroID});
+                ps = JsonTree.Create("hero_id", heroID);
                 return true;
             }
         }
@@ -723,7 +723,7 @@ public class GuideController : XActorBehaviour
         bool isTaskOpen = m_taskCtrl.IsTaskOpen(taskID);
         if (isTaskOpen)
         {
-            ps = JsonTree.Create(new object[] { "hero_id", heroID, "skill_idx", skillIdx});
+            ps = JsonTree.Create("hero_id", heroID, "skill_idx", skillIdx);
         }
 
         return isTaskOpen;
