@@ -318,7 +318,6 @@ public class HeroController : XActorBehaviour, System.Collections.IEnumerable, S
                 
             }
         }
-;
         // Property and skill parts are summed as floats and rounded once to the nearest int.
         return Mathf.RoundToInt(combatPower + skillPower);
     }
