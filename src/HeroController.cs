@@ -293,13 +293,13 @@ public class HeroController : XActorBehaviour, System.Collections.IEnumerable, S
 
             // Properties with no property_desc entry or a zero unit are skipped, which also avoids
             // dividing by zero; e.g. a value of 200 with unit 10 and conversion 1.5 adds 30.
-            float happyValue = propertyDesc.GetFloat("combat_power_unit");
-            float opacityValue = propertyDesc.GetFloat("combat_power_conversion");
-            if (happyValue == 0)
+            float powerUnit = propertyDesc.GetFloat("combat_power_unit");
+            float powerConversion = propertyDesc.GetFloat("combat_power_conversion");
+            if (powerUnit == 0)
                 continue;
 
             //战力计算为，属性/数值单位 * 加成系数
-            combatPower += Convert.ToSingle(i.Value) * opacityValue / happyValue;
+            combatPower += Convert.ToSingle(i.Value) * powerConversion / powerUnit;
         }
         JsonTree jt1 = hero.GetSubJsonTree("skill");
         float skillPower = 0;
