@@ -805,8 +805,8 @@ public class GuideManager : XSmartBehaviour
 	[ContextMenu("Test")]
 	void Test()
 	{
-		JsonTree guideTypeID = ConfigManager.GetConfig("newbie_guide_type", "newbie_combat_guide");
-		StartGuide(guideTypeID, JsonTree.Empty, null);
+		JsonTree guideTypeCfg = ConfigManager.GetConfig("newbie_guide_type", "newbie_combat_guide");
+		StartGuide(guideTypeCfg, JsonTree.Empty, null);
 	}
 
 	[ContextMenu("Stop")]
