@@ -578,7 +578,6 @@ public class GuideController : XActorBehaviour
             int index = 0;
             foreach (JsonTree skill in skills)
             {
-                string skillID = skill.GetString("id");
                 if (skillCtrl.IsSkillCanAddActivatePoint(hero, skill))
                 {
                     heroID = hero.GetString ("id");
@@ -676,7 +675,6 @@ public class GuideController : XActorBehaviour
     private bool CheckActivateHeroMemory(JsonTree cfg, out JsonTree ps)
     {
         ps = null;
-        HeroController heroCtrl = gameObject.GetHeroController();
         MemoryController memoryCtrl = gameObject.GetMemoryController();
         // Heroes are looked up by config id here, not uid. A null entry ends the scan with false,
         // and the first hero whose next memory can be activated is chosen.
@@ -752,7 +750,6 @@ public class GuideController : XActorBehaviour
             int index = 0;
             foreach (JsonTree skill in skills)
             {
-                string skillID = skill.GetString("id");
                 if (skillCtrl.IsSkillCanAddPoint(hero, skill))
                 {
                     heroID = hero.GetString("id");

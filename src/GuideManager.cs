@@ -426,8 +426,6 @@ public class GuideManager : XSmartBehaviour
 		string widget_path = cfg.GetString("widget_path");
 		if(!string.IsNullOrEmpty(widget_path_condition))
 		{
-			GameObject actor = GlobalManager.main_actor;
-			
 			if(widget_path_condition == "hero_id")
 			{
 				widget_path = string.Format(widget_path, ps.GetString("hero_id"));
@@ -593,8 +591,6 @@ public class GuideManager : XSmartBehaviour
 	
 	IEnumerator WaitForTeamDie(JsonTree cfg)
 	{
-		int count = 0;
-
 		FormationController fc;
 		if(cfg.GetString("camp") == "1")
 			fc = GlobalManager.instance.currentBattleState.aPlayerFormation;

@@ -71,8 +71,6 @@ public class MainlineController : XActorBehaviour, IEnumerable, IEnumerable<Json
 	public bool IsCanEnterLevel(JsonTree levelInfo, out string error)
 	{
 		string levelID = levelInfo.GetString("level_id");
-		string dungeonID = levelInfo.GetString("dungeon_id");
-		string areaID = levelInfo.GetString("area_id");
 		JsonTree levelProp = GetLevel(levelID);
 		
 		if (!IsMainlineLevelActivate(levelID))

@@ -46,7 +46,6 @@ public class MoveController : XObjectBehaviour
     protected override void OnStart ()
     {
         base.OnStart();
-        PropController propCtrl = gameObject.GetPropController();
         BehaviorController behaviorCtrl = gameObject.GetBehaviorController();
         m_eventCtrl = gameObject.GetEventController();
         m_eventCtrl.SetEventListener( "property_change.n_cp.move_speed", this, SyncSpeed );

@@ -35,7 +35,6 @@ public class PlaybackMgr
 
     void OnPlaybackOver(XEvent ev)
     {
-	    GameObject winner = ev.ps.GetObject("winner") as GameObject;
         CityMgr.instance.EnterCity();
         ClearResource();
     }

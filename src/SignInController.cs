@@ -23,8 +23,6 @@ public class SignInController : XActorBehaviour
     {
         var guideCtrl = gameObject.GetGuideController();
         bool needHandle = false;
-        DateTime lastSignInTime = m_signInProp.GetTime("signin_time", DateTime.MinValue);
-        DateTime now = DateTime.Now;
         if( IsCanNormalSignIn())
         {
             needHandle |= true;

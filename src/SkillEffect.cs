@@ -247,8 +247,6 @@ public class TakeSoulEffect : XEffect
                         if (m_master != null && !m_master.IsDead())
                         {
                             string attckerID = m_prop.GetString("attacker_id");
-                            GameObject sender = m_prop.GetObject("sender") as GameObject;
-                            JsonTree attackerNakedNcp = m_prop.GetSubJsonTree("attacker_naked_ncp");
                             string camp = m_prop.GetString("camp");
                             int attackerLevel = m_prop.GetInt("attacker_level");
                             JsonTree skillProp = m_prop.GetSubJsonTree("skill_prop");

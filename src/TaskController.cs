@@ -92,7 +92,6 @@ public class TaskController : XActorBehaviour
 	public List<JsonTree> GetTaskShowList(TASK_CATEGORY category, string sub_category, bool isSort, bool includeClosed)
 	{
 		List<JsonTree> list = new List<JsonTree>();
-		int actorLevel = GlobalManager.main_actor.GetPropController().GetInt("level");
 
 		foreach (var pair in m_tasks)
 		{
