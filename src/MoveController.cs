@@ -104,8 +104,7 @@ public class MoveController : XObjectBehaviour
     public bool MoveToFixedPos( Vector3 pos )
     {
         m_moveMode = MoveMode.POSITION;
-        bool success = __Move(pos);
-        return success;
+        return __Move(pos);
 
     }
 

@@ -162,9 +162,7 @@ public class ResourceManager : XSmartBehaviour
 			}
 		}
 
-		T o = (Resources.Load(res_path, typeof(T)) as T);
-		
-		return o;
+		return Resources.Load(res_path, typeof(T)) as T;
 	}
 	
 	public  static void SetWatchLoadTime(float threshhold)

@@ -98,7 +98,6 @@ public class TipManager : XSmartBehaviour
 		// 再随机选择此类型中的一个tip
 		var type = topType.GetString("t_type");
 		var list = m_tipMap[type];
-		var select = list[GlobalManager.GetRandomRangeInt(0, list.Count - 1)];
-		return select;
+		return list[GlobalManager.GetRandomRangeInt(0, list.Count - 1)];
 	}
 }
