@@ -148,7 +148,7 @@ public class LocalizationMgr
 	}
 	public static string FormatPropValue( float value, string formatMode )
 	{
-		string valStr = value.ToString();
+		string valStr;
 		if ( formatMode == "int" )
 		{
 			valStr = value.ToString("f0");

@@ -172,8 +172,7 @@ public class ResourceManager : XSmartBehaviour
 
 	public static IEnumerator LoadAssetAsync<T>(string res_path) where T : UnityEngine.Object
 	{
-		WaitForLoadAsset<T> w = null;
-		w = new WaitForLoadAsset<T>(res_path);
+		WaitForLoadAsset<T> w = new WaitForLoadAsset<T>(res_path);
         ScheduleWaitForRequest(w);
 		foreach (var o in w)
 		{
