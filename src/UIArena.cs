@@ -76,7 +76,7 @@ public class UIArena : XUI
 				}
 				else
 				{
-					int need_diamond = (int)ConfigManager.misc.GetInt("arena_match_cost");
+					int need_diamond = ConfigManager.misc.GetInt("arena_match_cost");
 					string msg = string.Format(Localization.Get("s_buy_match_times_prompt"), need_diamond).ToString();
 					// Only the button with index 1 goes on to match; any other choice just closes
 					// the box.

@@ -127,10 +127,10 @@ public class UIExplore : XUI
     private void UpdateActorExpInfo(bool isAnimation)
     {
         var w_actorExp = xWidget<XSmoothSlideBar>("ActorExp");
-        int level = (int)m_psCtrl.GetInt("level");
-        int exp = (int)m_psCtrl.GetInt("exp");
+        int level = m_psCtrl.GetInt("level");
+        int exp = m_psCtrl.GetInt("exp");
         w_actorExp.SetTargetValue((float)exp / m_actorCtrl.needExp, isAnimation);
-        w_actorExp.SetText(exp + "/" + m_actorCtrl.needExp + "(Lv." + (int)level + ")");
+        w_actorExp.SetText(exp + "/" + m_actorCtrl.needExp + "(Lv." + level + ")");
     }
 
     private void UpdateMedalInfo()

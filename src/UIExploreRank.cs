@@ -52,7 +52,7 @@ public class UIExploreRank : XUI
 
             for (int i = 0; i < w_rankList.count; ++i)
             {
-                UIWidget childWidget = w_rankList[(int)i];
+                UIWidget childWidget = w_rankList[i];
                 JsonTree rankData = m_rankData[i];
                 if (rankData == null)
                 {

@@ -97,7 +97,7 @@ public class UIExploreRule : XUI
 
         for (int i = 0; i < rewardsData.Count - 1; i += 2)
         {
-            UIWidget subItem = w_rewardList[(int)i / 2];
+            UIWidget subItem = w_rewardList[i / 2];
 
             GameObject w_rankIcon = subItem.gameObject.FindSubObjectRecursive("RankNoIcon");
             w_rankIcon.SetActive(false);

@@ -51,11 +51,11 @@ public class UIHeroQualityLevelup : XUI
 		// +2". Zero shows the name alone.
 		if (m_old_sub_quality > 0) {
 			xLabel("lbl_cur_quality").text = string.Format("{0} +{1}", 
-			                                               HeroController.QualityToName((int) m_old_quality), 
+			                                               HeroController.QualityToName(m_old_quality), 
 			                                               m_old_sub_quality);
 		} else {
 			xLabel("lbl_cur_quality").text = string.Format("{0}", 
-			                                               HeroController.QualityToName((int) m_old_quality));
+			                                               HeroController.QualityToName(m_old_quality));
 		}
 		xLabel("lbl_cur_quality").color = XColorTable.QualityToColor(m_old_quality);
 

@@ -129,7 +129,7 @@ public class UIPacket : XUI
                 else
                 {
                     viewBox.SetGray(true);
-                    ITEM_TYPE itemtype = (ITEM_TYPE)(item.GetEnum<ITEM_TYPE > ("type"));
+                    ITEM_TYPE itemtype = item.GetEnum<ITEM_TYPE > ("type");
                     if(itemtype == ITEM_TYPE.EQUIP)
                     {
                         if (m_itemCtrl.IsCanCompound(item_id))
@@ -196,7 +196,7 @@ public class UIPacket : XUI
             ITEM_TYPE item_type = config.GetEnum<ITEM_TYPE>("type");
             if(item_type == type)
             {
-                string item_id = (string)pair.Key;
+                string item_id = pair.Key;
                 JsonTree item = m_itemCtrl.GetItemByID(item_id);
                 if (item == null)
                 {
