@@ -35,7 +35,7 @@ public class UIActivity : XUI {
             if ((end - start).TotalDays > 360) {
                 time_desc.SetTextKey("s_open");
             } else {
-                time_desc.text = string.Format("{0} - {1}", start.ToShortDateString(), end.ToShortDateString()).ToString();
+                time_desc.text = string.Format("{0} - {1}", start.ToShortDateString(), end.ToShortDateString());
             }
             var open = instance.gameObject.FindSubObject("open");
 
@@ -72,11 +72,11 @@ public class UIActivity : XUI {
         if ((end - start).TotalDays > 360) {
             time_desc.SetTextKey("s_open");
         } else {
-            time_desc.text = string.Format("{0} {1} - {2} {3}", start.ToShortDateString(), start.ToShortTimeString(), end.ToShortDateString(), end.ToShortTimeString()).ToString();
+            time_desc.text = string.Format("{0} {1} - {2} {3}", start.ToShortDateString(), start.ToShortTimeString(), end.ToShortDateString(), end.ToShortTimeString());
         }
 
         var server_time = GlobalManager.serverTime;
-        obj.GetWidget<UILabel>("server_time_desc").text = string.Format("{0} {1}", server_time.ToShortDateString(), server_time.ToShortTimeString()).ToString();
+        obj.GetWidget<UILabel>("server_time_desc").text = string.Format("{0} {1}", server_time.ToShortDateString(), server_time.ToShortTimeString());
 
         var desc = obj.GetWidget<UILabel>("desc");
         desc.SetTextKey(m_act.GetString("desc"));
@@ -133,7 +133,7 @@ public class UIActivity : XUI {
                         for (int i = 0; i < list.Count - 1; i += 2) {
                             XLayout line = layout.AddHorizontal();
                             line.SetCSSTag("act_reward");
-                            line.AddHorizontal().AddText(string.Format(Localization.Get("s_accu_recharge"), list[i]).ToString());
+                            line.AddHorizontal().AddText(string.Format(Localization.Get("s_accu_recharge"), list[i]));
                             JsonTree cfg = ConfigManager.GetConfig("mail_template", list[i + 1]);
                             line.AddHorizontal().AddRewards(cfg);
                         }
@@ -145,7 +145,7 @@ public class UIActivity : XUI {
                         for (int i = 0; i < list.Count - 1; i += 2) {
                             XLayout line = layout.AddHorizontal();
                             line.SetCSSTag("act_reward");
-                            line.AddHorizontal().AddText(string.Format(Localization.Get("s_act_login_reward"), list[i]).ToString());
+                            line.AddHorizontal().AddText(string.Format(Localization.Get("s_act_login_reward"), list[i]));
                             JsonTree cfg = ConfigManager.GetConfig("mail_template", list[i + 1]);
                             line.AddHorizontal().AddRewards(cfg);
                         }
@@ -158,7 +158,7 @@ public class UIActivity : XUI {
                             XLayout line = layout.AddHorizontal();
                             line.SetCSSTag("act_reward");
                             string nobility = Localization.Get(ConfigManager.GetConfig("nobility", list[i]).GetString("name"));
-                            line.AddHorizontal().AddText(string.Format(Localization.Get("s_act_nobility_levelup_reward"), nobility).ToString());
+                            line.AddHorizontal().AddText(string.Format(Localization.Get("s_act_nobility_levelup_reward"), nobility));
                             JsonTree cfg = ConfigManager.GetConfig("mail_template", list[i + 1]);
                             line.AddHorizontal().AddRewards(cfg);
                         }
@@ -173,7 +173,7 @@ public class UIActivity : XUI {
                             JsonTree nation_level = ConfigManager.GetConfig("nation_grow", list[i]);
                             string nation = Localization.Get(nation_level.GetString("name"));
                             line.AddHorizontal().AddText(
-                                string.Format(Localization.Get("s_act_nation_upgrade_reward"), nation, nation_level.GetInt("star_level")).ToString()
+                                string.Format(Localization.Get("s_act_nation_upgrade_reward"), nation, nation_level.GetInt("star_level"))
                             );
                             JsonTree cfg = ConfigManager.GetConfig("mail_template", list[i + 1]);
                             line.AddHorizontal().AddRewards(cfg);

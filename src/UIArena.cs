@@ -77,7 +77,7 @@ public class UIArena : XUI
 				else
 				{
 					int need_diamond = ConfigManager.misc.GetInt("arena_match_cost");
-					string msg = string.Format(Localization.Get("s_buy_match_times_prompt"), need_diamond).ToString();
+					string msg = string.Format(Localization.Get("s_buy_match_times_prompt"), need_diamond);
 					// Only the button with index 1 goes on to match; any other choice just closes
 					// the box.
 					UIMgr.instance.ShowMessageBox(msg, MessageBoxMode.OK_CANCEL, delegate(JsonTree sel) {

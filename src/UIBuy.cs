@@ -63,7 +63,7 @@ public class UIBuy : XUI
 
         xWidget<UILabel>("desc").SetTextKey(item.GetString("desc"));
 
-        xWidget<UILabel>("buy_desc").text = string.Format(Localization.Get("s_buy_n_item"), item.GetInt("count")).ToString();
+        xWidget<UILabel>("buy_desc").text = string.Format(Localization.Get("s_buy_n_item"), item.GetInt("count"));
     }
 
     public static void Show(JsonTree item, EventDelegate.Callback cb)
