@@ -230,7 +230,7 @@ public class UIAddHeroExp : XUI
         obj.GetComponent<UIWidget>().alpha = 1;
         // Fades the count label out over one second; the alpha reset above restarts the fade on
         // every use.
-        var tween = TweenAlpha.Begin(obj, 1, 0);
+        TweenAlpha.Begin(obj, 1, 0);
     }
 
     protected override void OnClose(XEvent e)

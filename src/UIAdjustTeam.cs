@@ -727,7 +727,6 @@ public class UIAdjustTeam : XUI
 
     private bool IsCanHire(JsonTree friendHero, out string error)
     {
-        string heroID = friendHero.GetString("id");
         string heroUID = friendHero.GetString("uid");
         error = string.Empty;
         // Counts friend heroes picked in this session, meaning team entries that are neither owned

@@ -20,7 +20,6 @@ public class UIArenaRule : XUI
     {
         base.OnShow(e);
 
-        PropController propCtrl = GlobalManager.main_actor.GetPropController();
         try
         {
             UpdateUI();

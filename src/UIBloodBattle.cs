@@ -198,7 +198,6 @@ public class UIBloodBattle : XUI
     {
         GameObject infoArea = base.gameObject.FindSubObjectRecursive("InfoArea");
 
-        int score = prop.GetInt("battle_score");
         int maxScore = prop.GetInt("max_battle_score");
         if (maxScore == 0)
         {

@@ -52,7 +52,7 @@ public class UIConsecSignInRewards : XUI
 				string key = i.Key;
 				int value = Convert.ToInt32(i.Value);
 				UIWidget item;
-				var itemLayout = rewardsLayoutWidget.AddVertical().SetCSSTag("signin_item_count").AddWidget("signin_item_name_count", out item);
+				rewardsLayoutWidget.AddVertical().SetCSSTag("signin_item_count").AddWidget("signin_item_name_count", out item);
 				JsonTree itemCfg = ConfigManager.GetConfig("item", key);
 				
 				var viewbox = item.GetWidget<XViewBox>("vb");

@@ -25,17 +25,14 @@ public class UIEnchantLevelUp : XUI
     {
         base.OnShow(e);
 
-        var propCtrl = GlobalManager.main_actor.GetPropController();
         var soulEquipCtrl = GlobalManager.main_actor.GetSoulEquipController();
 
         // Parameters are read before the try block, so a failure here is not caught by the handler
         // below.
-        JsonTree hero = e.ps.GetSubJsonTree("hero");
         JsonTree soulEquip = e.ps.GetSubJsonTree("soulEquip");
         string lastCombatPower = e.ps.GetString("lastCombatPower");
         string curCombatPower = e.ps.GetString("curCombatPower");
         int lastEnchantLevel = e.ps.GetInt("lastEnchantLevel");
-        int lastEnchantEnergy = e.ps.GetInt("lastEnchantEnergy");
 
         try
         {

@@ -344,7 +344,6 @@ public class UIExplore : XUI
 
         GameObject quan = GameObject.Find("quan");
         GameObject w_light = quan.FindSubObject("mofazhen_lightning");
-        GameObject exprode = quan.FindSubObject("mofazhen_exprode");
         FxEffect.AwakeAllParticleSystems(w_light, true);
 
         UIMgr.instance.ShowUI("ExploreProcessUI");

@@ -19,8 +19,6 @@ public class UIExploreRule : XUI
     {
         base.OnShow(e);
 
-        var ps = GlobalManager.main_actor.GetPropController();
-
         try
         {
             UpdateUI();

@@ -63,7 +63,6 @@ public class UIFinding : XUI
         }
         for(int i = 1; i < 4; ++i)
         {
-            int index = i;
             String str_name = "reward_" + i;
 
             GameObject go = gameObject.FindSubObjectRecursive(str_name);          

@@ -44,8 +44,6 @@ public class UIGuideDialog : XUI {
 		sayArea.SetActive(false);
 		var words = m_cfg.GetString ("words");
 		
-		var ui = UIMgr.instance.FindUI (uiName);
-		
 		// save words
 		Say (words);
 	}

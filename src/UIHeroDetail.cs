@@ -65,7 +65,6 @@ public class UIHeroDetail : XUI
 
 	private void UpdateGrowInfo()
 	{
-		JsonTree cpGrow = m_hero.GetSubJsonTree("n_cp_grow");
 		XLayout layout = xWidget<XLayout>("PropertyLayout")
 			.SetCSSTag("memory");
 		layout.Clear();

@@ -23,7 +23,6 @@ public class UIHeroQualityLevelup : XUI
 	protected override void OnShow(XEvent e)
 	{
 		base.OnShow(e);
-		PropController propCtrl = GlobalManager.main_actor.GetPropController();
 
 		try {
 			// The hero is read as an object from the event tree rather than as a sub tree.
@@ -96,8 +95,6 @@ public class UIHeroQualityLevelup : XUI
 		layout.SetCSSTag("memory");
 
 		XLayout r = layout.AddHorizontal().SetCSSTag("memory/header");
-		JsonTree raw_grow = ConfigManager.GetConfig("object", m_hero.GetString("id")).GetSubJsonTree("n_cp_grow");
-		JsonTree now_grow = m_hero.GetSubJsonTree("n_cp_grow");
 
 		JsonTree old_total_grow = MemoryController.GetQualityTotalGrow(m_hero, m_old_quality, m_old_sub_quality);
 		JsonTree now_total_grow = MemoryController.GetQualityTotalGrow(m_hero, m_now_quality, m_now_sub_quality);
