@@ -41,9 +41,9 @@ public class UIFinding : XUI
             UpdateFindingBoxProcess();
           
         }
-        catch (Exception ey)
+        catch (Exception e)
         {
-            GlobalManager.LogException(ey);
+            GlobalManager.LogException(e);
         }
     }
 

@@ -171,9 +171,9 @@ public class UIFlowTip : XUI
                 }
             }
         }
-        catch (Exception ey)
+        catch (Exception e)
         {
-            GlobalManager.LogException(ey);
+            GlobalManager.LogException(e);
         }
     }
 
