@@ -168,7 +168,7 @@ public class UIBoxReward : XUI
             {
                 JsonTree itemCfg = ConfigManager.GetConfig("item", item.GetString("id"));
 
-                if (itemCfg.GetInt("type") == 6)
+                if (itemCfg.GetInt("type") == (int)ITEM_TYPE.FINDING)
                 {
                     time += animationTime;
                     m_timeSeq.AddDelayedAction(time, null, delegate(object userdata, int __no)
