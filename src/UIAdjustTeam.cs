@@ -487,31 +487,31 @@ public class UIAdjustTeam : XUI
                 }
             }
 
-            int row = FormationController.FORMATION_LENGTH;
-            // line counts over all heroes, not per row, so slots cycle 0, 1, 2, 0 and so on across
+            int rowCount = FormationController.FORMATION_LENGTH;
+            // slot counts over all heroes, not per row, so slots cycle 0, 1, 2, 0 and so on across
             // the whole team.
-            int column = 0, line = 0;
+            int rowIndex = 0, slot = 0;
             for (int i = 0; i < heros.Count; i++)
             {
                 JsonTree hero = heros[i];
                 // formation_row is 1-based. Values above the row count are clamped to the last
                 // row, and the result is then turned into a 0-based index.
-                column = hero.GetInt("formation_row");
-                if (column > row)
+                rowIndex = hero.GetInt("formation_row");
+                if (rowIndex > rowCount)
                 {
-                    column = row;
+                    rowIndex = rowCount;
                 }
-                column--;
-                FormationPos pos = m_layout[column, line++ % 3];
+                rowIndex--;
+                FormationPos pos = m_layout[rowIndex, slot++ % 3];
                 pos.AddHero(hero);
             }
 
             // 整理阵型，防止前面行空出的问题
-            for (column = 0; column < row - 1; column++)
+            for (rowIndex = 0; rowIndex < rowCount - 1; rowIndex++)
             {
-                for (line = 0; line < 3; line++)
+                for (slot = 0; slot < 3; slot++)
                 {
-                    FormationPos pos = m_layout[column, line];
+                    FormationPos pos = m_layout[rowIndex, slot];
                     // A crowded cell keeps its last-added hero and pushes the earlier ones into
                     // the same slot of the next row. For example, four heroes all in row 1 fill
                     // slots 0, 1, 2, 0, so the first hero moves to row 2 slot 0. Rows are walked
@@ -523,7 +523,7 @@ public class UIAdjustTeam : XUI
                         var hero = pos.heroList[0];
                         pos.heroList.RemoveAt(0);
 
-                        FormationPos newPos = m_layout[column + 1, line];
+                        FormationPos newPos = m_layout[rowIndex + 1, slot];
                         newPos.AddHero(hero);
                     }
                 }
@@ -531,30 +531,30 @@ public class UIAdjustTeam : XUI
 
             // Cells still crowded, walking from the last row back, send earlier heroes to the same
             // slot of the row before.
-            for (column = row - 1; column > 0; column--)
+            for (rowIndex = rowCount - 1; rowIndex > 0; rowIndex--)
             {
-                for (line = 0; line < 3; line++)
+                for (slot = 0; slot < 3; slot++)
                 {
-                    FormationPos pos = m_layout[column, line];
+                    FormationPos pos = m_layout[rowIndex, slot];
                     while (pos.heroList != null && pos.heroList.Count > 1)
                     {
                         var hero = pos.heroList[0];
                         pos.heroList.RemoveAt(0);
-                        m_layout[column - 1, line].AddHero(hero);
+                        m_layout[rowIndex - 1, slot].AddHero(hero);
                     }
                 }
             }
 
-            for (column = 0; column < row; column++)
+            for (rowIndex = 0; rowIndex < rowCount; rowIndex++)
             {
-                for (line = 0; line < 3; line++)
+                for (slot = 0; slot < 3; slot++)
                 {
                     // Slot objects are named by flat index, e.g. row 1 slot 2 is the child named
                     // "5".
-                    int index = column * 3 + line;
+                    int index = rowIndex * 3 + slot;
                     GameObject xHero = xMyteam.FindSubObject(index.ToString());
 
-                    FormationPos pos = m_layout[column, line];
+                    FormationPos pos = m_layout[rowIndex, slot];
                     if (pos.heroList == null || pos.heroList.Count == 0)
                     {
                         if (xHero.activeSelf)
