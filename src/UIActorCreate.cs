@@ -16,13 +16,13 @@ public class UIActorCreate : XUI {
             NGUIEx.SetListener(xButton("create"), delegate() {
                 JsonTree acc = GlobalManager.instance.userInfo;
                 string name = xWidget<UIInput>("name").value;
-                JsonTree req1 = JsonTree.Create(new object[] {
+                JsonTree req1 = JsonTree.Create(
                     "name", name,
                     "mainland_id", m_mainlandID,
                     "nation_id", m_nationID,
                     "userID", acc.GetString("userID"),
                     "login_platform_id", acc.GetString("login_platform_id")
-                });
+                );
 
                 if (string.IsNullOrEmpty(name)) {
                     UIMgr.instance.ShowMessage("s_actor_name_can_not_empty");
@@ -31,17 +31,17 @@ public class UIActorCreate : XUI {
 
                 GlobalManager.requestMgr.Request("/userMgr/newRole", req1, delegate(string url1, JsonTree req2, string error, JsonTree actorData) {
                     // 在全局对象上运行：切换场景时本界面会被关闭
-                    GlobalManager.instance.StartCoroutine(CityMgr.instance.EnterWorldAsync(actorData, JsonTree.Create(new object[] {
+                    GlobalManager.instance.StartCoroutine(CityMgr.instance.EnterWorldAsync(actorData, JsonTree.Create(
                         "reset", false,
                         "new_actor", true
-                    })));
+                    )));
                 }, true, false);
             });
 
             NGUIEx.SetListener(xButton("getRandomName"), delegate(){
-                JsonTree req = JsonTree.Create(new object[]{
+                JsonTree req = JsonTree.Create(
                     "locale", LocalizationMgr.language
-                });
+                );
 
                 GlobalManager.requestMgr.Request("/userMgr/getRandomActorName", req, delegate(string url, JsonTree req2, string error, JsonTree data){
                     if (this.IsActive()) {
