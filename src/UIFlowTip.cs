@@ -64,13 +64,13 @@ public class UIFlowTip : XUI
     private void AddFlow(JsonTree msg)
     {
         float delay = msg.GetFloat("flow_delay");
-        m_flowDelay = delay > 0 ? delay : FLOW_DELAY; ;
+        m_flowDelay = delay > 0 ? delay : FLOW_DELAY;
 
         float height = msg.GetFloat("flow_height");
-        m_flowHeight = height > 0 ? height : FLOW_HEIGHT; ;
+        m_flowHeight = height > 0 ? height : FLOW_HEIGHT;
 
         float time = msg.GetFloat("flow_time");
-        m_flowTime = time > 0 ? time : FLOW_TIME; ;
+        m_flowTime = time > 0 ? time : FLOW_TIME;
 
         if (m_waitingList.count > 0)
         {
