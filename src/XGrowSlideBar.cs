@@ -111,11 +111,7 @@ public class XGrowSlideBar : XUIBehaviour
 		}
 		if (this.m_curLevel != level && this.m_levelChangeCb != null)
 		{
-			this.m_levelChangeCb(JsonTree.Create(new object[]
-			{
-				"level",
-				level
-			}));
+			this.m_levelChangeCb(JsonTree.Create("level", level));
 		}
 		this.m_curLevel = level;
 		if (this.labelObj != null && this.labelObj.activeSelf)
