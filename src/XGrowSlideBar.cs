@@ -19,7 +19,7 @@ public class XGrowSlideBar : XUIBehaviour
 
 	private int m_initLevel;
 
-	private int m_maxLevel = 2147483647;
+	private int m_maxLevel = int.MaxValue;
 
 	private float m_curValue;
 
