@@ -57,7 +57,6 @@ public class WaitForLoadLevel : IWaitForLoad
 		{
 			// reset information
 			JsonTree currentScene = new JsonTree();
-			currentScene = new JsonTree();
 			currentScene.SetString("scene_name", m_levelName);
 			currentScene.SetBool("loaded", false);
 

@@ -679,8 +679,6 @@ public class XLayout : UIWidget
         lbl.text = count.ToString();
         widget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_diamond");
 
-        lbl.text = count.ToString();
-
         bool b = GlobalManager.main_actor.GetPropController().GetInt("diamond") >= count;
         lbl.color = b ? Color.white : Color.red;
 
