@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class UISelectCountry : XUI 
 {
-	private JsonTree m_malineCfg;
+	private JsonTree m_mainlandCfg;
 	private string m_mainlandID;
 	private int m_nationEachPageCount;
 	
@@ -28,7 +28,7 @@ public class UISelectCountry : XUI
 
 		m_nationEachPageCount = ConfigManager.GetConfig("misc").GetInt("nation_each_page_count",10);
 		m_mainlandID = e.ps.GetString("mainland_id");
-		m_malineCfg = ConfigManager.GetConfig("mainland",m_mainlandID);
+		m_mainlandCfg = ConfigManager.GetConfig("mainland",m_mainlandID);
 		UpdateUI();
 	}
 
@@ -41,9 +41,9 @@ public class UISelectCountry : XUI
 
 	private void UpdateMainlandInfo()
 	{
-		xWidget<UILabel>("MainlandName").SetTextKey(m_malineCfg.GetString ("name"));
-		xWidget<UILabel>("MainlandDesc").SetTextKey(m_malineCfg.GetString ("desc"));
-		xWidget<UISprite>("MainlandIcon").SetSpriteName(m_malineCfg.GetString ("icon"));
+		xWidget<UILabel>("MainlandName").SetTextKey(m_mainlandCfg.GetString ("name"));
+		xWidget<UILabel>("MainlandDesc").SetTextKey(m_mainlandCfg.GetString ("desc"));
+		xWidget<UISprite>("MainlandIcon").SetSpriteName(m_mainlandCfg.GetString ("icon"));
 	}
 
 	private void UpdateNationList(JsonTree nationList, int beginOrderIdx, int endOrderIdx)
