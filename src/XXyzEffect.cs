@@ -30,7 +30,7 @@ public class MoNengYongDongEffect : ThornEffect
                 {
                     // A new be_damage event carries only the attacker, which is the only field
                     // ThornEffect's DoDamage reads.
-                    BaseDoDamage(XEvent.Create("be_damage", new object[] { "attacker", attacker }));
+                    BaseDoDamage(XEvent.Create("be_damage", "attacker", attacker));
                 });
             ObjectBuilder.CreateFxEffect(args);
         }
