@@ -35,7 +35,7 @@ public class UIShop : XUI
 
 			string restockname = ConfigManager.GetConfig("currency", cur_shop.GetString("refresh_currency")).GetString("name");
 			restockname = Localization.Get(restockname);
-			string msg = string.Format(Localization.Get("s_restock_prompt"), restock_cost, restockname, cur_shop.GetInt("restock_times")).ToString();
+			string msg = string.Format(Localization.Get("s_restock_prompt"), restock_cost, restockname, cur_shop.GetInt("restock_times"));
 
 			UIMgr.instance.ShowMessageBox(msg, MessageBoxMode.OK_CANCEL, (result) => {
 				int op = result.GetInt("btnIndex");

@@ -118,7 +118,7 @@ public class WaitForDownloadAssetBundles : IWaitForLoad
 		get { 
 			if (count != 0)
 			{
-                return string.Format(Localization.Get("s_update_desc"), XUtil.FormatM(totalSize), finished + "/" + count).ToString();
+                return string.Format(Localization.Get("s_update_desc"), XUtil.FormatM(totalSize), finished + "/" + count);
 			}
 			return string.Empty;
 		}
