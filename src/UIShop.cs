@@ -30,7 +30,7 @@ public class UIShop : XUI
 		this.xButton("restock").SetListener(() => {
 
 			List<int> cost_refreshlist = cur_shop.GetIntList("refresh_cost");
-			int current_restock_time = Math.Min((int)(cost_refreshlist.Count - 1), cur_shop.GetInt("restock_times"));
+			int current_restock_time = Math.Min(cost_refreshlist.Count - 1, cur_shop.GetInt("restock_times"));
 			int restock_cost = cost_refreshlist[current_restock_time];
 
 			string restockname = ConfigManager.GetConfig("currency", cur_shop.GetString("refresh_currency")).GetString("name");

@@ -54,12 +54,12 @@ public class XHeroViewList : XUIBehaviour
 		{
 			XList component = base.GetComponent<XList>();
 			int count = this.m_hero_list.Count;
-			for (int i = 0; i < (int)component.count; i++)
+			for (int i = 0; i < component.count; i++)
 			{
 				XViewBox xViewBox;
 				if (this.reverseShow)
 				{
-					xViewBox = component[(int)component.count - i - 1].GetComponent<XViewBox>();
+					xViewBox = component[component.count - i - 1].GetComponent<XViewBox>();
 				}
 				else
 				{
