@@ -215,7 +215,6 @@ public class UIShop : XUI
 			{
 				obj_currency_count.SetActive(true);
 				obj_currency_count.GetWidget<UISprite>("icon").SetSpriteName("blood_battle_score");
-				obj_currency_count.GetWidget<UILabel>("value").text = m_propCtrl.GetInt("honor").ToString();
 				obj_currency_count.GetWidget<UILabel>("value").text = m_propCtrl.GetInt("b_score").ToString();
 			}
 			else

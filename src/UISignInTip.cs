@@ -45,8 +45,6 @@ public class UISignInTip : XUI
     void UpdateUI()
     {
         ItemController itemCtrl = GlobalManager.main_actor.GetItemController();
-        SoulEquipController soulEquipCtrl = GlobalManager.main_actor.GetSoulEquipController();
-        HeroController heroCtrl = GlobalManager.main_actor.GetHeroController();
 
         GameObject item = gameObject.FindSubObjectRecursive("item");
         GameObject hero = gameObject.FindSubObjectRecursive("hero");

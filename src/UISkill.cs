@@ -98,8 +98,6 @@ public class UISkill : XUI
 
             JsonTree skill = skillList[i];
 
-            int level = skill.GetInt("level");
-
             XViewBox xViewBox = widget.GetWidget<XViewBox>("skill_vb");
             xViewBox.SetSkill(skill);
 
@@ -154,8 +152,6 @@ public class UISkill : XUI
 
     void UpdateHadActivatePanel(JsonTree skill, GameObject panel)
     {
-        SoulEquipController soulEquipCtrl = m_master.GetSoulEquipController();
-
         JsonTree skillQualityConfig = SkillController.GetSkillQualityConfig(skill);
 
         int level = skill.GetInt("level");

@@ -59,13 +59,12 @@ public class UITip : XUI
         SwitchUI("tip", theme);
         GameObject tipGO = topFrame.FindSubObject(theme);
 
-        Vector3 pos = go.transform.position;
         UIWidget widget = go.GetComponent<UIWidget>();
         // NGUI orders worldCorners bottom-left, top-left, top-right, bottom-right, so index 2
         // anchors the tip at the widget's top-right corner. The pressed object needs a UIWidget
         // component for this to work.
         Vector3[] corners = widget.worldCorners;
-        pos = corners[2];
+        Vector3 pos = corners[2];
 
 
         tipGO.transform.position = pos;

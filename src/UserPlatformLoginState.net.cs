@@ -47,7 +47,6 @@ public class UserPlatformLoginState : GameState
 		res.SetString("login_platform_id", UserPlatformMgr.instance.curLoginChannelID);
         // user login
         GlobalManager.instance.userInfo = res;
-		JsonTree userInfo = GlobalManager.instance.userInfo;
         JsonTree msg = res;
 		var w_enter = m_owner.StartCoroutine <ReqResult > (GlobalManager.requestMgr.RequestAsync("userMgr/enterWorld", msg, true));
 		yield return w_enter.coroutine;

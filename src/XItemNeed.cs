@@ -60,7 +60,6 @@ public class XItemNeed : XUIBehaviour
 			return;
 		}
 		this.m_itemCtrl = GlobalManager.main_actor.GetItemController();
-		JsonTree config = ConfigManager.GetConfig("item", this.m_itemId);
 		StringBuilder stringBuilder = new StringBuilder();
 		int itemCount = this.m_itemCtrl.GetItemCount(this.item_id);
 		stringBuilder.AppendFormat("({0}/{1})", itemCount, this.need_count);

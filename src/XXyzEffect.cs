@@ -20,7 +20,6 @@ public class MoNengYongDongEffect : ThornEffect
         if (attacker != null && !attacker.IsDead())
         {
             string hitFxID = m_prop.GetString("hit_fx_id");
-            PropController propController = m_master.GetPropController();
             JsonTree args = JsonTree.AllocateJsonTree();
             args.SetString("fx_id", hitFxID);
             args.SetObject("sender", m_master);

@@ -43,8 +43,6 @@ public class ZhuiLuoJiaSuoEffect : XEffect
 
 					// attach_effect
 					string m_attackerID = m_prop.GetString("attacker_id");
-					GameObject m_sender = m_prop.GetObject("sender") as GameObject;
-					JsonTree effect_naked_ncp = m_prop.GetSubJsonTree("attacker_naked_ncp");
 					JsonTree skill_prop = m_prop.GetSubJsonTree("skill_prop");
 					string m_src_camp = m_prop.GetString("camp");
 					JsonTree m_attackerNakedProp = m_prop.GetSubJsonTree("attacker_naked_ncp");
