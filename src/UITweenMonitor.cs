@@ -52,9 +52,8 @@ public class UITweenMonitor
 
 		bool doneImmediately = true;
 		
-		foreach(var t in m_tweenList)
+		foreach(var tween in m_tweenList)
 		{
-			UITweener tween = t;
 			if (tween.enabled == true)
 			{
 				tween.SetOnFinished(OnTweenFinished);
@@ -117,9 +116,8 @@ public class UITweenMonitor
 
 	public void Clear()
 	{
-		foreach(var t in m_tweenList)
+		foreach(var tween in m_tweenList)
 		{
-			UITweener tween = t;
 			Object.Destroy(tween);
 		}
 		
@@ -130,9 +128,8 @@ public class UITweenMonitor
 
 	private bool IsAllFinished()
 	{
-		foreach(var t in m_tweenList)
+		foreach(var tweener in m_tweenList)
 		{
-			UITweener tweener = t;
 			if (tweener.enabled)
 			{
 				return false;

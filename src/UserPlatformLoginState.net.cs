@@ -47,8 +47,7 @@ public class UserPlatformLoginState : GameState
 		res.SetString("login_platform_id", UserPlatformMgr.instance.curLoginChannelID);
         // user login
         GlobalManager.instance.userInfo = res;
-        JsonTree msg = res;
-		var w_enter = m_owner.StartCoroutine <ReqResult > (GlobalManager.requestMgr.RequestAsync("userMgr/enterWorld", msg, true));
+		var w_enter = m_owner.StartCoroutine <ReqResult > (GlobalManager.requestMgr.RequestAsync("userMgr/enterWorld", res, true));
 		yield return w_enter.coroutine;
 		ReqResult enterResult = w_enter.Value;
 		if (enterResult.error != "ok")

@@ -146,9 +146,7 @@ public class XEffect : XPauseable
     {
         get 
         {
-            float val = m_prop.GetFloat("keep_time");
-
-            return val;
+            return m_prop.GetFloat("keep_time");
         }
     }
 

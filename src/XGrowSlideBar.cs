@@ -82,8 +82,7 @@ public class XGrowSlideBar : XUIBehaviour
 		}
 		float t = this.speed * Time.deltaTime;
 		this.m_curValue = Mathf.Lerp(current, (float)this.m_targetValue, t);
-		float sliderBarValue = this.GetSlideBarValue(this.m_curValue, this.m_initLevel, this.m_maxLevel);
-		this.m_sliderBar.value = sliderBarValue;
+		this.m_sliderBar.value = this.GetSlideBarValue(this.m_curValue, this.m_initLevel, this.m_maxLevel);
 	}
 
 	private void SetBarInfo(int val, int maxValue)

@@ -117,8 +117,7 @@ public class XHeroViewBox : XUIBehaviour
 			rect = NGUIMath.ConvertToTexCoords(rect, mainTexture.width, mainTexture.height);
 			this.icon.SetActive(false);
 			this.icon_gray.SetActive(true);
-			UITexture component2 = this.icon_gray.GetComponent<UITexture>();
-			component2.uvRect = rect;
+			this.icon_gray.GetComponent<UITexture>().uvRect = rect;
 		}
 		else
 		{

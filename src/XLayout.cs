@@ -91,14 +91,12 @@ public class XLayout : UIWidget
 
     public XLayout AddVertical()
     {
-        var layout = AddLayout(Direction.Vertical);
-        return layout;
+        return AddLayout(Direction.Vertical);
     }
 
     public XLayout AddHorizontal()
     {
-        var layout = AddLayout(Direction.Horizontal);
-        return layout;
+        return AddLayout(Direction.Horizontal);
     }
 
     /// <summary>
@@ -528,8 +526,7 @@ public class XLayout : UIWidget
             // The CSS value is parsed case-insensitively as a Pivot name; a missing key gives
             // "left", i.e. Pivot.Left. A name that is not a Pivot makes Enum.Parse throw.
             string pivot_str = css.GetString("align", "left");
-            var align = (UIWidget.Pivot)Enum.Parse(typeof(UIWidget.Pivot), pivot_str, true);
-            return align;
+            return (UIWidget.Pivot)Enum.Parse(typeof(UIWidget.Pivot), pivot_str, true);
         }
         set
         {
@@ -709,10 +706,7 @@ public class XLayout : UIWidget
         w.SetMoneyCount(count);
         widget.GetComponentInChildren<UISprite>().SetSpriteName("Icon_coin");
 
-        bool b = GlobalManager.main_actor.GetPropController().GetInt("money") >= count;
-
-
-        return b;
+        return GlobalManager.main_actor.GetPropController().GetInt("money") >= count;
     }
     public void AddHonor(int count)
     {

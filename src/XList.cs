@@ -194,8 +194,7 @@ public class XList : UnityEngine.MonoBehaviour, System.Collections.IEnumerable, 
 
     UIWidget __CreateElement()
     {
-        var this_obj = gameObject;
-        var child = NGUITools.AddChild(this_obj, m_element);
+        var child = NGUITools.AddChild(gameObject, m_element);
         var wdg = child.GetComponent<UIWidget>();
         // Elements are named by index: "0", "1", and so on. An instance without a UIWidget is
         // destroyed and null is returned, so it never enters children.

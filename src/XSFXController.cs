@@ -58,8 +58,7 @@ public class XSFXController : XSmartBehaviour
 		// state is current.
 		animCtrl.Play(sfx.anim_name);
 		
-		List<TimePoint> arr = sfx.tps;
-		foreach (TimePoint tp in arr) {
+		foreach (TimePoint tp in sfx.tps) {
 			animCtrl.AddAnimationEvent(tp.time, delegate(XEvent ev) {
 				JsonTree it = JsonTree.Create();
 				it.SetString("fx_id", tp.fx_id);

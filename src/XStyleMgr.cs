@@ -63,9 +63,7 @@ public class XStyleMgr : MonoBehaviour
 		}
 		
 		// 从对象池中生成
-		GameObject ret = ResourceObjectPool.instance.Allocate(parent, template_name);
-		
-		return ret;
+		return ResourceObjectPool.instance.Allocate(parent, template_name);
 	}
  
     public void DestroyWidget(GameObject ui)

@@ -332,9 +332,8 @@ public class XUI : XUIBehaviour  {
             {
                 NGUITools.SetActive(go, active);
                 var rect = go.GetComponentInChildren<UIRect>();
-                var toValue = 1f;
                 rect.alpha = 0f;
-                var tween = TweenAlpha.Begin(go, 0.3f, toValue);
+                var tween = TweenAlpha.Begin(go, 0.3f, 1f);
                 tween.SetOnFinished(() =>
                 {
                 });

@@ -36,8 +36,7 @@ public class XViewboxList : XUIBehaviour
 	
 	public void SetItemList(List<string> item_list, bool resize_list_size)
 	{
-		List<ID_Count> item_list2 = JsonTree.ToID_CountArray(item_list);
-		SetItemList(item_list2, resize_list_size);
+		SetItemList(JsonTree.ToID_CountArray(item_list), resize_list_size);
 	}
 
 	public void SetItemList(List<ID_Count> item_list, bool resize_list_size)
