@@ -182,12 +182,12 @@ public class UIShop : XUI
 
 				currency_count.GetWidget<UISprite>("icon").SetSpriteName(currency.GetString("icon"));
 
-				int hava_count = this.m_propCtrl.GetInt(currency.GetString("property"));
+				int have_count = this.m_propCtrl.GetInt(currency.GetString("property"));
 				int need_count = item.GetInt("total_price");
 
 				UILabel v = currency_count.GetWidget<UILabel>("value");
 				v.text = need_count.ToString();
-				if (hava_count >= need_count)
+				if (have_count >= need_count)
 					v.color = XColorTable.NameToColor("white");
 				else
 					v.color = XColorTable.NameToColor("red");

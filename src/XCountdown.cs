@@ -156,11 +156,11 @@ public class XCountdown : XUIBehaviour
 		return result;
 	}
 
-	public static void GetTimeComponents(int seconds, out int hours, out int mins, out int ses)
+	public static void GetTimeComponents(int seconds, out int hours, out int mins, out int secs)
 	{
 		hours = seconds / 3600;
 		int rest = seconds % 3600;
 		mins = rest / 60;
-		ses = rest % 60;
+		secs = rest % 60;
 	}
 }

@@ -162,13 +162,13 @@ public class XList : UnityEngine.MonoBehaviour, System.Collections.IEnumerable, 
 
         // Every transform child is destroyed, not only the tracked elements. They are copied to a
         // separate list first so the transform is not changed while it is being iterated.
-        List<UnityEngine.GameObject> chidren = new List<UnityEngine.GameObject>(this_obj.transform.childCount);
+        List<UnityEngine.GameObject> childObjects = new List<UnityEngine.GameObject>(this_obj.transform.childCount);
         foreach (UnityEngine.Transform child in this_obj.transform)
         {
-            chidren.Add(child.gameObject);
+            childObjects.Add(child.gameObject);
         }
 
-        foreach (var child in chidren)
+        foreach (var child in childObjects)
         {
             NGUITools.Destroy(child);
         }
