@@ -160,21 +160,21 @@ public class XGrowSlideBar : XUIBehaviour
 
 	public void SetTextKey(string text)
 	{
-		GameObject gameObject = base.gameObject.FindSubObjectRecursive("Label");
-		gameObject.SetActive(true);
-		gameObject.GetComponent<UILabel>().SetTextKey(text);
+		GameObject label = base.gameObject.FindSubObjectRecursive("Label");
+		label.SetActive(true);
+		label.GetComponent<UILabel>().SetTextKey(text);
 	}
 
 	public void SetText(string text)
 	{
-		GameObject gameObject = base.gameObject.FindSubObjectRecursive("Label");
-		gameObject.SetActive(true);
-		gameObject.GetComponent<UILabel>().text = text;
+		GameObject label = base.gameObject.FindSubObjectRecursive("Label");
+		label.SetActive(true);
+		label.GetComponent<UILabel>().text = text;
 	}
 
 	public void SetBarColor(string colorName)
 	{
-		GameObject gameObject = base.gameObject.FindSubObject("Foreground");
-		gameObject.GetComponent<UISprite>().SetSpriteName("Bar_" + colorName);
+		GameObject foreground = base.gameObject.FindSubObject("Foreground");
+		foreground.GetComponent<UISprite>().SetSpriteName("Bar_" + colorName);
 	}
 }

@@ -106,13 +106,13 @@ public class XHeroViewBox : XUIBehaviour
 	{
 		if (b)
 		{
-			UISprite component = this.icon.GetComponent<UISprite>();
-			Texture mainTexture = component.mainTexture;
+			UISprite iconSprite = this.icon.GetComponent<UISprite>();
+			Texture mainTexture = iconSprite.mainTexture;
 			if (mainTexture == null)
 			{
 				return;
 			}
-			UISpriteData atlasSprite = component.GetAtlasSprite();
+			UISpriteData atlasSprite = iconSprite.GetAtlasSprite();
 			Rect rect = new Rect((float)atlasSprite.x, (float)atlasSprite.y, (float)atlasSprite.width, (float)atlasSprite.height);
 			rect = NGUIMath.ConvertToTexCoords(rect, mainTexture.width, mainTexture.height);
 			this.icon.SetActive(false);

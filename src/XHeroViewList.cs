@@ -52,31 +52,31 @@ public class XHeroViewList : XUIBehaviour
 	{
 		try
 		{
-			XList component = base.GetComponent<XList>();
+			XList list = base.GetComponent<XList>();
 			int count = this.m_hero_list.Count;
-			for (int i = 0; i < component.count; i++)
+			for (int i = 0; i < list.count; i++)
 			{
 				XViewBox xViewBox;
 				if (this.reverseShow)
 				{
-					xViewBox = component[component.count - i - 1].GetComponent<XViewBox>();
+					xViewBox = list[list.count - i - 1].GetComponent<XViewBox>();
 				}
 				else
 				{
-					xViewBox = component[i].GetComponent<XViewBox>();
+					xViewBox = list[i].GetComponent<XViewBox>();
 				}
 				xViewBox.showTip = this.showTips;
 				if (i < count)
 				{
-					JsonTree jsonTree = this.m_hero_list[i];
-					xViewBox.SetHero(jsonTree);
+					JsonTree hero = this.m_hero_list[i];
+					xViewBox.SetHero(hero);
 					if (this.m_viewboxCB != null)
 					{
-						xViewBox.SetListener(jsonTree, this.m_viewboxCB);
+						xViewBox.SetListener(hero, this.m_viewboxCB);
 					}
 					if (this.showArenaCD)
 					{
-						int heroCD = GlobalManager.main_actor.GetArenaController().GetHeroCD(jsonTree);
+						int heroCD = GlobalManager.main_actor.GetArenaController().GetHeroCD(hero);
 						if (heroCD > 0)
 						{
 							xViewBox.StartCD(heroCD, XCountdown.MODE.M_S);

@@ -17,37 +17,37 @@ public class XItemPricePanel : XUIBehaviour
 		int diamond = this.m_item.GetInt("sale_get_diamond");
 		int stamina = this.m_item.GetInt("sale_get_stamina");
 		int energy = this.m_item.GetInt("sale_get_energy");
-		XLayout xLayout2 = xLayout.AddHorizontal().SetCSSTag("item_price");
+		XLayout priceRow = xLayout.AddHorizontal().SetCSSTag("item_price");
 		if (money > 0)
 		{
 			UIWidget widget;
-			xLayout2.AddWidget("Icon_value", out widget);
+			priceRow.AddWidget("Icon_value", out widget);
 			widget.GetComponentInChildren<XIconCount>().SetIconCount("Icon_coin", money * this.m_num);
 		}
 		if (diamond > 0)
 		{
 			UIWidget widget;
-			xLayout2.AddWidget("Icon_value", out widget);
+			priceRow.AddWidget("Icon_value", out widget);
 			widget.GetComponentInChildren<XIconCount>().SetIconCount("Icon_diamond", diamond * this.m_num);
 		}
 		if (stamina > 0)
 		{
 			UIWidget widget;
-			xLayout2.AddWidget("Icon_value", out widget);
+			priceRow.AddWidget("Icon_value", out widget);
 			widget.GetComponentInChildren<XIconCount>().SetIconCount("Icon_stamina", stamina * this.m_num);
 		}
 		if (energy > 0)
 		{
 			UIWidget widget;
-			xLayout2.AddWidget("Icon_value", out widget);
+			priceRow.AddWidget("Icon_value", out widget);
 			widget.GetComponentInChildren<XIconCount>().SetIconCount("icon_energy", energy * this.m_num);
 		}
-		List<string> stringList = this.m_item.GetStringList("sale_get_item");
-		if (stringList.Count == 2)
+		List<string> saleItem = this.m_item.GetStringList("sale_get_item");
+		if (saleItem.Count == 2)
 		{
 			UIWidget widget;
-			xLayout2.AddWidget("item_count", out widget);
-			widget.GetComponentInChildren<XItemCount>().SetItemCount(stringList[0], Convert.ToInt32(stringList[1]));
+			priceRow.AddWidget("item_count", out widget);
+			widget.GetComponentInChildren<XItemCount>().SetItemCount(saleItem[0], Convert.ToInt32(saleItem[1]));
 		}
 		xLayout.Layout();
 	}

@@ -42,19 +42,19 @@ public class ZhuiLuoJiaSuoEffect : XEffect
 					m_fxObjs.Add(ObjectBuilder.CreateFxEffect(sprop));
 
 					// attach_effect
-					string m_attackerID = m_prop.GetString("attacker_id");
+					string attackerID = m_prop.GetString("attacker_id");
 					JsonTree skill_prop = m_prop.GetSubJsonTree("skill_prop");
-					string m_src_camp = m_prop.GetString("camp");
-					JsonTree m_attackerNakedProp = m_prop.GetSubJsonTree("attacker_naked_ncp");
-					int m_attackerLevel = m_prop.GetInt("attacker_level");
-					JsonTree m_ecp = m_prop.GetSubJsonTree("effect_ecp");
-					JsonTree m_ecp2 = m_prop.GetSubJsonTree("effect_ecp_p");
-					List<string> m_effect = m_prop.GetStringList("attach_effect_id");
-					if (m_effect != null)
+					string camp = m_prop.GetString("camp");
+					JsonTree attackerNakedNcp = m_prop.GetSubJsonTree("attacker_naked_ncp");
+					int attackerLevel = m_prop.GetInt("attacker_level");
+					JsonTree ecp = m_prop.GetSubJsonTree("effect_ecp");
+					JsonTree ecpPercent = m_prop.GetSubJsonTree("effect_ecp_p");
+					List<string> attachEffectIDs = m_prop.GetStringList("attach_effect_id");
+					if (attachEffectIDs != null)
 					{
-						foreach (string eid in m_effect)
+						foreach (string eid in attachEffectIDs)
 						{
-							string uid = EffectBuilder.AddXObjectEffect(m_attacker, m_master, eid, skill_prop, m_src_camp, m_attackerID, m_attackerNakedProp, m_ecp, m_ecp2, m_attackerLevel);
+							string uid = EffectBuilder.AddXObjectEffect(m_attacker, m_master, eid, skill_prop, camp, attackerID, attackerNakedNcp, ecp, ecpPercent, attackerLevel);
 							m_effectUIDs.Add(uid);
 						}
 					}
