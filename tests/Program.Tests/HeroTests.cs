@@ -225,11 +225,8 @@ namespace Program.Tests
             WaitForText("\"120\"\n  HeroDetailUI/UI/PropertyLayout/XLayout/XLayout/lbl_default \"[00ff00]  +  25[-]\"");
         }
 
-        [Fact]
-        public void TheMainlineTeamChosenInTheTeamEditorFightsTheNextBattle()
+        static void OpenTheFirstLevelsTeamEditor()
         {
-            // h1 (level 2) comes first in the editor's list
-            Actor actor = EnterCityAs("leader", "leader", a => a.Props["hero"]["h1"]["level"] = 2);
             Type("click /zhucheng_logic/fuben");
             WaitForText("MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
             Type("click MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
@@ -237,6 +234,14 @@ namespace Program.Tests
             Type("click DungeonUI/UI/Levels/LevelList/0");
             WaitForText("LevelInfoUI/UI/Name \"Wolf Trail\"");
             Type("click LevelInfoUI/UI/Team");
+        }
+
+        [Fact]
+        public void TheMainlineTeamChosenInTheTeamEditorFightsTheNextBattle()
+        {
+            // h1 (level 2) comes first in the editor's list
+            Actor actor = EnterCityAs("leader", "leader", a => a.Props["hero"]["h1"]["level"] = 2);
+            OpenTheFirstLevelsTeamEditor();
             WaitForText("AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb/level \"Lv 2\"");
 
             Type("click AdjustTeamUI/UI/heros_panel/MyHeroList/0/vb");
@@ -262,13 +267,7 @@ namespace Program.Tests
                 a.Props["mainline"]["team"]["h4"] = new JsonObject();
                 foreach (var hero in a.Props["hero"].AsObject()) hero.Value["formation_row"] = FormationController.FORMATION_LENGTH;
             });
-            Type("click /zhucheng_logic/fuben");
-            WaitForText("MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
-            Type("click MainlineUI/UI/Areas/SubPanel/AreaList/0/101");
-            WaitForText("DungeonUI/UI/Levels/LevelList/0");
-            Type("click DungeonUI/UI/Levels/LevelList/0");
-            WaitForText("LevelInfoUI/UI/Name \"Wolf Trail\"");
-            Type("click LevelInfoUI/UI/Team");
+            OpenTheFirstLevelsTeamEditor();
             WaitForText("AdjustTeamUI/UI/heros_panel/MyHeroList/3/vb");
             // slots 0, 1, 2, 0 of the last row: the crowded slot sends a hero to the row before
             Assert.Equal(new[] { "12", "15", "16", "17" }, Type("ui").Split('\n')
