@@ -155,7 +155,7 @@ public class ResourceManager : XSmartBehaviour
 		if (!string.IsNullOrEmpty(bundle_name))
 		{
 			WaitForLoadAssetBundle asset_bundle = AssetBundleManager.instance.GetAssetBundle (bundle_name);
-			if (asset_bundle != null)
+			if (asset_bundle != null && asset_bundle.state != IWaitForLoad.STATE.ERROR)
 			{
                 GlobalManager.Assert(asset_bundle.isLoadOver);
 				return asset_bundle.LoadAsset<T> (res_path);

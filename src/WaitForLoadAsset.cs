@@ -42,6 +42,12 @@ public class WaitForLoadAsset<T> : IWaitForLoad, System.IDisposable where T : Un
 			{
 				yield return null;
 			}
+			if (m_bundleAsync.state == STATE.ERROR)
+			{
+				m_error = m_bundleAsync.error;
+				m_state = STATE.ERROR;
+				yield break;
+			}
 			
 			m_asyncBundleLoad = m_bundleAsync.LoadAssetAsync<T>(m_resPath);
             yield return m_asyncBundleLoad;

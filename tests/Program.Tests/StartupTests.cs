@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,23 @@ namespace Program.Tests
             Type("click MessageBoxUI/UI/ok");
             Type("wait 2");
             Assert.Equal("UserPlatformLogin", GlobalManager.instance.currentState.name);
+        }
+
+        // An asset whose bundle the server lacks ends in error, as its bundle does, and is then not loaded from it.
+        [Fact]
+        public void AnAssetOfABundleThatFailsToDownloadEndsInError()
+        {
+            BootToLogin();
+            ResourceManager.bundleVersions.SetJsonString("lost", "{\"file\": \"lost.zip\", \"deps_bundle\": []}");
+            ((JsonTree)typeof(ResourceManager).GetField("m_bundleIndex", BindingFlags.NonPublic | BindingFlags.Static)
+                .GetValue(null)).SetString("lost_asset", "lost");
+
+            WaitForLoadAsset<TextAsset> w = new WaitForLoadAsset<TextAsset>("lost_asset");
+            ResourceManager.ScheduleWaitForRequest(w);
+            WaitFor(() => w.isLoadOver, 5);
+            Assert.Equal(IWaitForLoad.STATE.ERROR, w.state);
+            Assert.Null(w.GetObject());
+            Assert.Null(ResourceManager.Load<TextAsset>("lost_asset"));
         }
 
         [Fact]
